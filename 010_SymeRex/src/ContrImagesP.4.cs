@@ -1,0 +1,811 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using DirectShowLib;
+using OpenDentBusiness;
+using static DirectShowLib.VideoControlFlags;
+using OpenDental;
+using System.Timers;
+using System.Drawing.Imaging;
+
+namespace SymeRex
+{
+	public partial class ContrImagesP : Form, ISampleGrabberCB
+	{
+		// Set the video size and format
+		private void SetConfigParms(IPin pin, int iWidth, int iHeight, short iBPP)
+		{
+			// A pin without stream configuration is left unchanged.
+			IAMStreamConfig config = pin as IAMStreamConfig;
+			if (config == null)
+				return;
+			AMMediaType media;
+			// Read current settings			
+			DsError.ThrowExceptionForHR(config.GetFormat(out media));
+			try
+			{
+
+				VideoInfoHeader h = new VideoInfoHeader();
+				Marshal.PtrToStructure(media.formatPtr, h);
+				// Zero or negative sizes keep the value the device already reports.
+				if (iWidth > 0)
+					h.BmiHeader.Width = iWidth;
+				if (iHeight > 0)
+					h.BmiHeader.Height = iHeight;
+				if (iBPP > 0)
+					h.BmiHeader.BitCount = iBPP;
+				// The edited header is written back into the media type's format block, which is
+				// what SetFormat reads.
+				Marshal.StructureToPtr(h, media.formatPtr, false);
+				// This sets the MJPEG field, so it must run before the check below. The field is
+				// cleared on each capability, so it ends up reflecting only the last capability
+				// the pin reports.
+				SetAndGetAllAvailableResolution(pin);
+				if (MJPEG == "YES")
+				{
+					media.majorType = MediaType.Video;
+					media.subType = MediaSubType.MJPG;
+					media.formatType = FormatType.VideoInfo;
+
+				}
+				config.SetFormat(media);
+			}
+			finally
+			{
+				// The format block is freed in finally so it is released even if SetFormat or the
+				// marshalling throws.
+				DsUtils.FreeAMMediaType(media);
+				media = null;
+			}
+		}
+		
+		public void SetAndGetAllAvailableResolution(IPin VideoOutPin)
+		{
+			// Unlike SetConfigParms, this cast throws if the pin lacks IAMStreamConfig.
+			IAMStreamConfig StreamConf = (IAMStreamConfig)VideoOutPin;
+			AMMediaType media = new AMMediaType();
+
+			int iC = 0, iCSize = 0;
+			StreamConf.GetNumberOfCapabilities(out iC, out iCSize);
+			// iCSize is the structure size GetStreamCaps writes for each capability; one buffer is
+			// reused for all of them.
+			IntPtr TaskMemPointer = Marshal.AllocCoTaskMem(iCSize);
+			for (int iFormat = 0; iFormat < iC; iFormat++)
+			{
+				StreamConf.GetStreamCaps(iFormat, out media, TaskMemPointer);
+				VideoInfoHeader V1 = new VideoInfoHeader();
+				Marshal.PtrToStructure(media.formatPtr, V1);
+				MJPEG = "";
+				if (media.subType == MediaSubType.MJPG)
+				{
+					MJPEG = "YES";
+				}
+			}
+		}
+		
+		// Show the Property pages
+		public bool DisplayPinPropertyPage(Form form, IPin pin)
+		{
+			// The method returns false when the pin offers no property pages, and nothing is
+			// shown.
+			ISpecifyPropertyPages specify = pin as ISpecifyPropertyPages;
+			if (specify == null)
+				return false;
+
+			DsCAUUID caGUID;
+			PinInfo pInfo;
+			DsError.ThrowExceptionForHR(pin.QueryPinInfo(out pInfo));
+			DsError.ThrowExceptionForHR(specify.GetPages(out caGUID));
+			object objRef = pin;
+			int hr = OleCreatePropertyFrame(
+				form.Handle, 0, 0, pInfo.name, 1, ref objRef, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero
+			);
+
+			// GetPages allocates pElems in task memory for the caller to free. It is freed before
+			// the result is checked, so it is released even when the frame fails.
+			Marshal.FreeCoTaskMem(caGUID.pElems);
+			DsError.ThrowExceptionForHR(hr);
+			return true;
+		}
+
+		// Release everything.
+		private void CloseInterfaces()
+        {
+            // Release DirectShow interfaces
+            try
+            {
+                // Stopping can fail on a half-built graph; the error is ignored so the releases
+                // below still run.
+                if (this.graphBuilder != null)
+                    (this.graphBuilder as IMediaControl).Stop();
+            }
+            catch (Exception ) { }
+
+            if (this.graphBuilder != null)
+            {
+                Marshal.ReleaseComObject(this.graphBuilder);
+                this.graphBuilder = null;
+            }
+
+            if (m_VidControl != null)
+            {
+                Marshal.ReleaseComObject(m_VidControl);
+                m_VidControl = null;
+            }
+
+            if (m_pinStill != null)
+            {
+                Marshal.ReleaseComObject(m_pinStill);
+                m_pinStill = null;
+            }
+        }
+		
+		int ISampleGrabberCB.SampleCB(double SampleTime, IMediaSample pSample)
+		{
+			// The sample is released on every call so the COM reference is not held until garbage
+			// collection.
+			Marshal.ReleaseComObject(pSample);
+			return 0;
+		}
+
+		int ISampleGrabberCB.BufferCB(double SampleTime, IntPtr pBuffer, int BufferLen)
+		{
+			// The flag is cleared before the copy, so only the first buffer after a request is
+			// kept and later frames pass through untouched. m_ipBuffer must hold at least
+			// BufferLen bytes.
+			if (m_WantOne)
+			{
+				m_WantOne = false;
+				CopyMemory(m_ipBuffer, pBuffer, BufferLen);
+				// This signals the thread waiting on the still image that the buffer is filled.
+				m_PictureReady.Set();
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// The capture dialog runs modally first; the import below only sees files it left behind.
+		/// </summary>
+		public static void ToolBarImport_Click_Start(ContrImages sender, Patient PatCur)
+		{
+			var form = new ContrImagesP();
+
+			form.PatNum = PatCur.PatNum;
+
+			form.ShowDialog();
+			StringBuilder strb = new StringBuilder(256);
+			// GetPrivateProfileString returns "Default" when the key is missing, so only an exact
+			// "Enabled" turns on mount mode. Values longer than the 256-character buffer are
+			// truncated.
+			GetPrivateProfileString("PRIRINIX", "Mount", "Default", strb, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+			if (strb.ToString() == "Enabled")
+			{
+
+				// Every .jpg in the folder counts toward the mount size, whatever its prefix.
+				int count = Directory.GetFiles(Application.LocalUserAppDataPath, "*.jpg").Count();
+				Mount M = new Mount();
+				M = UDImages.GetByNum(PatCur.PatNum, count);
+				M.MountNum = Mounts.Insert(M);
+
+				long J = 0;
+				List<MountItem> LMI = UDImages.GetItemsForMount(count);
+				int iCounter = 0;
+				foreach (MountItem mi in LMI)
+				{
+					// J stays 0, so every item is attached to the mount just inserted.
+					mi.MountNum = M.MountNum + J;
+					mi.MountItemNum = MountItems.Insert(mi);
+
+					string[] IOC_Image;
+					// Each mount item takes only the first file of each pattern, then deletes it,
+					// so the next item picks up the next file. One item can receive up to six
+					// images.
+					IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
+					if (IOC_Image.Length >= 1)
+					{
+						Bitmap b;
+						// The bitmap is copied and the file-backed original disposed, so the file
+						// is no longer held open when File.Delete runs below.
+						using (var bitmapTempb = new Bitmap(IOC_Image.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(IOC_Image.First());
+					}
+
+					string[] PANORAMIC_NCV300II_x86;
+					PANORAMIC_NCV300II_x86 = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+					if (PANORAMIC_NCV300II_x86.Length >= 1)
+					{
+						Bitmap b;
+						using (var bitmapTempb = new Bitmap(PANORAMIC_NCV300II_x86.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(PANORAMIC_NCV300II_x86.First());
+					}
+
+					string[] Nikon_Image;
+					Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+					if (Nikon_Image.Length >= 1)
+					{
+						Bitmap b;
+						using (var bitmapTempb = new Bitmap(Nikon_Image.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(Nikon_Image.First());
+					}
+
+					string[] iPhone_Image;
+					iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
+					if (iPhone_Image.Length >= 1)
+					{
+						Bitmap b;
+						using (var bitmapTempb = new Bitmap(iPhone_Image.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(iPhone_Image.First());
+					}
+
+					string[] iPhone_Image2;
+					iPhone_Image2 = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+					if (iPhone_Image2.Length >= 1)
+					{
+						Bitmap b;
+						using (var bitmapTempb = new Bitmap(iPhone_Image2.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(iPhone_Image2.First());
+					}
+
+					string[] iPhone_Image3;
+					iPhone_Image3 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+					if (iPhone_Image3.Length >= 1)
+					{
+						Bitmap b;
+						using (var bitmapTempb = new Bitmap(iPhone_Image3.First()))
+						{
+							b = new Bitmap(bitmapTempb);
+						}
+						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
+						File.Delete(iPhone_Image3.First());
+					}
+
+					iCounter++;
+				}
+				// Returning here skips the per-category import below.
+				return;
+			}
+			else
+			{
+				//Other images
+				string[] IOC_Image;
+				// Each file list is captured once, before any dialog is shown. Files that arrive
+				// later are left for the next run.
+				IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
+				int iIOC_Image = IOC_Image.Length;
+
+				string[] PANORAMIC_NCV300II_x86;
+				PANORAMIC_NCV300II_x86 = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+				int iPANORAMIC_NCV300II_x86 = PANORAMIC_NCV300II_x86.Length;
+
+				string[] Nikon_Image;
+				// Windows file matching ignores case, so this pattern also matches lower-case
+				// names.
+				Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+				int iNikon_Image = Nikon_Image.Length;
+
+				string[] iPhone_Image;
+				iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
+				int iiPhone_Image = iPhone_Image.Length;
+
+				string[] iPhone_Image2;
+				iPhone_Image2 = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+				int iiPhone_Image2 = iPhone_Image2.Length;
+
+				string[] iPhone_Image3;
+				iPhone_Image3 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+				int iiPhone_Image3 = iPhone_Image3.Length;
+
+				// This flag is never set back to true, so once any import fails, no later file in
+				// this call is deleted, in this loop or the ones after it.
+				bool BwasThere = true;
+				for (int i = 0; i < iIOC_Image; i++)
+				{
+					long count = 0;
+					// The last matching category wins. An empty Category value falls back to
+					// "photos", compared case-insensitively. A missing key yields "Default", which
+					// is looked up by that name.
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					// Zero means no category matched. A new one is added at the end of the order,
+					// and the cache is refreshed so the next file's lookup finds it instead of
+					// inserting a duplicate.
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							// The dialog writes ImageDescription into Settings.ini. It is read
+							// back only after the modal dialog closes.
+							var form2 = new CustomDescription(IOC_Image[i]);
+							form2.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							// Trim strips any of these characters from both ends, in any order,
+							// not a fixed prefix. For example, "Tooth: 14" becomes "14".
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							// The import happens after the dialog closes, so the description and
+							// tooth number can be written onto the new document and saved with
+							// Update.
+							var doc = ImageStore.Import(IOC_Image[i], count, PatCur);
+							doc.Description = strb23.ToString();
+							doc.ToothNumbers = ToothNumber;
+							Documents.Update(doc);
+
+						}
+						else
+						{
+							var doc = ImageStore.Import(IOC_Image[i], count, PatCur);
+							doc.Description = "Intraoral Camera";
+							Documents.Update(doc);
+						}
+					}
+					catch (Exception ek)
+					{
+						// This catches failures from Import and from Update alike. The file is
+						// kept and the loop moves on to the next one.
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + IOC_Image[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						// The source is deleted only after a successful import, so the same file
+						// is not imported twice.
+						File.Delete(IOC_Image[i]);
+					}
+				}
+
+				//PANORAMIC_NCV300II_x86
+				for (int i = 0; i < iPANORAMIC_NCV300II_x86; i++)
+				{
+					// These are the same steps as the intraoral loop; only the file list and the
+					// default description differ.
+					long count = 0;
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							var form3 = new CustomDescription(PANORAMIC_NCV300II_x86[i]);
+							form3.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							var doc2 = ImageStore.Import(PANORAMIC_NCV300II_x86[i], count, PatCur);
+							doc2.Description = strb23.ToString();
+							doc2.ToothNumbers = ToothNumber;
+							Documents.Update(doc2);
+
+						}
+						else
+						{
+							var doc2 = ImageStore.Import(PANORAMIC_NCV300II_x86[i], count, PatCur);
+							doc2.Description = "Imported Photo";
+							Documents.Update(doc2);
+						}
+					}
+					catch (Exception ek)
+					{
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + PANORAMIC_NCV300II_x86[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						File.Delete(PANORAMIC_NCV300II_x86[i]);
+					}
+				}
+
+
+				//Nikon_Image
+				for (int i = 0; i < iNikon_Image; i++)
+				{
+					// These are the same steps as the intraoral loop; only the file list and the
+					// default description differ.
+					long count = 0;
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							var form4 = new CustomDescription(Nikon_Image[i]);
+							form4.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							var doc3 = ImageStore.Import(Nikon_Image[i], count, PatCur);
+							doc3.Description = strb23.ToString();
+							doc3.ToothNumbers = ToothNumber;
+							Documents.Update(doc3);
+						}
+						else
+						{
+							var doc3 = ImageStore.Import(Nikon_Image[i], count, PatCur);
+							doc3.Description = "Canon Digital Camera";
+							Documents.Update(doc3);
+						}
+					}
+					catch (Exception ek)
+					{
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Nikon_Image[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						File.Delete(Nikon_Image[i]);
+					}
+				}
+
+				//iPhone_Image
+				for (int i = 0; i < iiPhone_Image; i++)
+				{
+					// These are the same steps as the intraoral loop; only the file list and the
+					// default description differ.
+					long count = 0;
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							var form5 = new CustomDescription(iPhone_Image[i]);
+							form5.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							var doc4 = ImageStore.Import(iPhone_Image[i], count, PatCur);
+							doc4.Description = strb23.ToString();
+							doc4.ToothNumbers = ToothNumber;
+							Documents.Update(doc4);
+						}
+						else
+						{
+							var doc4 = ImageStore.Import(iPhone_Image[i], count, PatCur);
+							doc4.Description = "iPhone Camera";
+							Documents.Update(doc4);
+						}
+					}
+					catch (Exception ek)
+					{
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						File.Delete(iPhone_Image[i]);
+					}
+				}
+
+				//iPhone_Image2
+				for (int i = 0; i < iiPhone_Image2; i++)
+				{
+					// These are the same steps as the intraoral loop; only the file list and the
+					// default description differ.
+					long count = 0;
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							var form6 = new CustomDescription(iPhone_Image2[i]);
+							form6.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							var doc6 = ImageStore.Import(iPhone_Image2[i], count, PatCur);
+							doc6.Description = strb23.ToString();
+							doc6.ToothNumbers = ToothNumber;
+							Documents.Update(doc6);
+						}
+						else
+						{
+							var doc6 = ImageStore.Import(iPhone_Image2[i], count, PatCur);
+							doc6.Description = "Digital Camera";
+							Documents.Update(doc6);
+						}
+					}
+					catch (Exception ek)
+					{
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image2[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						File.Delete(iPhone_Image2[i]);
+					}
+				}
+
+				//iPhone_Image3
+				for (int i = 0; i < iiPhone_Image3; i++)
+				{
+					// These are the same steps as the intraoral loop; only the file list and the
+					// default description differ.
+					long count = 0;
+					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
+					{
+						StringBuilder strb2 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb2, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb2.ToString() != "")
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+						else
+						{
+							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
+							{
+								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+							}
+						}
+					}
+					if (count == 0)
+					{
+						Def d2 = new Def();
+						StringBuilder strb22 = new StringBuilder(256);
+						GetPrivateProfileString("PRIRINIX", "Category", "Default", strb22, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+						if (strb22.ToString() != "")
+						{
+							d2.ItemName = strb22.ToString();
+						}
+						else
+						{
+							d2.ItemName = "Photos";
+						}
+						d2.Category = DefCat.ImageCats;
+						d2.ItemValue = "XE";
+						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
+						count = Defs.Insert(d2);
+						Cache.Refresh(InvalidType.Defs);
+					}
+					try
+					{
+						if (Properties.Settings.Default.CustomDescriptions)
+						{
+							var form7 = new CustomDescription(iPhone_Image3[i]);
+							form7.ShowDialog();
+							StringBuilder strb23 = new StringBuilder(256);
+							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
+							var doc7 = ImageStore.Import(iPhone_Image3[i], count, PatCur);
+							doc7.Description = strb23.ToString();
+							doc7.ToothNumbers = ToothNumber;
+							Documents.Update(doc7);
+						}
+						else
+						{
+							var doc7 = ImageStore.Import(iPhone_Image3[i], count, PatCur);
+							doc7.Description = "Digital Camera";
+							Documents.Update(doc7);
+						}
+					}
+					catch (Exception ek)
+					{
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image3[i]);
+						BwasThere = false;
+					}
+					if (BwasThere)
+					{
+						File.Delete(iPhone_Image3[i]);
+					}
+				}
+			}
+		}
+
+		private void ContrImagesP_Load(object sender, EventArgs e)
+		{
+		}
+
+		private void ContrImagesP_Load_1(object sender, EventArgs e)
+		{
+		}
+	}
+}
