@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Builds every part and stand-in, then runs all tests with Mono under Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build Suite.slnx
+cd tests/bin/Debug
+xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow "$@"
