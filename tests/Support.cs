@@ -1,6 +1,12 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -48,5 +54,102 @@ namespace Tests
                 return output;
             }
         }
+    }
+
+    /// <summary>
+    /// The window tests' one UI thread (Mono's WinForms under Xvfb): forms are made, driven and
+    /// closed on it, as the programs' own message loop would.
+    /// </summary>
+    static class Ui
+    {
+        static Control marshal;
+
+        static Control Loop
+        {
+            get
+            {
+                if (marshal != null) return marshal;
+                var ready = new ManualResetEvent(false);
+                var thread = new Thread(() =>
+                {
+                    var control = new Control();
+                    control.CreateControl();
+                    marshal = control;
+                    ready.Set();
+                    Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.WaitOne();
+                return marshal;
+            }
+        }
+
+        public static T Run<T>(Func<T> function) => (T)Loop.Invoke(function);
+
+        public static void Run(Action action) => Loop.Invoke(action);
+
+        /// <summary>Starts an action that opens a modal dialog, without waiting for it.</summary>
+        public static void Post(Action action) => Loop.BeginInvoke(action);
+
+        /// <summary>Waits until the condition, read on the UI thread, holds.</summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 20000)
+        {
+            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < milliseconds; Thread.Sleep(50))
+                if (Run(condition)) return true;
+            return false;
+        }
+
+        /// <summary>The open form whose caption contains the text (a message box or dialog), once it is shown.</summary>
+        public static Form Dialog(string caption)
+        {
+            Form found = null;
+            WaitFor(() => (found = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Text.Contains(caption))) != null);
+            Assert.True(found != null, "no dialog '" + caption + "' opened");
+            return found;
+        }
+
+        /// <summary>Clicks the button of that text on the dialog of that caption.</summary>
+        public static void Answer(string caption, string button)
+        {
+            var dialog = Dialog(caption);
+            Run(() => Controls(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+
+        /// <summary>Calls a member of the form by name (its event handlers are private, as the designer makes them).</summary>
+        public static object Call(object target, string method, params object[] args) =>
+            Run(() => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args));
+
+        public static T Field<T>(object target, string field) =>
+            Run(() => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target));
+    }
+
+    static class Pictures
+    {
+        /// <summary>
+        /// A picture made for the run: four coloured quadrants, so that a saved frame can be told
+        /// apart from another device's and its orientation checked.
+        /// </summary>
+        public static string Make(string path, int width, int height, Color topLeft)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(Color.White);
+                graphics.FillRectangle(new SolidBrush(topLeft), 0, 0, width / 2, height / 2);
+                graphics.FillRectangle(Brushes.Blue, width / 2, 0, width - width / 2, height / 2);
+                graphics.FillRectangle(Brushes.Lime, 0, height / 2, width / 2, height - height / 2);
+                bitmap.Save(path, path.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) ? ImageFormat.Jpeg : ImageFormat.Png);
+            }
+            return path;
+        }
+
+        /// <summary>Whether a pixel is near a colour (JPEG and scaling move colours a little).</summary>
+        public static bool Near(Color actual, Color expected, int tolerance = 40) =>
+            Math.Abs(actual.R - expected.R) <= tolerance && Math.Abs(actual.G - expected.G) <= tolerance && Math.Abs(actual.B - expected.B) <= tolerance;
     }
 }
