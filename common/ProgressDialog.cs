@@ -1,0 +1,65 @@
+using System;
+using System.Windows.Forms;
+
+namespace CaptureCommon
+{
+    /// <summary>
+    /// Shows that images are being received. UpdateProgress may be called from any thread.
+    /// </summary>
+    public class ProgressDialog : Form
+    {
+        private ProgressBar progressBar;
+        private Label labelMessage;
+
+        public ProgressDialog()
+        {
+            InitializeComponent();
+        }
+
+        public void UpdateProgress(int progress)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<int>(UpdateProgress), progress);
+                return;
+            }
+            progressBar.Value = progress;
+        }
+
+        private void InitializeComponent()
+        {
+            this.progressBar = new System.Windows.Forms.ProgressBar();
+            this.labelMessage = new System.Windows.Forms.Label();
+            this.SuspendLayout();
+            // 
+            // labelMessage
+            // 
+            this.labelMessage.AutoSize = true;
+            this.labelMessage.Location = new System.Drawing.Point(12, 12);
+            this.labelMessage.Name = "labelMessage";
+            this.labelMessage.Text = "Transferring images, please wait...";
+            // 
+            // progressBar
+            // 
+            this.progressBar.Location = new System.Drawing.Point(12, 36);
+            this.progressBar.Name = "progressBar";
+            this.progressBar.Size = new System.Drawing.Size(360, 23);
+            this.progressBar.Maximum = 100;
+            // 
+            // ProgressDialog
+            // 
+            this.ClientSize = new System.Drawing.Size(384, 72);
+            this.Controls.Add(this.labelMessage);
+            this.Controls.Add(this.progressBar);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "ProgressDialog";
+            this.ShowIcon = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.Text = "Progress";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}
