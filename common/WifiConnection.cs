@@ -10,8 +10,9 @@ namespace CaptureCommon
     /// <summary>Finds the Canon camera on the Wi-Fi network the way CCAPI cameras announce
     /// themselves: an SSDP search for the camera control service, whose answer names the
     /// camera's device description, which holds the CCAPI address (X_accessURL).</summary>
-    /// <remarks>The search goes to the SSDP multicast group, or to the host:port that the
-    /// environment variable CANON_CCAPI_DISCOVERY names.</remarks>
+    /// <remarks>The search goes to the host:port that the environment variable
+    /// CANON_CCAPI_DISCOVERY names: the SSDP multicast group 239.255.255.250:1900 on the camera's
+    /// network, or a camera's own address. Unset, no search is made and no camera is found.</remarks>
     public class WifiConnection
     {
         private const string ServiceType = "urn:schemas-canon-com:service:ICPO-CameraControlAPIService:1";
@@ -30,7 +31,12 @@ namespace CaptureCommon
         /// null when no camera answered or the search was aborted.</summary>
         public string Execute()
         {
-            string[] target = (Environment.GetEnvironmentVariable("CANON_CCAPI_DISCOVERY") ?? "239.255.255.250:1900").Split(':');
+            string setting = Environment.GetEnvironmentVariable("CANON_CCAPI_DISCOVERY");
+            if (string.IsNullOrEmpty(setting))
+            {
+                return null;
+            }
+            string[] target = setting.Split(':');
             var endPoint = new IPEndPoint(IPAddress.Parse(target[0]), int.Parse(target[1]));
             byte[] search = Encoding.ASCII.GetBytes("M-SEARCH * HTTP/1.1\r\nHOST: " + endPoint + "\r\nMAN: \"ssdp:discover\"\r\nMX: 2\r\nST: " + ServiceType + "\r\n\r\n");
             try
