@@ -203,14 +203,22 @@ namespace DirectShowLib.StandIn
             lock (gate) return byBlock.TryGetValue(self, out var record) ? ++record.Refs : 0;
         }
 
+        /// <summary>The last Release of an object that is IDisposable disposes it (a graph stops), as on Windows.</summary>
         static int Release(IntPtr self)
         {
+            IDisposable last = null;
+            int refs;
             lock (gate)
             {
                 if (!byBlock.TryGetValue(self, out var record)) return 0;
-                if (--record.Refs == 0) Forget(record);
-                return record.Refs;
+                if ((refs = --record.Refs) == 0)
+                {
+                    Forget(record);
+                    last = record.Impl as IDisposable;
+                }
             }
+            last?.Dispose();
+            return refs;
         }
 
         /// <summary>An AddRef'd native pointer of the given interface (or IUnknown) of an object.</summary>

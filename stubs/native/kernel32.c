@@ -215,5 +215,6 @@ int WritePrivateProfileStringW(const wchar16 *section, const wchar16 *key, const
     return r;
 }
 
-void RtlMoveMemory(void *dst, const void *src, size_t len) { memmove(dst, src, len); }
-void CopyMemory(void *dst, const void *src, size_t len) { memmove(dst, src, len); }
+/* The parts declare the length as int: only its low 32 bits are passed, so only those are read. */
+void RtlMoveMemory(void *dst, const void *src, unsigned len) { memmove(dst, src, len); }
+void CopyMemory(void *dst, const void *src, unsigned len) { memmove(dst, src, len); }
