@@ -19,12 +19,13 @@ namespace DirectShowLib.StandIn
     {
         public readonly Bitmap Picture;
         public readonly byte[] Bits;
-        public int Width => Picture.Width;
-        public int Height => Picture.Height;
+        public readonly int Width, Height;
 
         public Frame(Bitmap picture)
         {
             Picture = picture;
+            Width = picture.Width;
+            Height = picture.Height;
             int stride = (picture.Width * 3 + 3) & ~3;
             Bits = new byte[stride * picture.Height];
             var data = picture.LockBits(new Rectangle(Point.Empty, picture.Size), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
