@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace CaptureCommon
@@ -16,8 +17,31 @@ namespace CaptureCommon
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Shows the dialog on the calling thread, which the callers start for it, until they end
+        /// that thread (they abort it when the transfer is done): the window then goes with its
+        /// thread, as Windows destroys the windows of a thread that ends. It is modal to that
+        /// thread's windows only, as a dialog of another thread is on Windows.
+        /// </summary>
+        public new DialogResult ShowDialog()
+        {
+            try
+            {
+                Application.Run(this);
+            }
+            catch (ThreadAbortException)
+            {
+                Dispose();
+            }
+            return DialogResult;
+        }
+
         public void UpdateProgress(int progress)
         {
+            if (IsDisposed)
+            {
+                return;
+            }
             if (InvokeRequired)
             {
                 BeginInvoke(new Action<int>(UpdateProgress), progress);

@@ -76,7 +76,7 @@ namespace Tests
                     control.CreateControl();
                     marshal = control;
                     ready.Set();
-                    Application.Run();
+                    while (true) Application.Run();
                 }) { IsBackground = true };
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DirectShowLib;
-using Vlc.DotNet.Forms;
 using System.Threading;
 using System.Runtime.InteropServices;
 using Timer = System.Timers.Timer;
@@ -18,13 +17,11 @@ using Clipboard = System.Windows.Forms.Clipboard;
 using System.Drawing.Imaging;
 using System.Management;
 using SharpDX.DirectInput;
-using CameraDevice = EOSDigital.API.CameraDevice;
 using EOSDigital.SDK;
 using PictureBox = System.Windows.Forms.PictureBox;
 using Point = System.Drawing.Point;
 using PelvaBex.Properties;
 using Microsoft.Win32;
-using Vlc.DotNet.Core;
 using System.Net.WebSockets;
 using System.Text;
 using System.Collections.Concurrent;
@@ -32,10 +29,8 @@ using Newtonsoft.Json.Linq;
 using System.Runtime.Remoting.Channels;
 using System.Windows.Media.Effects;
 using Fleck;
-using AForge.Imaging.Filters;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using EDSDKLib;
 using System.Net.NetworkInformation;
 
 namespace PelvaBex
@@ -83,14 +78,14 @@ namespace PelvaBex
                     string tmp = filename;
                     // Once DEXIS9.BMP exists, new names switch to the DEXIS_ prefix. For example,
                     // with DEXIS.BMP and DEXIS1 to DEXIS9.BMP present, the loop gives DEXIS_1.BMP.
-                    if (File.Exists(Application.LocalUserAppDataPath + "\\DEXIS9.BMP"))
+                    if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "DEXIS9.BMP")))
                     {
                         filename = "DEXIS_";
                     }
                     // Probes for the first name not yet taken, so an existing file is never
                     // overwritten. It starts at the bare prefix and then tries prefix1, prefix2
                     // and so on.
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + tmp + extension))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, tmp + extension)))
                     {
                         tmp = filename + count;
                         count++;
@@ -117,10 +112,10 @@ namespace PelvaBex
                     // compression loss.
                     System.Drawing.Imaging.EncoderParameter myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, 100L);
                     myEncoderParameters.Param[0] = myEncoderParameter;
-                    img.Save(Application.LocalUserAppDataPath + "\\" + tmp + extension, jgpEncoder, myEncoderParameters);
+                    img.Save(Path.Combine(Application.LocalUserAppDataPath, tmp + extension), jgpEncoder, myEncoderParameters);
                     // Register the saved path with the controller only after the save has
                     // succeeded.
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + tmp + extension);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, tmp + extension));
 
                     pictureBox1.Visible = false;
                     panel1.Visible = true;
@@ -163,11 +158,11 @@ namespace PelvaBex
                 string tmp = filename;
                 // Same naming rule as the one-click path. Both must stay identical, or the two
                 // paths will number files differently.
-                if (File.Exists(Application.LocalUserAppDataPath + "\\DEXIS9.BMP"))
+                if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "DEXIS9.BMP")))
                 {
                     filename = "DEXIS_";
                 }
-                while (File.Exists(Application.LocalUserAppDataPath + "\\" + tmp + extension))
+                while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, tmp + extension)))
                 {
                     tmp = filename + count;
                     count++;
@@ -190,8 +185,8 @@ namespace PelvaBex
 
                 System.Drawing.Imaging.EncoderParameter myEncoderParameter = new System.Drawing.Imaging.EncoderParameter(myEncoder, 100L);
                 myEncoderParameters.Param[0] = myEncoderParameter;
-                img.Save(Application.LocalUserAppDataPath + "\\" + tmp + extension, jgpEncoder, myEncoderParameters);
-                m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + tmp + extension);
+                img.Save(Path.Combine(Application.LocalUserAppDataPath, tmp + extension), jgpEncoder, myEncoderParameters);
+                m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, tmp + extension));
 
                 pictureBox1.Visible = false;
                 panel1.Visible = true;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using DirectShowLib;
 using System.IO;
 using System.Runtime.InteropServices;
-using EDSDKLib;
 using System.Diagnostics;
 using System.Timers;
 using System.Threading;
@@ -65,17 +64,17 @@ namespace PelvaBex
                     System.Drawing.Bitmap b = new Bitmap(img_DEXIS_Original, new System.Drawing.Size((int)(img_DEXIS_Original.Width / 2), (int)(img_DEXIS_Original.Height / 2)));
                     // Overwrites the source path with BMP data whatever the original extension, so
                     // a .jpg file now holds a BMP.
-                    b.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file), System.Drawing.Imaging.ImageFormat.Bmp);
+                    b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
                 {
-                    img_DEXIS_Original.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file), System.Drawing.Imaging.ImageFormat.Bmp);
+                    img_DEXIS_Original.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
 
 
                 // Reloads the saved file so the clipboard image matches what was written to disk,
                 // then copies it so the file handle is closed on leaving the block.
-                using (Bitmap img_bitmap_dexis2 = new System.Drawing.Bitmap(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file)))
+                using (Bitmap img_bitmap_dexis2 = new System.Drawing.Bitmap(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file))))
                 {
                     System.Drawing.Bitmap img_DEXIS2_Original = new Bitmap(img_bitmap_dexis2);
                     DataObject data_DEXIS2 = new DataObject();
@@ -281,15 +280,15 @@ namespace PelvaBex
                 if ((owidth2 > 2561) || (oheight2 > 2561))
                 {
                     System.Drawing.Bitmap b = new Bitmap(img_DEXIS2_Original2, new System.Drawing.Size((int)(img_DEXIS2_Original2.Width / 2), (int)(img_DEXIS2_Original2.Height / 2)));
-                    b.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file2), System.Drawing.Imaging.ImageFormat.Bmp);
+                    b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file2)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
                 {
-                    img_DEXIS2_Original2.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file2), System.Drawing.Imaging.ImageFormat.Bmp);
+                    img_DEXIS2_Original2.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file2)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
 
 
-                using (Bitmap img_bitmap_dexis2_2 = new System.Drawing.Bitmap(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file2)))
+                using (Bitmap img_bitmap_dexis2_2 = new System.Drawing.Bitmap(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file2))))
                 {
                     System.Drawing.Bitmap img_DEXIS2_Original2_2 = new Bitmap(img_bitmap_dexis2_2);
                     DataObject data_DEXIS2_2 = new DataObject();
@@ -439,14 +438,14 @@ namespace PelvaBex
                 if ((owidth3 > 2561) || (oheight3 > 2561))
                 {
                     System.Drawing.Bitmap b = new Bitmap(img_DEXIS3_Original, new System.Drawing.Size((int)(img_DEXIS3_Original.Width / 2), (int)(img_DEXIS3_Original.Height / 2)));
-                    b.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file3), System.Drawing.Imaging.ImageFormat.Bmp);
+                    b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file3)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
                 {
-                    img_DEXIS3_Original.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file3), System.Drawing.Imaging.ImageFormat.Bmp);
+                    img_DEXIS3_Original.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file3)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
 
-                using (Bitmap img_bitmap_dexis3_2 = new System.Drawing.Bitmap(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file3)))
+                using (Bitmap img_bitmap_dexis3_2 = new System.Drawing.Bitmap(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file3))))
                 {
                     System.Drawing.Bitmap img_DEXIS3_Original2_2 = new Bitmap(img_bitmap_dexis3_2);
                     DataObject data_DEXIS3_2 = new DataObject();
@@ -594,14 +593,14 @@ namespace PelvaBex
                 if ((owidth4 > 2561) || (oheight4 > 2561))
                 {
                     System.Drawing.Bitmap b = new Bitmap(img_DEXIS4_Original, new System.Drawing.Size((int)(img_DEXIS4_Original.Width / 2), (int)(img_DEXIS4_Original.Height / 2)));
-                    b.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file4), System.Drawing.Imaging.ImageFormat.Bmp);
+                    b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file4)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
                 {
-                    img_DEXIS4_Original.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file4), System.Drawing.Imaging.ImageFormat.Bmp);
+                    img_DEXIS4_Original.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file4)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
 
-                using (Bitmap img_bitmap_dexis4_2 = new System.Drawing.Bitmap(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file4)))
+                using (Bitmap img_bitmap_dexis4_2 = new System.Drawing.Bitmap(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file4))))
                 {
                     System.Drawing.Bitmap img_DEXIS4_Original2_2 = new Bitmap(img_bitmap_dexis4_2);
                     DataObject data_DEXIS4_2 = new DataObject();
@@ -752,14 +751,14 @@ namespace PelvaBex
                 if ((owidth5 > 2561) || (oheight5 > 2561))
                 {
                     System.Drawing.Bitmap b = new Bitmap(img_DEXIS5_Original, new System.Drawing.Size((int)(img_DEXIS5_Original.Width / 2), (int)(img_DEXIS5_Original.Height / 2)));
-                    b.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file5), System.Drawing.Imaging.ImageFormat.Bmp);
+                    b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file5)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
                 {
-                    img_DEXIS5_Original.Save(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file5), System.Drawing.Imaging.ImageFormat.Bmp);
+                    img_DEXIS5_Original.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file5)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
 
-                using (Bitmap img_bitmap_dexis5_2 = new System.Drawing.Bitmap(Application.LocalUserAppDataPath + "\\" + Path.GetFileName(file5)))
+                using (Bitmap img_bitmap_dexis5_2 = new System.Drawing.Bitmap(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file5))))
                 {
                     System.Drawing.Bitmap img_DEXIS5_Original2_2 = new Bitmap(img_bitmap_dexis5_2);
                     DataObject data_DEXIS5_2 = new DataObject();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using Dexis;
 using DirectShowLib;
 using System.Runtime.InteropServices;
 using DirectShowLib.DMO;
@@ -23,13 +22,9 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text.RegularExpressions;
 using System.Runtime;
 using System.Net.Sockets;
-using CameraControl.Core.Classes;
-using EDSDKLib;
-using static CameraControl.Core.Classes.mDNSWrapper;
 using Size = System.Drawing.Size;
 using Point = System.Drawing.Point;
 using System.Runtime.CompilerServices;
-using API;
 
 namespace PelvaBex
 {
@@ -51,8 +46,9 @@ namespace PelvaBex
 
         public void Reliable_set_window_to_forground()
         {
-            // Every process named DEXIS is brought forward, not only the first match.
-            foreach (Process proc in Process.GetProcesses())
+            // Every process named DEXIS is brought forward, not only the first match. They are
+            // asked for by name: the name of another process that ends meanwhile cannot be read.
+            foreach (Process proc in Process.GetProcessesByName("DEXIS"))
             {
                 if (ProcessIsDexis(proc))
                 {
@@ -898,7 +894,7 @@ namespace PelvaBex
             string mysnapSuffix = ".BMP";
             string mySnap = mysnapAppender;
 
-            while (File.Exists(Application.LocalUserAppDataPath + @"\" + mySnap + mysnapSuffix))
+            while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, mySnap + mysnapSuffix)))
             {
                 mySnap = mysnapAppender + imgCount;
                 imgCount += 1;
@@ -936,7 +932,7 @@ namespace PelvaBex
                             // X amounts to a vertical flip, which puts the image right way up.
                             bm.RotateFlip(RotateFlipType.Rotate180FlipX);
 
-                            bm.Save(Application.LocalUserAppDataPath + @"\" + mySnap + mysnapSuffix, System.Drawing.Imaging.ImageFormat.Bmp);
+                            bm.Save(Path.Combine(Application.LocalUserAppDataPath, mySnap + mysnapSuffix), System.Drawing.Imaging.ImageFormat.Bmp);
 
                         }
                     }
@@ -981,7 +977,7 @@ namespace PelvaBex
 
                         b.RotateFlip(RotateFlipType.Rotate180FlipX);
 
-                        b.Save(Application.LocalUserAppDataPath + @"\" + mySnap + mysnapSuffix, System.Drawing.Imaging.ImageFormat.Bmp);
+                        b.Save(Path.Combine(Application.LocalUserAppDataPath, mySnap + mysnapSuffix), System.Drawing.Imaging.ImageFormat.Bmp);
 
                     }
 
@@ -1018,7 +1014,7 @@ namespace PelvaBex
 
                             bm.RotateFlip(RotateFlipType.Rotate180FlipX);
 
-                            bm.Save(Application.LocalUserAppDataPath + @"\" + mySnap + mysnapSuffix, System.Drawing.Imaging.ImageFormat.Bmp);
+                            bm.Save(Path.Combine(Application.LocalUserAppDataPath, mySnap + mysnapSuffix), System.Drawing.Imaging.ImageFormat.Bmp);
                         }
                     }
                     catch (Exception)

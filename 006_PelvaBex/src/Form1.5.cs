@@ -10,7 +10,6 @@ using DirectShowLib;
 using DirectShowLib.Utils;
 using System.Drawing;
 using System.Drawing.Imaging;
-using EDSDKLib;
 using System.Threading;
 using Fleck;
 using Newtonsoft.Json;
@@ -528,7 +527,7 @@ namespace PelvaBex
                 string counterString = "iPhoneSnap";
                 string extension = ".jpg";
                 string fileName = counterString;
-                while (File.Exists(Application.LocalUserAppDataPath + "\\" + fileName + extension))
+                while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
                     fileName = counterString + counter;
                     counter++;
@@ -557,16 +556,16 @@ namespace PelvaBex
                     filenameArray.Add(file.Name);
                     EncoderParameters psParameters = new EncoderParameters(1);
                     psParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                    thumb.Save(Application.LocalUserAppDataPath + "\\" + fileName + extension, GetEncoder(ImageFormat.Jpeg), psParameters);
+                    thumb.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), GetEncoder(ImageFormat.Jpeg), psParameters);
                 }
 
                 /*
                  * Delete the file.
                  */
-                File.Delete(Application.LocalUserAppDataPath + "\\" + file.Name);
+                File.Delete(file.FullName);
 
                 Cursor.Current = Cursors.WaitCursor;
-                this.m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + fileName + extension);
+                this.m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                 Cursor.Current = Cursors.Default;
                 Thread.Sleep(200);
             }
@@ -586,7 +585,7 @@ namespace PelvaBex
             server = new WebSocketServer("ws://0.0.0.0:8181");
             server.Start(socket =>
             {
-                socket.OnOpen = () => Console.WriteLine("Open!");
+                socket.OnOpen = () => { Console.WriteLine("Open!"); allSockets.Add(socket); };
                 socket.OnClose = () => Console.WriteLine("Close!");
                 socket.OnMessage = receivedMessage =>
                 {
@@ -610,8 +609,8 @@ namespace PelvaBex
                         {
                             if (connection.IsAvailable)
                             {
+                                connection.Send("RESULT:" + System.Convert.ToBase64String(bytes));
                                 connection.Close();
-                                connection.Send("RESULT:" + System.Convert.ToBase64String(System.IO.File.ReadAllBytes(Application.LocalUserAppDataPath + "\\test.zip")));
                             }
                         }
                         disableSnowy();

@@ -102,7 +102,7 @@ namespace PelvaBex
                 sender.DownloadFile(Info, dir);
                 this.Invoke(new Action(() => { }));
                 Cursor.Current = Cursors.WaitCursor;
-                m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + Info.FileName);
+                m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, Info.FileName));
                 Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)

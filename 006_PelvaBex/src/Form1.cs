@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using DirectShowLib;
-using EDSDKLib;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -316,7 +315,7 @@ namespace PelvaBex
                         // The output name comes from the shared counter, e.g. Snowy0, then
                         // Airnef1. The counter rises across both sources, so names never collide
                         // between them.
-                        image.Save(Application.LocalUserAppDataPath + "\\" + filename + format, GetEncoder(ImageFormat.Jpeg), encoderParams);
+                        image.Save(Path.Combine(Application.LocalUserAppDataPath, filename + format), GetEncoder(ImageFormat.Jpeg), encoderParams);
 
                     }
 
@@ -390,7 +389,7 @@ namespace PelvaBex
                         filenameArray.Add(fileInfo.Name);
                         EncoderParameters encoderParams = new EncoderParameters(1);
                         encoderParams.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
-                        image.Save(Application.LocalUserAppDataPath + "\\" + filename + format, GetEncoder(ImageFormat.Jpeg), encoderParams);
+                        image.Save(Path.Combine(Application.LocalUserAppDataPath, filename + format), GetEncoder(ImageFormat.Jpeg), encoderParams);
 
                     }
 
@@ -419,7 +418,7 @@ namespace PelvaBex
                 string filename = generic_filename;
                 // Finds the first free name. For example, if DEXIS.BMP and DEXIS1.BMP exist, the
                 // result is DEXIS2.BMP.
-                while (System.IO.File.Exists(Application.LocalUserAppDataPath + "\\" + filename + format))
+                while (System.IO.File.Exists(System.IO.Path.Combine(Application.LocalUserAppDataPath, filename + format)))
                 {
                     filename = generic_filename + i;
                     i++;
@@ -854,9 +853,8 @@ namespace PelvaBex
 
             // Release COM objects
             Marshal.FreeCoTaskMem(caGUID.pElems);
-            // The CLSID array and the COM references gathered above are released after the dialog
-            // closes.
-            Marshal.ReleaseComObject(spec);
+            // The CLSID array and the graph reference gathered above are released after the dialog
+            // closes; the filter itself (spec is the same object) stays the caller's.
             if (info.pGraph != null)
             {
                 Marshal.ReleaseComObject(info.pGraph);

@@ -1,0 +1,426 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using CaptureCommon;
+using DirectShowLib;
+using PelvaBex;
+using Xunit;
+using Settings = PelvaBex.Properties.Settings;
+
+namespace Tests
+{
+    /// <summary>
+    /// PelvaBex (006): its capture window opened as Program.Main opens it, on the stand-in cameras
+    /// "Intraoral Camera" (640x480, red corner) and "Other Camera" (800x600, orange corner).
+    /// </summary>
+    public class PelvaBexTests : IDisposable
+    {
+        readonly string dir = Support.NewFolder();
+        readonly string pf, data;
+        Form1 form;
+
+        public PelvaBexTests()
+        {
+            pf = Path.Combine(dir, "pf");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", pf);
+            Environment.SetEnvironmentVariable("STANDIN_CANON_FOLDER", Path.Combine(dir, "canon"));
+            Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", null);
+            Cameras("Intraoral Camera", "Other Camera");
+            Settings.Default.Reset();
+            Settings.Default.CameraSelection = "Intraoral Camera";
+            data = Ui.Run(() => Application.LocalUserAppDataPath);
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !Ui.Run(() => form.IsDisposed))
+            {
+                Close();
+            }
+        }
+
+        void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>
+            name + "=" + Pictures.Make(Path.Combine(dir, name + ".png"), name == "Other Camera" ? 800 : 640, name == "Other Camera" ? 600 : 480, name == "Other Camera" ? Color.Orange : Color.Red))));
+
+        Form1 Open() => form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+
+        void Close()
+        {
+            Ui.Run(() => form.Close());
+            Assert.True(Ui.WaitFor(() => form.IsDisposed), "the window did not close");
+        }
+
+        T Field<T>(string name) => Ui.Field<T>(form, name);
+
+        void Click(string control) => Ui.Run(() => Field<Control>(control).GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Control>(control), new object[] { EventArgs.Empty }));
+
+        void PressC() => Ui.Run(() => { var m = Message.Create(form.Handle, 0x0100, (IntPtr)Keys.C, IntPtr.Zero); form.PreProcessMessage(ref m); });
+
+        /// <summary>What the camera's own button does, once the window waits for it: one frame out
+        /// of its Still pin.</summary>
+        void PressCameraButton()
+        {
+            Assert.True(Ui.WaitFor(() => Field<bool>("m_WantOne")), "the window does not wait for the camera's button");
+            Ui.Run(() => Field<IAMVideoControl>("m_VidControl").SetMode(DsFindPin.ByCategory(Field<IBaseFilter>("capFilter"), PinCategory.Still, 0), VideoControlFlags.Trigger));
+        }
+
+        string[] Thumbnails() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<ImageViewer>().Select(v => Path.GetFileName(v.ImageLocation)).ToArray());
+
+        FilterState GraphState() => Ui.Run(() => { ((IMediaControl)Field<IGraphBuilder>("graphBuilder")).GetState(0, out FilterState state); return state; });
+
+        string Data(string name) => Path.Combine(data, name);
+
+        static void AssertFrame(string file, Color topLeft)
+        {
+            using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(file))))
+            {
+                int w = picture.Width, h = picture.Height;
+                Assert.True(Pictures.Near(picture.GetPixel(w / 4, h / 4), topLeft), file + " top left " + picture.GetPixel(w / 4, h / 4));
+                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, h / 4), Color.Blue), file + " top right");
+                Assert.True(Pictures.Near(picture.GetPixel(w / 4, 3 * h / 4), Color.Lime), file + " bottom left");
+                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, 3 * h / 4), Color.White), file + " bottom right");
+            }
+        }
+
+        /// <summary>The live picture as panel1 shows it.</summary>
+        Color PanelTopLeft() => Ui.Run(() =>
+        {
+            var panel = Field<Control>("panel1");
+            using (var shot = new Bitmap(panel.Width, panel.Height))
+            {
+                panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
+                return shot.GetPixel(panel.Width / 4, panel.Height / 4);
+            }
+        });
+
+        /// <summary>Puts a stand-in program where the window starts it: Mono looks for the path with
+        /// slashes and then runs the name as given.</summary>
+        void PutProgram(string stub, string name)
+        {
+            string source = Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs", stub, "bin/Debug", Path.GetFileName(name.Replace('\\', '/'))));
+            foreach (string path in new[] { pf + name, (pf + name).Replace('\\', '/') })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(source, path, true);
+                Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+            }
+        }
+
+        static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
+
+        [Fact]
+        public void Job1_StartsWithTheSavedCameraLiveAndSwitchesToAnotherOne()
+        {
+            Settings.Default.CameraSelection = "Other Camera";
+            Open();
+            Assert.Equal("Other Camera", Ui.Run(() => Field<ComboBox>("comboBox1").SelectedItem));
+            Assert.Equal(FilterState.Running, GraphState());
+            Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Orange)), "no live picture of the saved camera");
+
+            Ui.Run(() => Field<ComboBox>("comboBox1").SelectedItem = "Intraoral Camera");
+            Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Red)), "no live picture of the chosen camera");
+            Assert.Equal("Intraoral Camera", Settings.Default.CameraSelection);
+            Assert.Equal(new Size(640 + 173, 480 + 170), Ui.Run(() => form.Size));
+        }
+
+        [Fact]
+        public void Job2_TheCKeySavesTheFrameAsDexisBmpWithAThumbnail()
+        {
+            Open();
+            PressC();
+            PressC();
+            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+            AssertFrame(Data("DEXIS1.BMP"), Color.Red);
+            Assert.Equal(new[] { "DEXIS.BMP", "DEXIS1.BMP" }, Thumbnails());
+        }
+
+        [Fact]
+        public void Job3_TheStillPinShowsTheFirstPressSavesOnTheSecondAndAtOnceInOneClickMode()
+        {
+            Settings.Default.EnableStillPin = true;
+            Open();
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 1), "the second press saved nothing");
+            Assert.True(Ui.WaitFor(() => !Field<PictureBox>("pictureBox1").Visible));
+            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+
+            Click("checkBox4");
+            Assert.True(Settings.Default.EnableOneClickCapture);
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS1.BMP"))), "one-click mode saved nothing");
+            Assert.False(Ui.Run(() => Field<PictureBox>("pictureBox1").Visible));
+        }
+
+        [Fact]
+        public void Job4_PauseResumePropertyPagesAndOptions()
+        {
+            // A resolution the camera does not offer, as a camera that was exchanged leaves behind.
+            Settings.Default.CameraResolutionList.Add("Intraoral Camera,1024,768");
+            Settings.Default.CameraResolutionList.Add("Other Camera,320,240");
+            Open();
+            Click("button2");
+            Assert.Equal(FilterState.Paused, GraphState());
+            Click("button2");
+            Assert.Equal(FilterState.Running, GraphState());
+
+            // A click in the picture: the property pages, then the size the pin has is stored.
+            Ui.Run(() => typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Field<Control>("panel1"), new object[] { Message.Create(Field<Control>("panel1").Handle, 0x0202, IntPtr.Zero, IntPtr.Zero) }));
+            Assert.Equal(new[] { "Other Camera,320,240", "Intraoral Camera,640,480" }, Settings.Default.CameraResolutionList.Cast<string>());
+            Assert.Equal(FilterState.Running, GraphState());
+
+            Click("checkBox1");
+            Assert.True(Settings.Default.EnableStillPin);
+            Assert.NotNull(Field<IAMVideoControl>("m_VidControl"));
+            Assert.Contains("StillPin=Enabled", File.ReadAllText(pf + @"\IOC Snapshot\Settings.ini"));
+            Click("checkBox2");
+            Click("checkBox3");
+            Assert.True(Settings.Default.EnableStillPinTrigger);
+            Assert.False(Settings.Default.EnableStillPinExternalTrigger);
+            Assert.False(Ui.Run(() => Field<CheckBox>("checkBox3").Checked));
+            Click("checkBox5");
+            Assert.True(Settings.Default.EnableVMR9);
+            Assert.NotNull(Field<IVMRWindowlessControl9>("windowlessCtrlVmr9"));
+            PressC();
+            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+        }
+
+        void LiveOn()
+        {
+            PutProgram("BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
+            PutProgram("SnowyImageCopy", @"\IOC Snapshot\Files\SnowyImageCopy\SnowyImageCopy.exe");
+            PutProgram("airnefcmd", @"\IOC Snapshot\Files\airnef\airnefcmd.exe");
+            Directory.CreateDirectory(pf + @"\IOC Snapshot\Files\airnef\Images");
+            Directory.CreateDirectory(pf + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages");
+            Click("button3");
+            Assert.Equal(SystemColors.ControlDark, Ui.Run(() => Field<Button>("button3").BackColor));
+        }
+
+        [Fact]
+        public void Job5_LiveImportsFromSnowyAndAirnefAndLiveOffStopsEverything()
+        {
+            Open();
+            LiveOn();
+            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") != null && Running("airnefcmd") != null), "the download programs did not start");
+            // What the download programs fetch from the cameras lands in the folders the window polls.
+            Pictures.Make(Path.Combine(pf + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages", "a.jpg"), 400, 300, Color.Purple);
+            Pictures.Make(Path.Combine(pf + @"\IOC Snapshot\Files\airnef\Images", "b.jpg"), 400, 300, Color.Yellow);
+            Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "no thumbnails of the imports");
+            AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Snowy"))), Color.Purple);
+            AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Airnef"))), Color.Yellow);
+
+            Click("button3");
+            Assert.Equal(SystemColors.Control, Ui.Run(() => Field<Button>("button3").BackColor));
+            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled));
+            Assert.Null(Field<object>("server"));
+        }
+
+        static string Zip(params string[] jpegs)
+        {
+            using (var memory = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(memory, ZipArchiveMode.Create))
+                {
+                    foreach (string jpeg in jpegs)
+                    {
+                        using (var entry = zip.CreateEntry(Path.GetFileName(jpeg)).Open())
+                        {
+                            entry.Write(File.ReadAllBytes(jpeg), 0, (int)new FileInfo(jpeg).Length);
+                        }
+                    }
+                }
+                return Convert.ToBase64String(memory.ToArray());
+            }
+        }
+
+        static string SendFromPhone(string message)
+        {
+            using (var phone = new ClientWebSocket())
+            {
+                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
+                phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                var answer = new MemoryStream();
+                var buffer = new byte[65536];
+                WebSocketReceiveResult received;
+                do
+                {
+                    var receiving = phone.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    Assert.True(receiving.Wait(20000), "no answer");
+                    received = receiving.Result;
+                    answer.Write(buffer, 0, received.Count);
+                }
+                while (!received.EndOfMessage && received.MessageType != WebSocketMessageType.Close);
+                return Encoding.UTF8.GetString(answer.ToArray());
+            }
+        }
+
+        [Fact]
+        public void Job5_ThePhoneSendsAZipWhoseTransferPicturesBecomeIPhoneSnaps()
+        {
+            Open();
+            LiveOn();
+            string zip = Zip(Pictures.Make(Path.Combine(dir, "Transfer1.jpg"), 400, 300, Color.Purple), Pictures.Make(Path.Combine(dir, "Transfer2.jpg"), 400, 300, Color.Yellow));
+            Assert.Equal("RESULT:" + zip, SendFromPhone(zip));
+            Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2));
+            Assert.Equal(new[] { "iPhoneSnap.jpg", "iPhoneSnap1.jpg" }, Thumbnails());
+            AssertFrame(Data("iPhoneSnap.jpg"), Color.Purple);
+            AssertFrame(Data("iPhoneSnap1.jpg"), Color.Yellow);
+            Assert.Empty(Directory.GetFiles(data, "Transfer*"));
+            Ui.Call(form, "iPhoneStopListener");
+        }
+
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void Job5_TheCanonWifiCameraHandsOverItsPicturesAndEndsTheSession()
+        {
+            string card = Path.Combine(dir, "card");
+            Pictures.Make(Path.Combine(card, "IMG_0001.jpg"), 400, 300, Color.Purple);
+            Pictures.Make(Path.Combine(card, "IMG_0002.jpg"), 400, 300, Color.Yellow);
+            var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            int port = FreePort(), ssdpPort = FreePort();
+            info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
+            info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
+            info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
+            using (var camera = Process.Start(info))
+            {
+                try
+                {
+                    camera.StandardOutput.ReadLine();
+                    Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", "127.0.0.1:" + ssdpPort);
+                    Open();
+                    LiveOn();
+                    Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2 && Field<Button>("button3").BackColor == SystemColors.Control), "the camera's pictures did not come");
+                    Assert.Equal(new[] { Path.GetFileName(data + @"\CCAPI_Snap.jpg"), Path.GetFileName(data + @"\CCAPI_Snap1.jpg") }, Thumbnails());
+                    AssertFrame(data + @"\CCAPI_Snap.jpg", Color.Purple);
+                    Assert.Empty(Directory.GetFiles(card));
+                    Assert.True(Ui.WaitFor(() => Field<object>("server") == null), "the session did not end");
+                    Thread.Sleep(1000);
+                    Close();
+                }
+                finally
+                {
+                    camera.Kill();
+                    camera.WaitForExit();
+                }
+            }
+        }
+
+        [Fact]
+        public void Job6_APhotoTakenOnTheCanonCameraOnUsbIsDownloadedAndShown()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "canon"));
+            Open();
+            Assert.True(Ui.WaitFor(() => Field<ListBox>("CameraListBox").Items.Count == 1 && Field<object>("MainCamera") != null), "the camera was not added");
+            Pictures.Make(Path.Combine(dir, "canon", "IMG_0042.JPG"), 400, 300, Color.Purple);
+            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "IMG_0042.JPG" })), "the photo was not shown");
+            AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
+        }
+
+        static void Mouse(Control control, string on, MouseButtons button, int x, int y, int clicks = 1) =>
+            typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(button, clicks, x, y, 0) });
+
+        [Fact]
+        public void Job7_ACropInTheImageDialogRewritesTheFileAndADeleteRemovesIt()
+        {
+            Open();
+            PressC();
+            ImageViewer thumbnail = Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<ImageViewer>().Single());
+            Ui.Run(() => Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
+            var dialog = Field<ImageDialog>("m_ImageDialog");
+            var viewer = Ui.Field<ImageViewer>(dialog, "imageViewerFull");
+            Assert.True(Ui.WaitFor(() => viewer.Image != null), "the dialog shows no picture");
+
+            // A drag over the picture's top left quarter (the red one).
+            Ui.Run(() =>
+            {
+                Rectangle shown = viewer.ClientRectangle;
+                int width = Math.Min(shown.Width, shown.Height * 4 / 3), height = width * 3 / 4;
+                int left = (shown.Width - width) / 2, top = (shown.Height - height) / 2;
+                Mouse(viewer, "OnMouseDown", MouseButtons.Left, left + 2, top + 2);
+                Mouse(viewer, "OnMouseMove", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
+                Mouse(viewer, "OnMouseUp", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
+                dialog.Close();
+            });
+            using (var cropped = new Bitmap(new MemoryStream(File.ReadAllBytes(Data("DEXIS.BMP")))))
+            {
+                Assert.InRange(cropped.Width, 300, 320);
+                Assert.True(Pictures.Near(cropped.GetPixel(cropped.Width - 5, cropped.Height - 5), Color.Red));
+            }
+
+            Ui.Post(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
+            Ui.Answer("Confirm Image Deletion", "Yes");
+            Assert.True(Ui.WaitFor(() => !File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 0));
+        }
+
+        /// <summary>A device-change message as Windows sends it for a camera plugged in.</summary>
+        void PlugIn(int message = 0x8000)
+        {
+            IntPtr broadcast = Marshal.AllocHGlobal(600);
+            try
+            {
+                Marshal.Copy(new byte[600], 0, broadcast, 600);
+                Marshal.WriteInt32(broadcast, 0, 540);
+                Marshal.WriteInt32(broadcast, 4, 5);
+                byte[] name = Encoding.Unicode.GetBytes(@"\\?\USB#VID_0000&PID_0002#2#{65e8773d-8f56-11d0-a3b9-00a0c9223196}");
+                Marshal.Copy(name, 0, broadcast + 28, name.Length);
+                Ui.Run(() => typeof(Form1).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(form, new object[] { Message.Create(form.Handle, 0x0219, (IntPtr)message, broadcast) }));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(broadcast);
+            }
+        }
+
+        string[] CameraList() => Ui.Run(() => Field<ComboBox>("comboBox1").Items.Cast<string>().ToArray());
+
+        [Fact]
+        public void Job8_ADeviceChangeReadsTheCameraListAgain()
+        {
+            Cameras("Intraoral Camera");
+            Open();
+            Cameras("Other Camera", "Intraoral Camera");
+            PlugIn();
+            Assert.Equal(new[] { "Other Camera", "Intraoral Camera" }, CameraList());
+            Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Orange)), "the first camera is not live");
+            Assert.True(Ui.Run(() => Field<Button>("button2").Enabled));
+        }
+
+        [Fact]
+        public void Job9_ClosingSavesTheSettingsAndTheExportToDexisEnds()
+        {
+            Open();
+            PressC();
+            Assert.Equal(640 * 480 * 3 + 54, new FileInfo(Data("DEXIS.BMP")).Length);
+            Assert.True(Settings.Default.DidCrash);
+            var clock = Stopwatch.StartNew();
+            Close();
+            Assert.InRange(clock.ElapsedMilliseconds, 0, 15000);
+            Assert.False(Settings.Default.DidCrash);
+            Assert.Equal("Intraoral Camera", Settings.Default.CameraSelection);
+            // Put on the clipboard for DEXIS, the picture was written again as a 32-bit BMP.
+            Assert.Equal(640 * 480 * 4 + 54, new FileInfo(Data("DEXIS.BMP")).Length);
+            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+        }
+    }
+}
