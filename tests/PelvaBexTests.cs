@@ -151,6 +151,7 @@ namespace Tests
             Open();
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
+            Assert.True(Pictures.Near(Ui.Run(() => ((Bitmap)Field<PictureBox>("pictureBox1").Image).GetPixel(160, 120)), Color.Red));
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 1), "the second press saved nothing");
             Assert.True(Ui.WaitFor(() => !Field<PictureBox>("pictureBox1").Visible));
@@ -310,8 +311,8 @@ namespace Tests
                     Open();
                     LiveOn();
                     Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2 && Field<Button>("button3").BackColor == SystemColors.Control), "the camera's pictures did not come");
-                    Assert.Equal(new[] { Path.GetFileName(data + @"\CCAPI_Snap.jpg"), Path.GetFileName(data + @"\CCAPI_Snap1.jpg") }, Thumbnails());
-                    AssertFrame(data + @"\CCAPI_Snap.jpg", Color.Purple);
+                    Assert.Equal(new[] { "CCAPI_Snap.jpg", "CCAPI_Snap1.jpg" }, Thumbnails());
+                    AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
                     Assert.Empty(Directory.GetFiles(card));
                     Assert.True(Ui.WaitFor(() => Field<object>("server") == null), "the session did not end");
                     Thread.Sleep(1000);
@@ -400,6 +401,7 @@ namespace Tests
             Cameras("Intraoral Camera");
             Open();
             Cameras("Other Camera", "Intraoral Camera");
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", "Virtual Camera;" + Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES"));
             PlugIn();
             Assert.Equal(new[] { "Other Camera", "Intraoral Camera" }, CameraList());
             Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Orange)), "the first camera is not live");
@@ -421,6 +423,52 @@ namespace Tests
             // Put on the clipboard for DEXIS, the picture was written again as a 32-bit BMP.
             Assert.Equal(640 * 480 * 4 + 54, new FileInfo(Data("DEXIS.BMP")).Length);
             AssertFrame(Data("DEXIS.BMP"), Color.Red);
+        }
+
+        [Fact]
+        public void NoCameraLeavesAPlaceholderAndTheCaptureControlsOff_VirtualCamerasDoNotCount()
+        {
+            Cameras("Intraoral Camera", "USB Camera");
+            Open();
+            Support.Put(dir, @"pf\IOC Snapshot\Settings.ini", "[VIRTUALCAMERA]\nVirtualCameraName=Intraoral Camera\n");
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", "USB Camera;Intraoral Camera");
+            PlugIn(0x8004);
+            Assert.Equal(new[] { "Intraoral Camera not found!" }, CameraList());
+            Assert.False(Ui.Run(() => Field<Button>("button2").Enabled || Field<CheckBox>("checkBox1").Enabled));
+            Close();
+
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", ";");
+            Open();
+            Assert.Equal(new[] { "Intraoral Camera not found!" }, CameraList());
+            Assert.False(Ui.Run(() => Field<Button>("button2").Enabled));
+        }
+
+        [Fact]
+        public void StillsAreNamedDexisUnderscoreOnceDexis9Exists()
+        {
+            foreach (string name in new[] { "DEXIS" }.Concat(Enumerable.Range(1, 9).Select(i => "DEXIS" + i)))
+            {
+                Pictures.Make(Data(name + ".BMP"), 8, 8, Color.Red);
+            }
+            Settings.Default.EnableStillPin = true;
+            Settings.Default.EnableOneClickCapture = true;
+            Open();
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS_1.BMP"))), "no DEXIS_1.BMP");
+        }
+
+        [Fact]
+        public void APhoneZipWithAnEntryOutsideTheAppDataFolderIsRefused()
+        {
+            Open();
+            // What the listener writes for a message whose zip holds ../Transfer9.jpg.
+            using (var zip = ZipFile.Open(data + @"\test.zip", ZipArchiveMode.Create))
+            {
+                zip.CreateEntryFromFile(Pictures.Make(Path.Combine(dir, "Transfer1.jpg"), 40, 30, Color.Red), "../Transfer9.jpg");
+            }
+            Assert.IsType<IOException>(Assert.ThrowsAny<Exception>(() => Ui.Call(form, "processZipFile")).GetBaseException());
+            Assert.False(File.Exists(Path.Combine(data, "..", "Transfer9.jpg")));
+            Assert.Empty(Thumbnails());
         }
     }
 }

@@ -716,7 +716,7 @@ namespace PelvaBex
                 string fileName = counterString;
                 foreach (string fil in result.url)
                 {
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + fileName + extension))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                     {
                         fileName = counterString + counter;
                         counter++;
@@ -724,11 +724,11 @@ namespace PelvaBex
 
                     string con = Convert.ToString(fil);
                     con = con.Replace(HOST, "");
-                    digest.DownloadFile(con, Application.LocalUserAppDataPath + "\\" + fileName + extension);
+                    digest.DownloadFile(con, Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                     digest.DeleteFile(con);
 
                     //Rotate image if potential jpeg.
-                    MemoryStream stream = new MemoryStream(File.ReadAllBytes(Application.LocalUserAppDataPath + "\\" + fileName + extension));
+                    MemoryStream stream = new MemoryStream(File.ReadAllBytes(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)));
                     using (Image thumb = Image.FromStream(stream))
                     {
                         if (thumb.RawFormat.Equals(ImageFormat.Jpeg))
@@ -762,11 +762,11 @@ namespace PelvaBex
                         }
                         EncoderParameters psParameters = new EncoderParameters(1);
                         psParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        thumb.Save(Application.LocalUserAppDataPath + "\\" + fileName + extension, GetEncoder(ImageFormat.Jpeg), psParameters);
+                        thumb.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), GetEncoder(ImageFormat.Jpeg), psParameters);
                     }
 
                     Cursor.Current = Cursors.WaitCursor;
-                    this.m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + fileName + extension);
+                    this.m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                     Cursor.Current = Cursors.Default;
                 }
             }
@@ -779,7 +779,7 @@ namespace PelvaBex
                 string fileName = counterString;
                 foreach (string fil in results.Path)
                 {
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + fileName + extension))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                     {
                         fileName = counterString + counter;
                         counter++;
@@ -788,11 +788,11 @@ namespace PelvaBex
                     string con = Convert.ToString(fil);
                     con = con.Replace("\"", "");
                     con = con.Replace("/ccapi", "");
-                    digest.DownloadFile(con, Application.LocalUserAppDataPath + "\\" + fileName + extension);
+                    digest.DownloadFile(con, Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                     digest.DeleteFile(con);
 
                     //Rotate image if potential jpeg.
-                    MemoryStream stream = new MemoryStream(File.ReadAllBytes(Application.LocalUserAppDataPath + "\\" + fileName + extension));
+                    MemoryStream stream = new MemoryStream(File.ReadAllBytes(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)));
                     using (Image thumb = Image.FromStream(stream))
                     {
                         if (thumb.RawFormat.Equals(ImageFormat.Jpeg))
@@ -826,11 +826,11 @@ namespace PelvaBex
                         }
                         EncoderParameters psParameters = new EncoderParameters(1);
                         psParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        thumb.Save(Application.LocalUserAppDataPath + "\\" + fileName + extension, GetEncoder(ImageFormat.Jpeg), psParameters);
+                        thumb.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), GetEncoder(ImageFormat.Jpeg), psParameters);
                     }
 
                     Cursor.Current = Cursors.WaitCursor;
-                    this.m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + fileName + extension);
+                    this.m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                     Cursor.Current = Cursors.Default;
                 }
             }

@@ -151,7 +151,6 @@ namespace PelvaBex
             this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.pictureBox1.TabIndex = 1;
             this.pictureBox1.TabStop = false;
-            this.pictureBox1.Visible = false;
             // 
             // comboBox1
             // 
