@@ -45,7 +45,14 @@ namespace Tests
         {
             if (form != null && !Ui.Run(() => form.IsDisposed))
             {
-                Close();
+                try
+                {
+                    Close();
+                }
+                finally
+                {
+                    Ui.Run(() => ((Form)form).Dispose());
+                }
             }
         }
 
