@@ -125,16 +125,17 @@ namespace DirectShowLib.StandIn
     {
         static readonly object gate = new object();
         static IReadOnlyList<VideoDevice> all;
+        static string allSetting;
 
-        /// <summary>The devices named by STANDIN_VIDEO_DEVICES (read once), in that order.</summary>
+        /// <summary>The devices named by STANDIN_VIDEO_DEVICES (read again when it changes), in that order.</summary>
         public static IReadOnlyList<VideoDevice> All
         {
             get
             {
                 lock (gate)
                 {
-                    if (all != null) return all;
                     string setting = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES") ?? "Virtual Camera";
+                    if (all != null && setting == allSetting) return all;
                     var devices = new List<VideoDevice>();
                     foreach (var entry in setting.Split(';').Select(e => e.Trim()).Where(e => e.Length > 0))
                     {
@@ -143,6 +144,7 @@ namespace DirectShowLib.StandIn
                             ? new VideoDevice(entry, null, devices.Count)
                             : new VideoDevice(entry.Substring(0, equals).Trim(), entry.Substring(equals + 1).Trim(), devices.Count));
                     }
+                    allSetting = setting;
                     return all = devices;
                 }
             }
