@@ -18,7 +18,6 @@ using EOSDigital.API;
 using EOSDigital.SDK;
 using System.Drawing.Drawing2D;
 using System.Text.RegularExpressions;
-using Syncfusion.Windows.Forms.Tools;
 
 namespace MineMex
 {   public partial class FormImageFloatP : Syncfusion.WinForms.Controls.SfForm, ISampleGrabberCB, ISampleGrabber2CB
@@ -63,24 +62,24 @@ namespace MineMex
           string Filename = fileroot;
           // Once IOC_Image9.jpg exists, new names switch to the IOC_Image_N form; for example,
           // with IOC_Image, IOC_Image1 and IOC_Image9 present, the next free name is IOC_Image_1.
-          if (File.Exists(Application.LocalUserAppDataPath + "\\IOC_Image9.jpg"))
+          if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "IOC_Image9.jpg")))
           {
             fileroot = "IOC_Image_";
           }
           // The loop tries the bare root first, then root1, root2 and so on until a name is free,
           // so an existing file is never overwritten.
-          while (File.Exists(Application.LocalUserAppDataPath + "\\" + Filename + fileext))
+          while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext)))
           {
             Filename = fileroot + c.ToString();
             c++;
           }
           // The JPEG encoder is looked up by format GUID and given quality 100, so the saved frame
           // keeps full JPEG quality.
-          StillPinImage.Save(Application.LocalUserAppDataPath + "\\" + Filename + fileext, ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), new EncoderParameters
+          StillPinImage.Save(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext), ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), new EncoderParameters
           {
             Param = new[] { new EncoderParameter(Encoder.Quality, 100L) }
           });
-          m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + Filename + fileext);
+          m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext));
           this.pictureBox1.Visible = false;
           this.panel1.Visible = true;
           System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
@@ -127,12 +126,12 @@ namespace MineMex
         string Filename = fileroot;
 
         // determine if a target filename staring with the speciifcied name exists
-        if (File.Exists(Application.LocalUserAppDataPath + "\\IOC_Image9.jpg"))
+        if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "IOC_Image9.jpg")))
         {
           fileroot = "IOC_Image_";
         }
 
-        while (File.Exists(Application.LocalUserAppDataPath + "\\" + Filename + fileext))
+        while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext)))
         {
           Filename = fileroot + c.ToString();
           c++;
@@ -140,11 +139,11 @@ namespace MineMex
 
         // StillPinImage still points into m_ip, which OnTimedEvent frees on its next run, so the
         // save has to happen before another capture.
-        StillPinImage.Save(Application.LocalUserAppDataPath + "\\" + Filename + fileext, ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), new EncoderParameters
+        StillPinImage.Save(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext), ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), new EncoderParameters
         {
           Param = new[] { new EncoderParameter(Encoder.Quality, 100L) }
         });
-        m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + Filename + fileext);
+        m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext));
         this.pictureBox1.Visible = false;
         this.panel1.Visible = true;
         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
@@ -274,7 +273,52 @@ namespace MineMex
 
     private void Form1_FormLoad(object sender, EventArgs e)
     {
+      // DidCrash is cleared only in FormClosed. If it is still set, the last window did not
+      // close normally, so VMR9 rendering is turned off for this one.
+      if (Properties.Settings.Default.DidCrash == true)
+      {
+        Properties.Settings.Default.EnableVMR9 = false;
+      }
+      Properties.Settings.Default.DidCrash = true;
+      Properties.Settings.Default.Save();
 
+      FileCopyNumber = 1;
+      m_ImageDialog = new ImageDialog();
+      m_ImageDialog.CropImageChanged += new EventHandler<CropImageChangedArgs>(ImageDialog_CropImageChanged);
+      m_AddImageDelegate = new DelegateAddImage(AddImage);
+
+      m_Controller = new ThumbnailController();
+      m_Controller.OnStart += new ThumbnailControllerEventHandler(m_Controller_OnStart);
+      m_Controller.OnAdd += new ThumbnailControllerEventHandler(m_Controller_OnAdd);
+      m_Controller.OnAddScrollToBottom += new ThumbnailControllerEventHandler(m_Controller_OnAddScrollToBottom);
+      m_Controller.OnEnd += new ThumbnailControllerEventHandler(m_Controller_OnEnd);
+
+      checkBox1.Checked = Properties.Settings.Default.EnableStillPin;
+      checkBox2.Checked = Properties.Settings.Default.EnableStillPinTrigger;
+      checkBox3.Checked = Properties.Settings.Default.EnableStillPinExternalTrigger;
+      checkBox4.Checked = Properties.Settings.Default.EnableOneClickCapture;
+      checkBox5.Checked = Properties.Settings.Default.EnableVMR9;
+
+      foreach (DsDevice device in DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice))
+      {
+        comboBox1.Items.Add(device.Name);
+      }
+      if (comboBox1.Items.Count == 0)
+      {
+        button1.Enabled = false;
+        button2.Enabled = false;
+        checkBox1.Enabled = false;
+        checkBox4.Enabled = false;
+        checkBox5.Enabled = false;
+        comboBox1.Items.Add("Intraoral Camera not found!");
+      }
+      // Selecting the camera saved last time, else the first one, builds its graph
+      // (comboBox1_SelectedIndexChanged).
+      comboBox1.SelectedItem = Properties.Settings.Default.CameraSelection;
+      if (comboBox1.SelectedItem == null)
+      {
+        comboBox1.SelectedIndex = 0;
+      }
     }
     private void Form1_FormClosing(object sender, FormClosingEventArgs e)
     {
@@ -384,7 +428,7 @@ namespace MineMex
 				{
 					// c keeps counting across the selected files, so each import gets the next
 					// free number after the last one.
-					while (File.Exists(Application.LocalUserAppDataPath + "\\" + Filename + fileext))
+					while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext)))
 					{
 						Filename = fileroot + c.ToString();
 						c++;
@@ -394,10 +438,10 @@ namespace MineMex
 					// Save the image in the specified persistent storage location
 					EncoderParameters myEncoderParameters = new EncoderParameters(1);
 					myEncoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
-					img.Save(Application.LocalUserAppDataPath + "\\" + Filename + fileext, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+					img.Save(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
 					// Image.FromFile keeps the source file locked until the image is disposed.
 					img.Dispose();//Needed to prevent file locking.
-					m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + Filename + fileext);
+					m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext));
 				}
 			}
 		}

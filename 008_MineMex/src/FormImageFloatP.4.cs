@@ -6,17 +6,12 @@ using DirectShowLib;
 using System.Text;
 using System.Linq;
 using System.IO;
-using CSEDSDK;
-using CSEDSDKErrors;
 using Fleck;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Drawing.Imaging;
-using SparkAPI;
-using SparksToothChart;
 using OpenDental;
 using OpenDentBusiness;
-using Syncfusion.Windows.Forms;
 using System.Globalization;
 using System.IO.MemoryMappedFiles;
 using System.IO.Compression;
@@ -432,7 +427,7 @@ namespace MineMex
 			string name = "IOC_Image";
 			string ending = ".jpg";
 			string nametoUse = name;
-			while (File.Exists(Application.LocalUserAppDataPath + "\\" + nametoUse + ending) == true)
+			while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, nametoUse + ending)) == true)
 			{
 				nametoUse = name + i.ToString();
 				i++;
@@ -470,7 +465,7 @@ namespace MineMex
 							EncoderParameters parameters = new EncoderParameters(1);
 							parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
 
-							bmp.Save(Application.LocalUserAppDataPath + "\\" + nametoUse + ending, GetEncoder(ImageFormat.Jpeg), parameters);
+							bmp.Save(Path.Combine(Application.LocalUserAppDataPath, nametoUse + ending), GetEncoder(ImageFormat.Jpeg), parameters);
 
 						}
 					}
@@ -513,7 +508,7 @@ namespace MineMex
 						EncoderParameters parameters = new EncoderParameters(1);
 						parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
 
-						bmp.Save(Application.LocalUserAppDataPath + "\\" + nametoUse + ending, GetEncoder(ImageFormat.Jpeg), parameters);
+						bmp.Save(Path.Combine(Application.LocalUserAppDataPath, nametoUse + ending), GetEncoder(ImageFormat.Jpeg), parameters);
 					}
 
 					Cursor.Current = Cursors.Default;
@@ -551,7 +546,7 @@ namespace MineMex
 							EncoderParameters parameters = new EncoderParameters(1);
 							parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100);
 
-							bmp.Save(Application.LocalUserAppDataPath + "\\" + nametoUse + ending, GetEncoder(ImageFormat.Jpeg), parameters);
+							bmp.Save(Path.Combine(Application.LocalUserAppDataPath, nametoUse + ending), GetEncoder(ImageFormat.Jpeg), parameters);
 						}
 					}
 

@@ -7,8 +7,6 @@ using System.Resources;
 using System.Runtime.InteropServices; 
 using System.Windows.Forms; 
 using DirectShowLib; 
-using SparksToothChart; 
-using xImageDeviceManager; 
 using AMMediaType = DirectShowLib.AMMediaType; 
 using IBaseFilter = DirectShowLib.IBaseFilter; 
 using IMediaControl = DirectShowLib.IMediaControl; 
@@ -177,7 +175,7 @@ namespace MineMex{
 			if(this.pRenderer!=null){ 
 				Marshal.ReleaseComObject(this.pRenderer); 
 				this.pRenderer=null; 
-				FormImageFloatP.windowlessCtrlVmr9=null; 
+				this.windowlessCtrlVmr9=null; 
 				this.videoWindow=null; 
 			} 
 			if(graphBuilder!=null){ 

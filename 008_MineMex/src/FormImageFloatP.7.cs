@@ -65,7 +65,7 @@ namespace MineMex
                         // matching definition creates its own new mount for the patient.
                         if (listMountDef[i].Description.ToLower() == MountDef.ToString().ToLower())
                         {
-                            Mount mnt = Mounts.CreateMountFromDef(listMountDef[i], PatCur.PatNum, selectedDef);
+                            var mnt = Mounts.CreateMountFromDef(listMountDef[i], PatCur.PatNum, selectedDef);
                             // Counts the files imported and deleted so far in this mount item's
                             // pass. It is added to the item's MountItemNum to choose where the
                             // next photo goes.

@@ -35,13 +35,7 @@ namespace MineMex
 			var builder = new System.Text.StringBuilder(256);
 			GetPrivateProfileString("AIRNEF", "IpAddress", "Default", builder, 256, ProgramFilesx86()+ "\\LANRAREL Snapshot\\Settings.ini");
 			string ipaddress = builder.ToString().Replace("\"", string.Empty).Replace("\\", string.Empty);
-			string progDir;
-			// A 64-bit process, or a 32-bit one under WOW64 (PROCESSOR_ARCHITEW6432 is set only
-			// there), means 64-bit Windows, where this folder is "Program Files (x86)".
-			if (8 == IntPtr.Size || !string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432")))
-				progDir = "C:\\Program Files (x86)";
-			else
-				progDir = "C:\\Program Files";
+			string progDir = ProgramFilesx86();
 			var procStInfo = new ProcessStartInfo();
 			procStInfo.FileName = ProgramFilesx86() + @"\LANRAREL Snapshot\Files\airnef\airnefcmd.exe";
 			// The output folder must be the one the timer polls. The IP address is wrapped in
@@ -149,7 +143,7 @@ namespace MineMex
 						EncoderParameters encoderparams = new EncoderParameters(1);
 						encoderparams.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
 
-						canvas.Save(System.Windows.Forms.Application.LocalUserAppDataPath+"\\"+filename+ext, GetEncoder(ImageFormat.Jpeg), encoderparams);
+						canvas.Save(Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, filename + ext), GetEncoder(ImageFormat.Jpeg), encoderparams);
 					}
 					Cursor.Current = Cursors.WaitCursor;
 					m_Controller.AddFile(Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, Path.GetFileName(filename+ext)));
@@ -236,19 +230,19 @@ namespace MineMex
 			if (keyData.Equals(Keys.C) && graphBuilder != null)
 			{
 				int number = 1;
-				String pre = "LANRAREL_Image";
+				String pre = "IOC_Image";
 				String ext = ".jpg";
 				String filename = pre;
-				// This finds the first unused name: LANRAREL_Image.jpg, then LANRAREL_Image1.jpg,
-				// LANRAREL_Image2.jpg and so on.
-				while (File.Exists(System.Windows.Forms.Application.LocalUserAppDataPath+"\\"+filename+ext))
+				// This finds the first unused name: IOC_Image.jpg, then IOC_Image1.jpg,
+				// IOC_Image2.jpg and so on.
+				while (File.Exists(Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, filename + ext)))
 				{
 					filename = pre+number.ToString();
 					number++;
 				}
 				Cursor.Current = Cursors.WaitCursor;
 				snapImage();
-				m_Controller.AddFile(System.Windows.Forms.Application.LocalUserAppDataPath+"\\"+filename+ext);
+				m_Controller.AddFile(Path.Combine(System.Windows.Forms.Application.LocalUserAppDataPath, filename + ext));
 				Cursor.Current = Cursors.Default;
 			}
 			// The base handler still runs, so C also reaches the focused control.

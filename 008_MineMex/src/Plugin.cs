@@ -1,6 +1,5 @@
 using OpenDental;
 using OpenDentBusiness;
-using SparksToothChart;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -209,7 +208,7 @@ namespace MineMex
 
                     // The folder is scanned again for every slot, so a file deleted for an earlier
                     // slot is not offered again.
-                    files = Directory.GetFiles(Application.LocalUserAppDataPath, "LANRAREL_Image*.jpg");
+                    files = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 
                     for (int f = 0; f < files.Length; f++)
                     {
@@ -620,7 +619,7 @@ namespace MineMex
 
                 bool cloudStorage = CloudStorage.IsCloudStorage;
 
-                files = Directory.GetFiles(Application.LocalUserAppDataPath, "LANRAREL_Image*.jpg");
+                files = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 
                 // No break here: every file of the group is imported, and each one is deleted
                 // after its own import and update succeed.
@@ -950,7 +949,7 @@ namespace MineMex
         /// (PROCESSOR_ARCHITEW6432 set), uses ProgramFiles(x86). A 32-bit process on 32-bit Windows
         /// uses ProgramFiles.
         /// </summary>
-        static string ProgramFilesx86()
+        internal static string ProgramFilesx86()
         {
             if (8 == IntPtr.Size || (!String.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"))))
             {

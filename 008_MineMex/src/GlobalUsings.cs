@@ -1,0 +1,4 @@
+global using CaptureCommon;
+global using PelvaBex;
+global using MineMex;
+global using Utils = DirectShowLib.Utils;
