@@ -319,6 +319,7 @@ namespace MineMex
       {
         comboBox1.SelectedIndex = 0;
       }
+      enableMD1070Timer();
     }
     private void Form1_FormClosing(object sender, FormClosingEventArgs e)
     {
@@ -381,6 +382,8 @@ namespace MineMex
       //Remove Did crash flag
       Properties.Settings.Default.DidCrash=false;
       Properties.Settings.Default.Save();
+      // The window itself (this class's Dispose() only closes the graph) and the dialogs it owns.
+      base.Dispose();
 		}
 
 		#endregion

@@ -187,6 +187,8 @@ namespace MineMex
 				else
 				{
 					m_VidControl = capFilter as IAMVideoControl;
+					// The trigger goes to this graph's still pin (ChangeGraph's probe released its own).
+					m_pinStill = still;
 
 					//s// Go find the end of the chain.
 					pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);

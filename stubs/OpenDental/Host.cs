@@ -4,7 +4,8 @@
 //   OpenDental.exe <plugin.dll> <patNum> --hook <hookName>    HookMethod raised by the images module
 //   OpenDental.exe <plugin.dll> <patNum> --addcode <hookName> HookAddCode raised by the images module
 // It reads the store (OpenDentalStore.xml in the images folder, see ImageStore), loads the
-// plug-in, sets its Host, calls it, prints a hook's answer and writes the store back.
+// plug-in, sets its Host, calls it, prints a hook's answer and writes the store back; an exception
+// out of the plug-in goes to its HookException.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -43,6 +44,13 @@ namespace OpenDental
                 {
                     Console.WriteLine("HookAddCode " + args[3] + ": " + plugin.HookAddCode(new ContrImages(), args[3], Patients.GetPat(patNum)));
                 }
+            }
+            catch (Exception e)
+            {
+                // An exception out of the plug-in goes to its HookException, then the host says it.
+                plugin.HookException(e);
+                Console.Error.WriteLine(e.Message);
+                return 1;
             }
             finally
             {
