@@ -382,8 +382,6 @@ namespace MineMex
       //Remove Did crash flag
       Properties.Settings.Default.DidCrash=false;
       Properties.Settings.Default.Save();
-      // The window itself (this class's Dispose() only closes the graph) and the dialogs it owns.
-      base.Dispose();
 		}
 
 		#endregion

@@ -65,6 +65,8 @@ namespace MineMex
             // ShowDialog blocks, so filing only starts after the capture window closes and every
             // photo taken in it is already on disk.
             FormImg.ShowDialog();
+            // FormImageFloatP.Dispose() only closes the camera graph; the window is disposed as a form.
+            ((Form)FormImg).Dispose();
 
             Patient pat = Patients.GetPat(patNum);
 
