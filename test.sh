@@ -6,4 +6,4 @@ dotnet build Suite.slnx
 cd tests/bin/Debug
 # Mono with System.Drawing sent to the libgdiplus stand-in (stubs/native/gdiplus).
 export MONO_CFG_DIR="$PWD/mono-cfg"
-xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow "$@"
+xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow -noappdomain "$@"

@@ -57,19 +57,9 @@ namespace Tests
         {
             if (form != null && Ui.Run(() => Application.OpenForms.Cast<Form>().Contains(form))) Close();
             Devices(previousDevices);
-            // The camera's COM objects made on the UI thread are released there while it runs.
-            form = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            Ui.Run(() => { });
         }
 
-        /// <summary>The stand-in's cameras (it reads them once a process).</summary>
-        static void Devices(string setting)
-        {
-            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", setting);
-            typeof(DirectShowLib.StandIn.VideoDevices).GetField("all", Hidden).SetValue(null, null);
-        }
+        static void Devices(string setting) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", setting);
 
         /// <summary>The host's tables, as its start loads them.</summary>
         static void Host(Store store)
