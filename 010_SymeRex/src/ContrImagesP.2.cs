@@ -18,7 +18,6 @@ using OpenDentBusiness;
 using System.Net.Sockets;
 using System.IO.Ports;
 using System.Text.RegularExpressions;
-using PririNix;
 using EOSDigital.API;
 using EOSDigital.SDK;
 using System.ComponentModel;
@@ -26,8 +25,6 @@ using Image = System.Drawing.Image;
 using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 using Pen = System.Drawing.Pen;
-using SparksToothChart;
-using SymeRex.Input;
 
 namespace SymeRex
 {
@@ -127,7 +124,7 @@ namespace SymeRex
                     string newfilename = defaultname;
 
                     //If IOC_Image9.jpg exists, change to IOC_Image_
-                    if (File.Exists(Application.LocalUserAppDataPath + "\\" + "IOC_Image9.jpg"))
+                    if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "IOC_Image9.jpg")))
                     {
                         defaultname = "IOC_Image_";
                     }
@@ -135,7 +132,7 @@ namespace SymeRex
                     // Candidates are tried in order until one is free. The first is the bare name,
                     // then the numbered ones. With IOC_Image.jpg and IOC_Image1.jpg present, the
                     // frame is saved as IOC_Image2.jpg.
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext)))
                     {
                         newfilename = defaultname + defaultnumber;
                         defaultnumber++;
@@ -149,8 +146,8 @@ namespace SymeRex
                     // Quality must be given as a long. The cast picks the overload that GDI+
                     // expects for this parameter.
                     jpegParameters.Param = new[] { new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)100) };
-                    image.Save(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext, jpgEncoder, jpegParameters);
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext);
+                    image.Save(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext), jpgEncoder, jpegParameters);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext));
                     pictureBox1.Visible = false;
                     panel1.Visible = true;
                     Cursor.Current = Cursors.Default;
@@ -197,12 +194,12 @@ namespace SymeRex
                     string newfilename = defaultname;
 
                     //If IOC_Image9.jpg exists, change to IOC_Image_
-                    if (File.Exists(Application.LocalUserAppDataPath + "\\" + "IOC_Image9.jpg"))
+                    if (File.Exists(Path.Combine(Application.LocalUserAppDataPath, "IOC_Image9.jpg")))
                     {
                         defaultname = "IOC_Image_";
                     }
 
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext)))
                     {
                         newfilename = defaultname + defaultnumber;
                         defaultnumber++;
@@ -213,8 +210,8 @@ namespace SymeRex
                     var jpgEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid);
                     var jpegParameters = new System.Drawing.Imaging.EncoderParameters();
                     jpegParameters.Param = new[] { new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) };
-                    image.Save(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext, jpgEncoder, jpegParameters);
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext);
+                    image.Save(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext), jpgEncoder, jpegParameters);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext));
                     pictureBox1.Visible = false;
                     panel1.Visible = true;
                     Cursor.Current = Cursors.Default;
@@ -471,7 +468,7 @@ namespace SymeRex
             {
                 foreach (var filename in dialog.FileNames)
                 {
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext)))
                     {
                         newfilename = defaultname + defaultnumber;
                         defaultnumber++;
@@ -482,9 +479,9 @@ namespace SymeRex
                     {
                         var myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
                         myEncoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        x.Save(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+                        x.Save(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
                     }
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + newfilename + defaultext);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, newfilename + defaultext));
                 }
             }
         }

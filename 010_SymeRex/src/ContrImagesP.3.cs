@@ -46,7 +46,7 @@ namespace SymeRex
                         Properties.Settings.Default.EnableStillPin = false;
                         Properties.Settings.Default.Save();
                         this.checkBox1.Checked = false;
-                        WritePrivateProfileString("PRIRINIX", "StillPin", "Disabled", this.ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
+                        WritePrivateProfileString("PRIRINIX", "StillPin", "Disabled", ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
                         this.ChangeGraph();
                         return;
                     }
@@ -341,7 +341,7 @@ namespace SymeRex
 
             // This finds the first unused name in the local app-data folder. The sequence is
             // IOC_Image.jpg, then IOC_Image1.jpg, IOC_Image2.jpg and so on.
-            while (File.Exists(Application.LocalUserAppDataPath + @"\" + temp + fileExt))
+            while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, temp + fileExt)))
             {
                 temp = filename + i;
                 i++;
@@ -378,7 +378,7 @@ namespace SymeRex
                             EncoderParameter myEncoderParameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
                             myEncoderParameters.Param[0] = myEncoderParameter;
 
-                            image.Save(Application.LocalUserAppDataPath + @"\" + temp + fileExt, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+                            image.Save(Path.Combine(Application.LocalUserAppDataPath, temp + fileExt), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
                         }
                     }
                     catch (Exception ex)
@@ -420,7 +420,7 @@ namespace SymeRex
                             EncoderParameter myEncoderParameter = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
                             myEncoderParameters.Param[0] = myEncoderParameter;
 
-                            bitmap.Save(Application.LocalUserAppDataPath + @"\" + temp + fileExt, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+                            bitmap.Save(Path.Combine(Application.LocalUserAppDataPath, temp + fileExt), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
                         }
                     }
                     catch (Exception ex)

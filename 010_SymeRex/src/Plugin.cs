@@ -26,7 +26,7 @@ namespace SymeRex {
 		/// size passed in are cut off.
 		/// </summary>
 		[DllImport("kernel32", CharSet = CharSet.Unicode)]
-		private static extern int GetPrivateProfileString(string Section, string Key, string Default,
+		internal static extern int GetPrivateProfileString(string Section, string Key, string Default,
 												   StringBuilder RetVal, int Size, string FilePath);
 
 		//No labor here.  A host object will be provided by OD when appropriate.  You will override it using the code shown above.
@@ -556,7 +556,7 @@ namespace SymeRex {
 		/// <summary>
 		/// Method to get a full directory for specific dependent libraries
 		/// </summary>
-		static string ProgramFilesx86()
+		internal static string ProgramFilesx86()
 		{
 			// A 64-bit process, or a 32-bit process running under WOW64, has the x86 program
 			// folder in ProgramFiles(x86). A 32-bit process on a 32-bit system uses ProgramFiles.
