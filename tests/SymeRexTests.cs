@@ -45,11 +45,12 @@ namespace Tests
             settings.EnableVMR9 = true;
         }
 
-        /// <summary>A failed test leaves no window open for the next.</summary>
+        /// <summary>No window, and no picture to file, is left for the next test.</summary>
         public void Dispose()
         {
             Settings.Default.EnableStillPin = false;
             Ui.Run(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).Reverse().ToList()) form.Close(); });
+            foreach (string file in Directory.GetFiles(Captures, "*.jpg")) File.Delete(file);
         }
 
         static Store Db => (Store)CurrentStore.GetValue(null);
