@@ -127,8 +127,7 @@ namespace DirectShowLib.StandIn
         static IReadOnlyList<VideoDevice> all;
         static string allSetting;
 
-        /// <summary>The devices named by STANDIN_VIDEO_DEVICES, in that order; a changed setting is a
-        /// camera plugged in or out, and the devices are read again.</summary>
+        /// <summary>The devices named by STANDIN_VIDEO_DEVICES (read again when it changes), in that order.</summary>
         public static IReadOnlyList<VideoDevice> All
         {
             get
@@ -137,7 +136,6 @@ namespace DirectShowLib.StandIn
                 {
                     string setting = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES") ?? "Virtual Camera";
                     if (all != null && setting == allSetting) return all;
-                    allSetting = setting;
                     var devices = new List<VideoDevice>();
                     foreach (var entry in setting.Split(';').Select(e => e.Trim()).Where(e => e.Length > 0))
                     {
@@ -146,6 +144,7 @@ namespace DirectShowLib.StandIn
                             ? new VideoDevice(entry, null, devices.Count)
                             : new VideoDevice(entry.Substring(0, equals).Trim(), entry.Substring(equals + 1).Trim(), devices.Count));
                     }
+                    allSetting = setting;
                     return all = devices;
                 }
             }
