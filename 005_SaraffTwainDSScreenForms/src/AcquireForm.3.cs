@@ -63,13 +63,13 @@ namespace Saraff.Twain.DS.Screen.Forms
  
                     // The naming runs IOC, IOC1 up to IOC9. Once IOC9 exists the prefix becomes
                     // IOC_, so with IOC and IOC1 to IOC9 on disk the next name tried is IOC_1.
-                    if (File.Exists(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\IOC9.JPG"))
+                    if (File.Exists(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "IOC9.JPG")))
                     {
                         filename = @"IOC_";
                     }
                     // The counter goes up until a free name is found, so an existing capture is
                     // never overwritten.
-                    while (File.Exists(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix))
+                    while (File.Exists(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix)))
                     {
                         fullName = filename + i;
                         i++;
@@ -102,10 +102,10 @@ namespace Saraff.Twain.DS.Screen.Forms
 
 
 
-                    image.Save(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix, myImageCodecInfo, myEncoderParameters);
+                    image.Save(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix), myImageCodecInfo, myEncoderParameters);
                     // The saved file must be added to the thumbnail controller after the save,
                     // because the thumbnail is loaded from disk.
-                    m_Controller.AddFile(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix);
+                    m_Controller.AddFile(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix));
 
                     pictureBox1.Visible = false;
                     panel1.Visible = true;
@@ -154,11 +154,11 @@ namespace Saraff.Twain.DS.Screen.Forms
                 string suffix = ".JPG";
                 string fullName = filename;
 
-                if (File.Exists(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\IOC9.JPG"))
+                if (File.Exists(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "IOC9.JPG")))
                 {
                     filename = @"IOC_";
                 }
-                while (File.Exists(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix))
+                while (File.Exists(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix)))
                 {
                     fullName = filename +  i;
                     i++;
@@ -174,8 +174,8 @@ namespace Saraff.Twain.DS.Screen.Forms
                 myEncoder = System.Drawing.Imaging.Encoder.Quality;
                 myEncoderParameters = new EncoderParameters();
                 myEncoderParameters.Param = new[] { new EncoderParameter(myEncoder, 100L) };
-                image.Save(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix, myImageCodecInfo, myEncoderParameters);
-                m_Controller.AddFile(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages\" + fullName + suffix);
+                image.Save(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix), myImageCodecInfo, myEncoderParameters);
+                m_Controller.AddFile(Path.Combine(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", fullName + suffix));
 
 
               
@@ -331,6 +331,31 @@ namespace Saraff.Twain.DS.Screen.Forms
         }
         private void Form1_FormLoad(object sender, EventArgs e)
         {
+            PrepareScreen();
+
+            StringBuilder buffer = new StringBuilder(256);
+            // The program goes on only if the ButtonPressed key in Camera1.ini reads exactly "yes"
+            // or "no". Any other value, including a missing key that returns "Default", ends the
+            // process.
+            GetPrivateProfileString("Settings", "ButtonPressed", "Default", buffer, 256, ProgramFilesx86() + "\\IOC Snapshot\\Camera1.ini");
+            string s = buffer.ToString();
+
+
+
+
+
+            if (s != "yes" && s != "no")
+            {
+                MessageBox.Show("Software needs to be licensed, program closing");
+
+                Process.GetCurrentProcess().Kill();
+            }
+
+            TransferOrCapture();
+        }
+
+        private void PrepareScreen()
+        {
             // DidCrash is set to true at start and cleared only in FormClosed. If it is still true
             // here, the previous run did not close normally, so VMR9 rendering is turned off for
             // this run.
@@ -366,24 +391,10 @@ namespace Saraff.Twain.DS.Screen.Forms
 
 
             panel1.LeftMouseClickOccured += new EventHandler(panel1_Click);
+        }
 
-            StringBuilder buffer = new StringBuilder(256);
-            // The program goes on only if the ButtonPressed key in Camera1.ini reads exactly "yes"
-            // or "no". Any other value, including a missing key that returns "Default", ends the
-            // process.
-            GetPrivateProfileString("Settings", "ButtonPressed", "Default", buffer, 256, ProgramFilesx86() + "\\IOC Snapshot\\Camera1.ini");
-            string s = buffer.ToString();
-
-
-
-
-
-            if (s != "yes" && s != "no")
-            {
-                MessageBox.Show("Software needs to be licensed, program closing");
-
-                Process.GetCurrentProcess().Kill();
-            }
+        private void TransferOrCapture()
+        {
 
 
             // If JPEGs are already in TempImages when the form loads, they are transferred at once

@@ -387,13 +387,13 @@ namespace Saraff.Twain.DS.Screen.Forms {
             string d1 = b1;
             // Once IOC9.JPG exists the prefix changes to "IOC_", so later names read IOC_1, IOC_2
             // and so on. Before that the names run IOC, IOC1, IOC2 and so on.
-            if(File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\IOC9.JPG"))
+            if(File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", "IOC9.JPG")))
             {
                 b1 = "IOC_";
             }
             // This picks the first free name. It starts from the bare prefix "IOC" and appends 1,
             // 2, ... until no file of that name exists.
-            while (File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + d1 + c1))
+            while (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1)))
             {
                 d1 = b1 + i;
                 i++;
@@ -422,7 +422,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters currentImageJpegFormat = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            b.Save(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + d1 + c1, jgpEncoder, currentImageJpegFormat);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, currentImageJpegFormat);
 
                         }
                         // Once the windowless VMR7 control exists, this branch always returns, so
@@ -471,7 +471,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters myEncoderParameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            b.Save(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + d1 + c1, jgpEncoder, myEncoderParameters);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, myEncoderParameters);
                         }
                 }
                 Cursor.Current = Cursors.Default;
@@ -497,7 +497,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters currentImageJpegFormat = new EncoderParameters{ Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L)} }; 
-                            b.Save(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + d1 + c1, jgpEncoder, currentImageJpegFormat);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, currentImageJpegFormat);
 
                         }
                         return;

@@ -199,7 +199,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						System.Drawing.Imaging.EncoderParameter myEncoderParameter = new System.Drawing.Imaging.EncoderParameter
 							(System.Drawing.Imaging.Encoder.Quality, 100L);
 						myEncoderParameters.Param[0] = myEncoderParameter;
-						img.Save(savePath + "\\" + finalfilename + exten, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+						img.Save(Path.Combine(savePath, finalfilename + exten), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
 					}
 					Cursor.Current = Cursors.WaitCursor;
 					m_Controller.AddFile(Path.Combine(savePath, Path.GetFileName(finalfilename + exten)));
@@ -268,7 +268,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						System.Drawing.Imaging.EncoderParameter myEncoderParameter = new System.Drawing.Imaging.EncoderParameter
 							(System.Drawing.Imaging.Encoder.Quality, 100L);
 						myEncoderParameters.Param[0] = myEncoderParameter;
-						img.Save(savePath + "\\" + finalfilename + exten, GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
+						img.Save(Path.Combine(savePath, finalfilename + exten), GetEncoder(ImageFormat.Jpeg), myEncoderParameters);
 					}
 					Cursor.Current = Cursors.WaitCursor;
 					m_Controller.AddFile(Path.Combine(savePath, Path.GetFileName(finalfilename + exten)));
@@ -290,21 +290,21 @@ namespace Saraff.Twain.DS.Screen.Forms {
 					string namestring = "IOC";
 					string exten = ".JPG";
 					string combined = namestring;
-					if (File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\IOC9.JPG"))
+					if (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", "IOC9.JPG")))
 					{
 						namestring = "IOC_";
 					}
 					// Name search for a snapshot. IOC.JPG is tried first, then IOC1, IOC2 and so
 					// on. If IOC9.JPG already exists, the numbered names use IOC_ instead. For
 					// example, with IOC.JPG and IOC9.JPG present the first candidate is IOC_1.JPG.
-					while (File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + combined + exten))
+					while (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", combined + exten)))
 					{
 						combined = namestring + i;
 						i++;
 					}
 					Cursor.Current = Cursors.WaitCursor;
 					snapImage();
-					m_Controller.AddFile(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + combined + exten);
+					m_Controller.AddFile(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", combined + exten));
 					Cursor.Current = Cursors.Default;
 				}
 			}
@@ -661,19 +661,19 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			string namestring = "IOC";
 			string exten = ".JPG";
 			string combined = namestring;
-			if (File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\IOC9.JPG"))
+			if (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", "IOC9.JPG")))
 			{
 				namestring = "IOC_";
 			}
 			// Same naming rule as the C key: IOC.JPG, then IOCn, or IOC_n once IOC9.JPG exists.
-			while (File.Exists(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + combined + exten))
+			while (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", combined + exten)))
 			{
 				combined = namestring + i;
 				i++;
 			}
 			Cursor.Current = Cursors.WaitCursor;
 			snapImage();
-			m_Controller.AddFile(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages\\" + combined + exten);
+			m_Controller.AddFile(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", combined + exten));
 			Cursor.Current = Cursors.Default;
 		}
 		private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)

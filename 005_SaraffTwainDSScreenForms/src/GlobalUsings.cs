@@ -1,0 +1,3 @@
+global using CaptureCommon;
+global using PelvaBex;
+global using Saraff.Twain.DS.Dat;
