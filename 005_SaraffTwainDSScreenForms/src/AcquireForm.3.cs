@@ -399,7 +399,7 @@ namespace Saraff.Twain.DS.Screen.Forms
 
             // If JPEGs are already in TempImages when the form loads, they are transferred at once
             // and the method returns, so the camera setup below never runs in that case.
-            if (System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.jpg", System.IO.SearchOption.AllDirectories).Length > 0)
+            if (System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)) > 0)
             {
                 try
                 {
@@ -424,7 +424,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     }
                     else
                     {
-                        int SIT = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.jpg", System.IO.SearchOption.AllDirectories).Length;
+                        int SIT = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
                         OnAcquireRequred(new AcquireEventArgs
                         {
                             Args = new Args
@@ -727,7 +727,7 @@ namespace Saraff.Twain.DS.Screen.Forms
             }
 
             Settings.Default.Size = Size;
-            string cameraname = comboBox1.SelectedItem.ToString();
+            string cameraname = comboBox1.SelectedItem?.ToString() ?? Settings.Default.CameraSelection;
             Settings.Default.CameraSelection = cameraname;
 
 
