@@ -6,4 +6,6 @@ dotnet build Suite.slnx
 cd tests/bin/Debug
 # Mono with System.Drawing sent to the libgdiplus stand-in (stubs/native/gdiplus).
 export MONO_CFG_DIR="$PWD/mono-cfg"
-xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow "$@"
+# No app domain: Mono finalizes the window tests' COM objects through their UI thread's context,
+# which is gone when a test domain unloads (the runner then fails after the last test).
+xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow -noappdomain "$@"

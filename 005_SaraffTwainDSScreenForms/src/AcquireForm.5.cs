@@ -74,25 +74,19 @@ namespace Saraff.Twain.DS.Screen.Forms {
         {
             AMMediaType media = new AMMediaType();
             sampGrabber.GetConnectedMediaType(media);
-            if (media.formatType != FormatType.VideoInfo || media.formatPtr == IntPtr.Zero)
-            {
-                return;
-            }
-
-            VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
-
-            m_VIDEOWIDTH = videoInfoHeader.BmiHeader.Width;
-            m_VIDEOHEIGHT = videoInfoHeader.BmiHeader.Height;
-            m_stride = m_VIDEOWIDTH * (videoInfoHeader.BmiHeader.BitCount / 8);
-
-            DsUtils.FreeAMMediaType(media);
-            media = null;
+            SaveSizeInfo(media);
         }
 
         private void SaveSizeInfo2(ISampleGrabber2 sampGrabber2)
         {
             AMMediaType media = new AMMediaType();
             sampGrabber2.GetConnectedMediaType(media);
+            SaveSizeInfo(media);
+        }
+
+        // The frame size and stride of the grabber's connected media type.
+        private void SaveSizeInfo(AMMediaType media)
+        {
             if (media.formatType != FormatType.VideoInfo || media.formatPtr == IntPtr.Zero)
             {
                 return;
@@ -121,14 +115,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
         private void ConfigureSampleGrabber(ISampleGrabber sampGrabber)
         {
-            AMMediaType media = new AMMediaType();
-            media.majorType = MediaType.Video;
-            media.subType = MediaSubType.RGB24;
-            media.formatType = FormatType.VideoInfo;
+            AMMediaType media = VideoRGB24();
             DsError.ThrowExceptionForHR(sampGrabber.SetMediaType(media));
-
             DsUtils.FreeAMMediaType(media);
-            media = null;
 
             // Configure the samplegrabber
             DsError.ThrowExceptionForHR(sampGrabber.SetCallback(this, 1));
@@ -136,17 +125,22 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
         private void ConfigureSampleGrabber2(ISampleGrabber2 sampGrabber2)
         {
+            AMMediaType media = VideoRGB24();
+            DsError.ThrowExceptionForHR(sampGrabber2.SetMediaType(media));
+            DsUtils.FreeAMMediaType(media);
+
+            // Configure the samplegrabber
+            DsError.ThrowExceptionForHR(sampGrabber2.SetCallback(this, 1));
+        }
+
+        // The grabbers take their frames as 24-bit RGB video.
+        private static AMMediaType VideoRGB24()
+        {
             AMMediaType media = new AMMediaType();
             media.majorType = MediaType.Video;
             media.subType = MediaSubType.RGB24;
             media.formatType = FormatType.VideoInfo;
-            DsError.ThrowExceptionForHR(sampGrabber2.SetMediaType(media));
-
-            DsUtils.FreeAMMediaType(media);
-            media = null;
-
-            // Configure the samplegrabber
-            DsError.ThrowExceptionForHR(sampGrabber2.SetCallback(this, 1));
+            return media;
         }
 
         private void SetConfigParms(IPin pin, int iWidth, int iHeight, short iBPP)
@@ -314,8 +308,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
         int ISampleGrabber2CB.SampleCB(double SampleTime, IMediaSample pSample)
         {
-            Marshal.ReleaseComObject(pSample);
-            return 0;
+            return ((ISampleGrabberCB)this).SampleCB(SampleTime, pSample);
         }
 
         // Copy the frame when a picture is wanted and signal that it is ready
@@ -525,17 +518,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
         private void enableSnowy()
         {
             Process.Start(ProgramFilesx86() + @"\IOC Snapshot\Files\SnowyImageCopy\SnowyImageCopy.exe");
-            if (this.InvokeRequired)
-            {
-                this.BeginInvoke(new System.Threading.ThreadStart(() =>
-                {
-                    snowyfolderTimer.Enabled = true;
-                }));
-            }
-            else
-            {
-                snowyfolderTimer.Enabled = true;
-            }
+            EnableTimer(snowyfolderTimer, true);
         }
 
         private void disableSnowy()
@@ -546,16 +529,19 @@ namespace Saraff.Twain.DS.Screen.Forms {
                 process.WaitForExit();
                 process.Dispose();
             }
+            EnableTimer(snowyfolderTimer, false);
+        }
+
+        // A Windows Forms timer is changed on the UI thread: from other threads the change is posted there.
+        private void EnableTimer(System.Windows.Forms.Timer timer, bool enabled)
+        {
             if (this.InvokeRequired)
             {
-                this.BeginInvoke(new System.Threading.ThreadStart(() =>
-                {
-                    snowyfolderTimer.Enabled = false;
-                }));
+                this.BeginInvoke(new System.Threading.ThreadStart(() => timer.Enabled = enabled));
             }
             else
             {
-                snowyfolderTimer.Enabled = false;
+                timer.Enabled = enabled;
             }
         }
 
@@ -585,17 +571,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
             };
             process.Start();
 
-            if (this.InvokeRequired)
-            {
-                this.BeginInvoke(new System.Threading.ThreadStart(() =>
-                {
-                    airneffolderTimer.Enabled = true;
-                }));
-            }
-            else
-            {
-                airneffolderTimer.Enabled = true;
-            }
+            EnableTimer(airneffolderTimer, true);
         }
 
         private void connectToJoystick()

@@ -125,16 +125,18 @@ namespace DirectShowLib.StandIn
     {
         static readonly object gate = new object();
         static IReadOnlyList<VideoDevice> all;
+        static string allSetting;
 
-        /// <summary>The devices named by STANDIN_VIDEO_DEVICES (read once), in that order.</summary>
+        /// <summary>The devices named by STANDIN_VIDEO_DEVICES (read again when it changes), in that order.</summary>
         public static IReadOnlyList<VideoDevice> All
         {
             get
             {
                 lock (gate)
                 {
-                    if (all != null) return all;
                     string setting = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES") ?? "Virtual Camera";
+                    if (all != null && setting == allSetting) return all;
+                    allSetting = setting;
                     var devices = new List<VideoDevice>();
                     foreach (var entry in setting.Split(';').Select(e => e.Trim()).Where(e => e.Length > 0))
                     {
