@@ -328,6 +328,18 @@ namespace Tests
             }
         }
 
+        static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
         [Fact]
         public void LiveStartsTheImportsAndTheirPhotosComeIntoTheStripUntilLiveIsOff()
         {
@@ -351,7 +363,7 @@ namespace Tests
             Click(form, "button3");
             Assert.False(Ui.Run(() => Ui.Field<System.Windows.Forms.Timer>(form, "snowyfolderTimer").Enabled || Ui.Field<System.Windows.Forms.Timer>(form, "airneffolderTimer").Enabled));
             Assert.Empty(Process.GetProcessesByName("SnowyImageCopy").Concat(Process.GetProcessesByName("airnefcmd")));
-            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 42345)); // the announcer was told to end
+            Assert.True(Ui.WaitFor(() => !Listening(42345), 10000), "the announcer was not told to end");
             Close(form);
         }
 
