@@ -136,7 +136,6 @@ namespace DirectShowLib.StandIn
                 {
                     string setting = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES") ?? "Virtual Camera";
                     if (all != null && setting == allSetting) return all;
-                    allSetting = setting;
                     var devices = new List<VideoDevice>();
                     foreach (var entry in setting.Split(';').Select(e => e.Trim()).Where(e => e.Length > 0))
                     {
@@ -145,6 +144,7 @@ namespace DirectShowLib.StandIn
                             ? new VideoDevice(entry, null, devices.Count)
                             : new VideoDevice(entry.Substring(0, equals).Trim(), entry.Substring(equals + 1).Trim(), devices.Count));
                     }
+                    allSetting = setting;
                     return all = devices;
                 }
             }
