@@ -137,10 +137,11 @@ namespace Tests
             info.EnvironmentVariables["HOME"] = dir;
             info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(dir, "data");
             File.Copy(Picture("a.jpg", 64, 48, Color.Red), Path.Combine(temp, "a.jpg"));
+            var before = X11.Shown();
             using (var process = Process.Start(info))
             {
                 // The message box waits for its answer; the process ends only after it.
-                Assert.True(X11.WaitForWindowAndPressReturn(process, 60000), "no message box was shown");
+                Assert.True(X11.PressReturnOnNewWindow(process, before, 60000), "no message box was shown");
                 Assert.True(process.WaitForExit(30000), "the screen did not end");
                 Assert.Equal(128 + 9, process.ExitCode); // killed (SIGKILL) by its own Kill
                 Assert.DoesNotContain("Transfer requested", process.StandardOutput.ReadToEnd());
@@ -474,7 +475,6 @@ namespace Tests
         [DllImport("libX11")] static extern int XFree(IntPtr data);
         [DllImport("libX11")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
         [DllImport("libX11")] static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref KeyEvent e);
-        [DllImport("libX11")] static extern int XFlush(IntPtr display);
 
         [StructLayout(LayoutKind.Sequential, Size = 192)]
         struct KeyEvent
@@ -488,48 +488,55 @@ namespace Tests
             public int same_screen;
         }
 
-        /// <summary>Waits for a shown top-level window while the process runs, then presses Return on it.</summary>
-        public static bool WaitForWindowAndPressReturn(Process process, int milliseconds)
+        /// <summary>The shown (viewable) top-level windows of the display.</summary>
+        public static List<IntPtr> Shown()
         {
             IntPtr display = XOpenDisplay(IntPtr.Zero);
             IntPtr attributes = Marshal.AllocHGlobal(256);
+            var shown = new List<IntPtr>();
             try
             {
-                for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < milliseconds && !process.HasExited; Thread.Sleep(500))
+                XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr children, out int count);
+                for (int i = 0; i < count; i++)
                 {
-                    IntPtr rootWindow = XDefaultRootWindow(display);
-                    XQueryTree(display, rootWindow, out _, out _, out IntPtr children, out int count);
-                    var shown = new List<IntPtr>();
-                    for (int i = 0; i < count; i++)
-                    {
-                        IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
-                        // map_state of XWindowAttributes: 2 = IsViewable.
-                        if (XGetWindowAttributes(display, window, attributes) != 0 && Marshal.ReadInt32(attributes, 92) == 2)
-                            shown.Add(window);
-                    }
-                    if (children != IntPtr.Zero) XFree(children);
-                    if (shown.Count == 0) continue;
-                    Thread.Sleep(1000);
-                    foreach (IntPtr window in shown)
-                        foreach (int type in new[] { 2, 3 })
-                        {
-                            var e = new KeyEvent
-                            {
-                                type = type, send_event = 1, display = display, window = window, root = rootWindow,
-                                keycode = XKeysymToKeycode(display, (IntPtr)0xff0d), same_screen = 1,
-                            };
-                            XSendEvent(display, window, true, (IntPtr)(type == 2 ? 1 : 2), ref e);
-                        }
-                    XFlush(display);
-                    return true;
+                    IntPtr window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+                    // map_state of XWindowAttributes: 2 = IsViewable.
+                    if (XGetWindowAttributes(display, window, attributes) != 0 && Marshal.ReadInt32(attributes, 92) == 2)
+                        shown.Add(window);
                 }
-                return false;
+                if (children != IntPtr.Zero) XFree(children);
+                return shown;
             }
             finally
             {
                 Marshal.FreeHGlobal(attributes);
                 XCloseDisplay(display);
             }
+        }
+
+        /// <summary>Waits for a window shown after those given while the process runs, then presses Return on it.</summary>
+        public static bool PressReturnOnNewWindow(Process process, List<IntPtr> before, int milliseconds)
+        {
+            for (var clock = Stopwatch.StartNew(); clock.ElapsedMilliseconds < milliseconds && !process.HasExited; Thread.Sleep(500))
+            {
+                var shown = Shown().Except(before).ToList();
+                if (shown.Count == 0) continue;
+                Thread.Sleep(1000);
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                foreach (IntPtr window in shown)
+                    foreach (int type in new[] { 2, 3 }) // KeyPress, KeyRelease
+                    {
+                        var e = new KeyEvent
+                        {
+                            type = type, send_event = 1, display = display, window = window, root = XDefaultRootWindow(display),
+                            keycode = XKeysymToKeycode(display, (IntPtr)0xff0d), same_screen = 1,
+                        };
+                        XSendEvent(display, window, true, (IntPtr)(type == 2 ? 1 : 2), ref e);
+                    }
+                XCloseDisplay(display);
+                return true;
+            }
+            return false;
         }
     }
 }
