@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using CaptureCommon;
 using DirectShowLib;
 using PelvaBex;
 using Xunit;
@@ -81,7 +80,10 @@ namespace Tests
             Ui.Run(() => Field<IAMVideoControl>("m_VidControl").SetMode(DsFindPin.ByCategory(Field<IBaseFilter>("capFilter"), PinCategory.Still, 0), VideoControlFlags.Trigger));
         }
 
-        string[] Thumbnails() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<ImageViewer>().Select(v => Path.GetFileName(v.ImageLocation)).ToArray());
+        /// <summary>A property of a thumbnail viewer (the shared ImageViewer, linked into several parts).</summary>
+        static object Property(object viewer, string name) => viewer.GetType().GetProperty(name).GetValue(viewer);
+
+        string[] Thumbnails() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().Select(v => Path.GetFileName((string)Property(v, "ImageLocation"))).ToArray());
 
         FilterState GraphState() => Ui.Run(() => { ((IMediaControl)Field<IGraphBuilder>("graphBuilder")).GetState(0, out FilterState state); return state; });
 
@@ -352,11 +354,11 @@ namespace Tests
         {
             Open();
             PressC();
-            ImageViewer thumbnail = Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<ImageViewer>().Single());
+            Control thumbnail = Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().Single());
             Ui.Run(() => Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
-            var dialog = Field<ImageDialog>("m_ImageDialog");
-            var viewer = Ui.Field<ImageViewer>(dialog, "imageViewerFull");
-            Assert.True(Ui.WaitFor(() => viewer.Image != null), "the dialog shows no picture");
+            var dialog = Field<Form>("m_ImageDialog");
+            var viewer = Ui.Field<Control>(dialog, "imageViewerFull");
+            Assert.True(Ui.WaitFor(() => Property(viewer, "Image") != null), "the dialog shows no picture");
 
             // A drag over the picture's top left quarter (the red one).
             Ui.Run(() =>
