@@ -8,7 +8,6 @@ using System.Linq;
 using DirectShowLib;
 using System.Runtime.InteropServices;
 using SharpDX.DirectInput;
-using EDSDKLib;
 using Fleck;
 using Newtonsoft.Json;
 

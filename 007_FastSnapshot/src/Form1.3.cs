@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
-using EDSDKLib;
 using System.Net.Sockets;
 using Microsoft.Win32;
 using SharpDX.DirectInput;
@@ -593,7 +592,7 @@ namespace FastSnapshot
             string f = t;
             // Names go FastSnapshot.jpg, then FastSnapshot1.jpg, FastSnapshot2.jpg and so on. Each
             // snapshot checks again from the start, so a gap left by a deleted file gets reused.
-            while (System.IO.File.Exists(Application.LocalUserAppDataPath + @"\" + f + e))
+            while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, f + e)))
             {
                 f = t + i;
                 i++;
@@ -634,7 +633,7 @@ namespace FastSnapshot
                             // The Bitmap points straight into the COM buffer, so it must be saved
                             // and disposed before that buffer is freed in the finally.
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Application.LocalUserAppDataPath + @"\" + f + e, codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
                         }
                     }
 
@@ -689,7 +688,7 @@ namespace FastSnapshot
                         // around it.
                         ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                         EncoderParameters myEncoderParameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                        b.Save(Application.LocalUserAppDataPath + @"\" + f + e, jgpEncoder, myEncoderParameters);
+                        b.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), jgpEncoder, myEncoderParameters);
                     }
                     Cursor.Current = Cursors.Default;
                 }
@@ -724,7 +723,7 @@ namespace FastSnapshot
                             // Encode and save the screenshot
                             ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Application.LocalUserAppDataPath + @"\" + f + e, codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
                         }
                     }
 

@@ -529,7 +529,7 @@ namespace FastSnapshot
                 socket.OnMessage = message =>
                 {
                     //when there is file. Ex. Transfer1.jpg
-                    if (message.Contains("Transfer"))
+                    if (message.StartsWith("Transfer"))
                     {
                         // File names from a socket message are only used when they resolve inside
                         // the app data folder.
@@ -540,7 +540,7 @@ namespace FastSnapshot
                         filenameArray.Add(message);
 
                         Cursor.Current = Cursors.WaitCursor;
-                        m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + message);
+                        m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, message));
                         Cursor.Current = Cursors.Default;
 
                         System.Threading.Thread.Sleep(200);
@@ -711,7 +711,7 @@ namespace FastSnapshot
                 foreach (string x in Root.url)
                 {
                     //get filenames and search for duplicates. If duplicates, add +1 at the end of the filename.
-                    while (System.IO.File.Exists(Application.LocalUserAppDataPath + "\\" + tempFilename + ext))
+                    while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)))
                     {
                         tempFilename = filename + i;
                         i++;
@@ -720,14 +720,14 @@ namespace FastSnapshot
                     //download the file
                     string res = System.Convert.ToString(x);
                     res = res.Replace(wifiCanonOutput, "");
-                    digest.DownloadFile(res, Application.LocalUserAppDataPath + "\\" + tempFilename + ext);
+                    digest.DownloadFile(res, Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));
                     // Each picture is removed from the camera once downloaded, so a later run does
                     // not fetch it again.
                     digest.DeleteFile(res);
 
                     //https://stackoverflow.com/a/6801225
                     //https://stackoverflow.com/a/18441018
-                    var input = new MemoryStream(File.ReadAllBytes(Application.LocalUserAppDataPath + "\\" + tempFilename + ext));
+                    var input = new MemoryStream(File.ReadAllBytes(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)));
                     using (Image myImage = Image.FromStream(input))
                     {
                         //https://stackoverflow.com/a/3751368
@@ -759,10 +759,10 @@ namespace FastSnapshot
                         }
                         EncoderParameters myEncoderParameters = new EncoderParameters(1);
                         myEncoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
-                        myImage.Save(Application.LocalUserAppDataPath + "\\" + tempFilename + ext, GetEncoder(ImageFormat.Jpeg), myEncoderParameters); //save the file
+                        myImage.Save(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext), GetEncoder(ImageFormat.Jpeg), myEncoderParameters); //save the file
                     }
                     Cursor.Current = Cursors.WaitCursor;
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + tempFilename + ext);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));
                     Cursor.Current = Cursors.Default;
                 }
             }
@@ -780,7 +780,7 @@ namespace FastSnapshot
                 string tempFilename = filename;
                 foreach (string x in foo.Path)
                 {
-                    while (System.IO.File.Exists(Application.LocalUserAppDataPath + "\\" + tempFilename + ext))
+                    while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)))
                     {
                         tempFilename = filename + i;
                         i++;
@@ -790,12 +790,12 @@ namespace FastSnapshot
                     string res = System.Convert.ToString(x);
                     res = res.Replace("\"", "");
                     res = res.Replace("/ccapi", "");
-                    digest.DownloadFile(res, Application.LocalUserAppDataPath + "\\" + tempFilename + ext);
+                    digest.DownloadFile(res, Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));
                     digest.DeleteFile(res);
 
                     //https://stackoverflow.com/a/6801225
                     //https://stackoverflow.com/a/18441018
-                    var input = new MemoryStream(File.ReadAllBytes(Application.LocalUserAppDataPath + "\\" + tempFilename + ext));
+                    var input = new MemoryStream(File.ReadAllBytes(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)));
                     using (Image myImage = Image.FromStream(input))
                     {
                         //https://stackoverflow.com/a/3751368
@@ -827,10 +827,10 @@ namespace FastSnapshot
                         }
                         EncoderParameters myEncoderParameters = new EncoderParameters(1);
                         myEncoderParameters.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
-                        myImage.Save(Application.LocalUserAppDataPath + "\\" + tempFilename + ext, GetEncoder(ImageFormat.Jpeg), myEncoderParameters); //save the file
+                        myImage.Save(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext), GetEncoder(ImageFormat.Jpeg), myEncoderParameters); //save the file
                     }
                     Cursor.Current = Cursors.WaitCursor;
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + tempFilename + ext);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));
                     Cursor.Current = Cursors.Default;
                 }
             }
@@ -1002,7 +1002,7 @@ namespace FastSnapshot
                 string savePath = "0001";
                 string ext = ".JPG";
                 string tempSavePath = savePath;
-                while (System.IO.File.Exists(Application.LocalUserAppDataPath + "\\" + filename + tempSavePath + ext))
+                while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, filename + tempSavePath + ext)))
                 {
                     var num = (int.Parse(savePath) + i);
                     tempSavePath = num.ToString("0000");
@@ -1016,7 +1016,7 @@ namespace FastSnapshot
                 sender.DownloadFile(Info, dir);
                 Invoke((Action)delegate { });
                 Cursor.Current = Cursors.WaitCursor;
-                m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + Info.FileName);
+                m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, Info.FileName));
                 Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)

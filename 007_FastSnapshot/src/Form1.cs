@@ -293,7 +293,7 @@ namespace FastSnapshot
                         // Quality 100 on a scale of 0 to 100 keeps re-encoding loss as low as the
                         // JPEG encoder allows.
                         encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        var pathFilename = Application.LocalUserAppDataPath + "\\" + fileName + fileExtension;
+                        var pathFilename = Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension);
                         img.Save(pathFilename, imageCodecInfo, encoderParameters);
                     }
                     Cursor.Current = Cursors.WaitCursor;
@@ -367,7 +367,7 @@ namespace FastSnapshot
                         var imageCodecInfo = GetEncoder(ImageFormat.Jpeg);
                         var encoderParameters = new EncoderParameters(1);
                         encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
-                        var pathFilename = Application.LocalUserAppDataPath + "\\" + fileName + fileExtension;
+                        var pathFilename = Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension);
                         img.Save(pathFilename, imageCodecInfo, encoderParameters);
                     }
                     Cursor.Current = Cursors.WaitCursor;
@@ -393,7 +393,7 @@ namespace FastSnapshot
                     var fileName = pre;
                     // Finds the first free name: FastSnapshot.jpg, then FastSnapshot1.jpg,
                     // FastSnapshot2.jpg and so on.
-                    while (File.Exists(Application.LocalUserAppDataPath + "\\" + fileName + fileExtension))
+                    while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension)))
                     {
                         fileName = pre + i;
                         i++;
@@ -404,7 +404,7 @@ namespace FastSnapshot
 
                     // The thumbnail is added by the precomputed name. It assumes snapImage wrote
                     // its image to that same path.
-                    m_Controller.AddFile(Application.LocalUserAppDataPath + "\\" + fileName + fileExtension);
+                    m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension));
                     Cursor.Current = Cursors.Default;
 
 
