@@ -7,7 +7,7 @@ out="$1"
 here=$(dirname "$0")
 real=$(readlink -f /usr/lib/libgdiplus.so.0)
 work=$(mktemp -d)
-nm -D --defined-only "$real" | awk '$2 == "T" && $3 != "GdipCreateBitmapFromScan0" { print $3 }' > "$work/names"
+nm -D --defined-only "$real" | awk '$2 == "T" && $3 != "GdipCreateBitmapFromScan0" && $3 != "GdipLoadImageFromDelegate_linux" { print $3 }' > "$work/names"
 count=$(wc -l < "$work/names")
 {
   echo '#include <dlfcn.h>'

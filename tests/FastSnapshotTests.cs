@@ -1,0 +1,386 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using DirectShowLib;
+using FastSnapshot;
+using Xunit;
+using Settings = FastSnapshot.Properties.Settings;
+
+namespace Tests
+{
+    /// <summary>
+    /// FastSnapshot (007): its capture window opened as Program.Main opens it, on the stand-in
+    /// cameras "Intraoral Camera" (640x480, red corner) and "Other Camera" (800x600, orange corner).
+    /// </summary>
+    public class FastSnapshotTests : IDisposable
+    {
+        readonly string dir = Support.NewFolder();
+        readonly string pf, data;
+        Form1 form;
+
+        public FastSnapshotTests()
+        {
+            pf = Path.Combine(dir, "pf");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", pf);
+            Environment.SetEnvironmentVariable("STANDIN_CANON_FOLDER", Path.Combine(dir, "canon"));
+            Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", null);
+            Cameras("Intraoral Camera", "Other Camera");
+            Settings.Default.Reset();
+            Settings.Default.CameraSelection = "Intraoral Camera";
+            data = Ui.Run(() => Application.LocalUserAppDataPath);
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !Ui.Run(() => form.IsDisposed))
+            {
+                Ui.Run(() => form.Close());
+                Ui.Run(() => ((Form)form).Dispose());
+            }
+        }
+
+        void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>
+            name + "=" + Pictures.Make(Path.Combine(dir, name + ".png"), name == "Other Camera" ? 800 : 640, name == "Other Camera" ? 600 : 480, name == "Other Camera" ? Color.Orange : Color.Red))));
+
+        Form1 Open() => form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
+
+        T Field<T>(string name) => Ui.Field<T>(form, name);
+
+        void Click(string control) => Ui.Run(() => Field<Control>(control).GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Control>(control), new object[] { EventArgs.Empty }));
+
+        void PressC() => Ui.Run(() => { var m = Message.Create(form.Handle, 0x0100, (IntPtr)Keys.C, IntPtr.Zero); form.PreProcessMessage(ref m); });
+
+        /// <summary>What the camera's own button does, once the window waits for it: one frame out
+        /// of its Still pin.</summary>
+        void PressCameraButton()
+        {
+            Assert.True(Ui.WaitFor(() => Field<bool>("m_WantOne")), "the window does not wait for the camera's button");
+            Ui.Run(() => Field<IAMVideoControl>("m_VidControl").SetMode(DsFindPin.ByCategory(Field<IBaseFilter>("capFilter"), PinCategory.Still, 0), VideoControlFlags.Trigger));
+        }
+
+        static object Property(object viewer, string name) => viewer.GetType().GetProperty(name).GetValue(viewer);
+
+        Control[] Viewers() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().ToArray());
+
+        string[] Thumbnails() => Ui.Run(() => Viewers().Select(v => Path.GetFileName((string)Property(v, "ImageLocation"))).ToArray());
+
+        FilterState GraphState() => Ui.Run(() => { ((IMediaControl)Field<IGraphBuilder>("graphBuilder")).GetState(0, out FilterState state); return state; });
+
+        string Data(string name) => Path.Combine(data, name);
+
+        static void AssertFrame(string file, Color topLeft)
+        {
+            using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(file))))
+            {
+                int w = picture.Width, h = picture.Height;
+                Assert.True(Pictures.Near(picture.GetPixel(w / 4, h / 4), topLeft), file + " top left " + picture.GetPixel(w / 4, h / 4));
+                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, h / 4), Color.Blue), file + " top right");
+                Assert.True(Pictures.Near(picture.GetPixel(w / 4, 3 * h / 4), Color.Lime), file + " bottom left");
+                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, 3 * h / 4), Color.White), file + " bottom right");
+            }
+        }
+
+        /// <summary>The live picture as panel1 shows it.</summary>
+        Color PanelTopLeft() => Ui.Run(() =>
+        {
+            var panel = Field<Control>("panel1");
+            using (var shot = new Bitmap(panel.Width, panel.Height))
+            {
+                panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
+                return shot.GetPixel(panel.Width / 4, panel.Height / 4);
+            }
+        });
+
+        static void Mouse(Control control, string on, MouseButtons button, int x, int y, int clicks = 1) =>
+            typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(button, clicks, x, y, 0) });
+
+        [Fact]
+        public void Job1_2_StartsWithTheSavedCameraLiveAndRebuildsTheGraphForAnotherOne()
+        {
+            Settings.Default.CameraSelection = "Other Camera";
+            Open();
+            Assert.Equal(new[] { "Intraoral Camera", "Other Camera" }, Ui.Run(() => Field<ComboBox>("comboBox1").Items.Cast<string>().ToArray()));
+            Assert.Equal("Other Camera", Ui.Run(() => Field<ComboBox>("comboBox1").SelectedItem));
+            Assert.Equal(FilterState.Running, GraphState());
+            Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Orange)), "no live picture of the saved camera");
+
+            Ui.Run(() => Field<ComboBox>("comboBox1").SelectedItem = "Intraoral Camera");
+            Assert.True(Ui.WaitFor(() => Pictures.Near(PanelTopLeft(), Color.Red)), "no live picture of the chosen camera");
+            Assert.Equal("Intraoral Camera", Settings.Default.CameraSelection);
+            // The size rule of a 640x480 camera: the window gets the panel plus its margins.
+            Assert.Equal(new Size(640 + 173, 480 + 170), Ui.Run(() => form.Size));
+            Assert.Equal(new Size(640, 480), Ui.Run(() => Field<Control>("panel1").Size));
+        }
+
+        [Fact]
+        public void Job3_TheCKeySavesTheFrameAsFastSnapshotJpgWithAThumbnail()
+        {
+            Open();
+            PressC();
+            PressC();
+            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+            AssertFrame(Data("FastSnapshot1.jpg"), Color.Red);
+            Assert.Equal(new[] { "FastSnapshot.jpg", "FastSnapshot1.jpg" }, Thumbnails());
+        }
+
+        [Fact]
+        public void Job4_TheStillPinShowsTheFirstPressSavesOnTheSecondAndAtOnceInOneClickMode()
+        {
+            Settings.Default.EnableStillPin = true;
+            Open();
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
+            Assert.True(Pictures.Near(Ui.Run(() => ((Bitmap)Field<PictureBox>("pictureBox1").Image).GetPixel(160, 120)), Color.Red));
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot.jpg")) && Thumbnails().Length == 1), "the second press saved nothing");
+            Assert.True(Ui.WaitFor(() => !Field<PictureBox>("pictureBox1").Visible));
+            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+
+            Click("checkBox4");
+            Assert.True(Settings.Default.EnableOneClickCapture);
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot1.jpg"))), "one-click mode saved nothing");
+            Assert.False(Ui.Run(() => Field<PictureBox>("pictureBox1").Visible));
+        }
+
+        [Fact]
+        public void Job5_6_7_8_PauseFolderOptionsAndPropertyPages()
+        {
+            Settings.Default.CameraResolutionList.Add("Intraoral Camera,1024,768");
+            Settings.Default.CameraResolutionList.Add("Other Camera,320,240");
+            Open();
+            Click("button2");
+            Assert.Equal(FilterState.Paused, GraphState());
+            Click("button2");
+            Assert.Equal(FilterState.Running, GraphState());
+
+            Ui.Post(() => Click("button3"));
+            var browser = Ui.Dialog("Browse For Folder");
+            Ui.Run(() => { var tree = browser.Controls.OfType<TreeView>().Single(); tree.SelectedNode = tree.Nodes[0]; });
+            Ui.Answer("Browse For Folder", "OK");
+            Assert.True(Ui.WaitFor(() => Settings.Default.FolderPath != ""), "the folder was not stored");
+
+            // A click in the picture: the property pages, then the size the pin has is stored.
+            Ui.Run(() => typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Field<Control>("panel1"), new object[] { Message.Create(Field<Control>("panel1").Handle, 0x0202, IntPtr.Zero, IntPtr.Zero) }));
+            Assert.Equal(new[] { "Other Camera,320,240", "Intraoral Camera,640,480" }, Settings.Default.CameraResolutionList.Cast<string>());
+            Assert.Equal(FilterState.Running, GraphState());
+
+            Click("checkBox1");
+            Assert.True(Settings.Default.EnableStillPin);
+            Assert.NotNull(Field<IAMVideoControl>("m_VidControl"));
+            Assert.Contains("StillPin=Enabled", File.ReadAllText(pf + @"\LANRAREL Snapshot\Settings.ini"));
+            Click("checkBox2");
+            Click("checkBox3");
+            // The two triggers exclude each other: the second one clicked stays off.
+            Assert.True(Settings.Default.EnableStillPinTrigger);
+            Assert.False(Settings.Default.EnableStillPinExternalTrigger);
+            Assert.False(Ui.Run(() => Field<CheckBox>("checkBox3").Checked));
+            Click("checkBox5");
+            Assert.True(Settings.Default.DeleteImagesAtStartup);
+            Click("checkBox6");
+            Assert.True(Settings.Default.EnableVMR9);
+            Assert.NotNull(Field<IVMRWindowlessControl9>("windowlessCtrlVmr9"));
+            PressC();
+            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+        }
+
+        [Fact]
+        public void Job9_TheThumbnailStripSelectsOpensResizesDeletesAndImportsTheFolder()
+        {
+            Open();
+            PressC();
+            Control thumbnail = Viewers().Single();
+            Ui.Run(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Left, 5, 5));
+            Assert.True((bool)Ui.Run(() => Property(thumbnail, "IsActive")));
+            Ui.Run(() => Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
+            var dialog = Field<Form>("m_ImageDialog");
+            Assert.True(Ui.WaitFor(() => dialog.Visible), "the image dialog did not open");
+            Ui.Run(() => dialog.Close());
+
+            Ui.Run(() => Field<TrackBar>("trackBarSize").Value = 150);
+            Assert.Equal(150, Ui.Run(() => thumbnail.Width));
+
+            Ui.Post(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
+            Ui.Answer("Confirm Image Deletion", "Yes");
+            Assert.True(Ui.WaitFor(() => !File.Exists(Data("FastSnapshot.jpg")) && Thumbnails().Length == 0));
+
+            Pictures.Make(Data("a.jpg"), 40, 30, Color.Red);
+            Pictures.Make(Data("b.jpg"), 40, 30, Color.Red);
+            Click("buttonBrowseFolder");
+            Assert.True(Ui.WaitFor(() => Thumbnails().OrderBy(t => t).SequenceEqual(new[] { "a.jpg", "b.jpg" })), "the folder was not imported");
+            Click("buttonCancel");
+            Assert.True(Ui.Field<bool>(Field<object>("m_Controller"), "CancelScanning"));
+        }
+
+        [Fact]
+        public void Job10_TheWhiteBalanceTimerTogglesTheModeOfTheListedCamerasOnly()
+        {
+            Cameras("Intraoral Camera");
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES") + ";UVC Video Device");
+            Open();
+            VideoProcAmpFlags Flags() { VideoProcAmpFlags flags = 0; Ui.Run(() => ((IAMVideoProcAmp)Field<IBaseFilter>("capFilter")).Get(VideoProcAmpProperty.WhiteBalance, out _, out flags)); return flags; }
+            Assert.True(Ui.Run(() => Field<System.Windows.Forms.Timer>("MD1070Timer").Enabled));
+            var first = Flags();
+            Thread.Sleep(2500);
+            Assert.Equal(first, Flags());
+
+            Ui.Run(() => Field<ComboBox>("comboBox1").SelectedItem = "UVC Video Device");
+            first = Flags();
+            Assert.True(Ui.WaitFor(() => Flags() != first, 5000), "the mode was not switched");
+        }
+
+        /// <summary>Puts a stand-in program where the window starts it: Mono looks for the path with
+        /// slashes and then runs the name as given.</summary>
+        void PutProgram(string stub, string name)
+        {
+            string source = Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs", stub, "bin/Debug", Path.GetFileName(name.Replace('\\', '/'))));
+            foreach (string path in new[] { pf + name, (pf + name).Replace('\\', '/') })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(source, path, true);
+                Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+            }
+        }
+
+        static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
+
+        const string Files = @"\LANRAREL Snapshot\Files";
+
+        void LiveOn()
+        {
+            PutProgram("BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
+            PutProgram("SnowyImageCopy", Files + @"\SnowyImageCopy\SnowyImageCopy.exe");
+            PutProgram("airnefcmd", Files + @"\airnef\airnefcmd.exe");
+            Directory.CreateDirectory(pf + Files + @"\airnef\Images");
+            Directory.CreateDirectory(pf + Files + @"\SnowyImageCopy\FlashAirImages");
+            Click("button4");
+            Assert.Equal(SystemColors.ControlDark, Ui.Run(() => Field<Button>("button4").BackColor));
+        }
+
+        void AssertAllStopped()
+        {
+            Assert.Equal(SystemColors.Control, Ui.Run(() => Field<Button>("button4").BackColor));
+            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null && Running("BroadcastMulticastDNS") == null
+                && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled && !Field<System.Windows.Forms.Timer>("airneffolderTimer").Enabled), "something still runs");
+            Assert.Null(Field<object>("server"));
+        }
+
+        [Fact]
+        public void Live3_4_ImportsFromSnowyAndAirnefAndLiveOffStopsEverything()
+        {
+            Open();
+            LiveOn();
+            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") != null && Running("airnefcmd") != null), "the download programs did not start");
+            Pictures.Make(Path.Combine(pf + Files + @"\SnowyImageCopy\FlashAirImages", "a.jpg"), 400, 300, Color.Purple);
+            Pictures.Make(Path.Combine(pf + Files + @"\airnef\Images", "b.jpg"), 400, 300, Color.Yellow);
+            Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "no thumbnails of the imports");
+            AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Snowy"))), Color.Purple);
+            AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Airnef"))), Color.Yellow);
+
+            Click("button4");
+            AssertAllStopped();
+        }
+
+        static void SendFromPhone(params string[] messages)
+        {
+            using (var phone = new ClientWebSocket())
+            {
+                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
+                foreach (string message in messages)
+                {
+                    phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                    Thread.Sleep(500);
+                }
+            }
+        }
+
+        [Fact]
+        public void Live1_ThePhoneAnnouncesItsTransfersWhichBecomeThumbnailsAndCompleteEndsLive()
+        {
+            Open();
+            LiveOn();
+            Pictures.Make(Data("Transfer1.jpg"), 400, 300, Color.Purple);
+            SendFromPhone("Ready to Transfer", "Transfer1.jpg", @"Transfer../../x.jpg");
+            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "Transfer1.jpg" })), "the transfer was not shown");
+            Assert.True(Ui.Run(() => Field<Thread>("progressDialogThread").IsAlive), "no progress shown");
+            SendFromPhone("Complete");
+            Assert.True(Ui.WaitFor(() => !Field<Thread>("progressDialogThread").IsAlive));
+            AssertAllStopped();
+        }
+
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void Live2_TheCanonWifiCameraHandsOverItsPicturesTurnedByTheirOrientation()
+        {
+            string card = Path.Combine(dir, "card");
+            Pictures.Make(Path.Combine(card, "IMG_0001.jpg"), 400, 300, Color.Purple);
+            // A picture taken with the camera turned: its EXIF orientation 6 asks for a turn right.
+            string turned = Pictures.Make(Path.Combine(card, "IMG_0002.jpg"), 300, 400, Color.Yellow);
+            // An EXIF block (APP1) with the one tag, put behind the JPEG's start marker.
+            byte[] tiff = { 0x49, 0x49, 0x2A, 0, 8, 0, 0, 0, 1, 0, 0x12, 0x01, 3, 0, 1, 0, 0, 0, 6, 0, 0, 0, 0, 0, 0, 0 };
+            byte[] jpeg = File.ReadAllBytes(turned);
+            File.WriteAllBytes(turned, jpeg.Take(2).Concat(new byte[] { 0xFF, 0xE1, 0, (byte)(8 + tiff.Length) })
+                .Concat(Encoding.ASCII.GetBytes("Exif\0\0")).Concat(tiff).Concat(jpeg.Skip(2)).ToArray());
+            var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            int port = FreePort(), ssdpPort = FreePort();
+            info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
+            info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
+            info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
+            using (var camera = Process.Start(info))
+            {
+                try
+                {
+                    camera.StandardOutput.ReadLine();
+                    Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", "127.0.0.1:" + ssdpPort);
+                    Open();
+                    LiveOn();
+                    Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "the camera's pictures did not come");
+                    Assert.Equal(new[] { "CCAPI_Snap.jpg", "CCAPI_Snap1.jpg" }, Thumbnails());
+                    AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
+                    using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(Data("CCAPI_Snap1.jpg")))))
+                    {
+                        Assert.Equal(new Size(400, 300), picture.Size);
+                        Assert.True(Pictures.Near(picture.GetPixel(300, 75), Color.Yellow), "not turned right");
+                    }
+                    Assert.Empty(Directory.GetFiles(card));
+                    // Once the pictures are in, Live ends as the phone's "Complete" ends it.
+                    Assert.True(Ui.WaitFor(() => Field<object>("server") == null), "Live did not end");
+                    AssertAllStopped();
+                }
+                finally
+                {
+                    camera.Kill();
+                    camera.WaitForExit();
+                }
+            }
+        }
+
+        [Fact]
+        public void Live5_APhotoTakenOnTheCanonCameraOnUsbIsDownloadedAndShown()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "canon"));
+            Open();
+            Assert.True(Ui.WaitFor(() => Field<ListBox>("CameraListBox").Items.Count == 1 && Field<object>("MainCamera") != null), "the camera was not added");
+            Pictures.Make(Path.Combine(dir, "canon", "IMG_0042.JPG"), 400, 300, Color.Purple);
+            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "IMG_0042.JPG" })), "the photo was not shown");
+            AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
+        }
+    }
+}
