@@ -15,23 +15,35 @@ namespace CaptureCommon
         public ProgressDialog()
         {
             InitializeComponent();
+            Load += (sender, e) => { if (ended) BeginInvoke(new Action(Close)); };
         }
 
+        private volatile bool ended;
+
         /// <summary>
-        /// Shows the dialog on the calling thread, which the callers start for it, until they end
-        /// that thread (they abort it when the transfer is done): the window then goes with its
-        /// thread, as Windows destroys the windows of a thread that ends. It is modal to that
-        /// thread's windows only, as a dialog of another thread is on Windows.
+        /// Shows the dialog until the calling thread, which the callers start for it, is ended
+        /// (they abort it when the transfer is done): the window then goes with that thread, as
+        /// Windows destroys the windows of a thread that ends. The window runs on a thread of its
+        /// own that the caller's thread waits for, so that the abort lands in that wait and never
+        /// inside the window's drawing (Mono's windows of all threads share one X connection).
         /// </summary>
         public new DialogResult ShowDialog()
         {
+            var window = new Thread(() => { if (!ended) Application.Run(this); }) { IsBackground = true };
+            window.SetApartmentState(ApartmentState.STA);
+            window.Start();
             try
             {
-                Application.Run(this);
+                window.Join();
             }
             catch (ThreadAbortException)
             {
-                Dispose();
+                // Without a window yet, Load closes it as soon as it has one.
+                ended = true;
+                if (IsHandleCreated)
+                {
+                    BeginInvoke(new Action(Close));
+                }
             }
             return DialogResult;
         }

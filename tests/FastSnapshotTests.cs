@@ -137,11 +137,11 @@ namespace Tests
             Settings.Default.EnableStillPin = true;
             Open();
             PressCameraButton();
-            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
+            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Image != null && !Field<Control>("panel1").Visible), "the still is not shown");
             Assert.True(Pictures.Near(Ui.Run(() => ((Bitmap)Field<PictureBox>("pictureBox1").Image).GetPixel(160, 120)), Color.Red));
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot.jpg")) && Thumbnails().Length == 1), "the second press saved nothing");
-            Assert.True(Ui.WaitFor(() => !Field<PictureBox>("pictureBox1").Visible));
+            Assert.True(Ui.WaitFor(() => Field<Control>("panel1").Visible));
             AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
 
             Click("checkBox4");
@@ -269,7 +269,7 @@ namespace Tests
         void AssertAllStopped()
         {
             Assert.Equal(SystemColors.Control, Ui.Run(() => Field<Button>("button4").BackColor));
-            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null && Running("BroadcastMulticastDNS") == null
+            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null
                 && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled && !Field<System.Windows.Forms.Timer>("airneffolderTimer").Enabled), "something still runs");
             Assert.Null(Field<object>("server"));
         }

@@ -67,8 +67,9 @@ namespace Tests
             string dir = Support.NewFolder();
             string app = Path.Combine(dir, "Open Dental") + "/";
             Directory.CreateDirectory(app);
-            // Mono reads MONO_REGISTRY_PATH once per process: the tests keep one registry folder.
-            string registry = Path.Combine(Path.GetTempPath(), "suite-tests", "registry");
+            // Mono reads MONO_REGISTRY_PATH once per process, when a test's code first opens the
+            // registry: test.sh sets it for the whole run, and the tests keep that one folder.
+            string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? Path.Combine(Path.GetTempPath(), "suite-tests", "registry");
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
             using (var key = Registry.LocalMachine.CreateSubKey(@"Software\Wow6432Node\MakeMSI\PersistingProperties\OpenDental"))
                 key.SetValue("INSTALLDIR", app);

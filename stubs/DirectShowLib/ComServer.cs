@@ -124,16 +124,17 @@ namespace DirectShowLib.StandIn
             return record;
         }
 
+        /// <summary>
+        /// An object released for the last time answers no more calls. Its blocks stay allocated:
+        /// Mono keeps the pointers of its wrappers until they are finalized (the last at exit) and
+        /// releases them then, which must reach these vtables and not memory given to another object.
+        /// </summary>
         static void Forget(Record record)
         {
             byImpl.Remove(record.Impl);
             byBlock.Remove(record.Identity);
-            Marshal.FreeHGlobal(record.Identity);
             foreach (var block in record.Blocks.Values)
-            {
                 byBlock.Remove(block);
-                Marshal.FreeHGlobal(block);
-            }
         }
 
         static IntPtr NewBlock(IntPtr vtable)
