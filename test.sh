@@ -8,4 +8,15 @@ cd tests/bin/Debug
 export MONO_CFG_DIR="$PWD/mono-cfg"
 # Mono's registry (HKLM) of the whole run: 001's tests write the key that the program reads.
 export MONO_REGISTRY_PATH="${TMPDIR:-/tmp}/suite-tests/registry"
-xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow -noappdomain "$@"
+rm -f results.xml
+setsid xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow -noappdomain -xml results.xml "$@" &
+runner=$!
+# The results are written once the last test has run. Mono's end of the process can still crash
+# afterwards (README, "Build and test") and then hangs in its crash report: the results decide,
+# and a runner that has not ended half a minute after writing them is stopped.
+while kill -0 "$runner" 2>/dev/null && ! grep -q '</assemblies>' results.xml 2>/dev/null; do sleep 1; done
+for _ in $(seq 30); do kill -0 "$runner" 2>/dev/null || break; sleep 1; done
+kill -KILL -- "-$runner" 2>/dev/null || true
+wait "$runner" || true
+summary=$(grep -o '<assembly [^>]*>' results.xml)
+grep -q ' failed="0"' <<< "$summary" && grep -q ' errors="0"' <<< "$summary"

@@ -45,6 +45,7 @@ namespace Tests
                 Ui.Run(() => form.Close());
                 Ui.Run(() => ((Form)form).Dispose());
             }
+            if (form != null) Ui.Release(form);
         }
 
         void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>

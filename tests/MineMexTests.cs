@@ -26,7 +26,7 @@ namespace Tests
     {
         static readonly BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
         readonly string dir = Support.NewFolder();
-        readonly string appData = Application.LocalUserAppDataPath;
+        readonly string appData;
         readonly string previousDevices = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES");
         readonly Plugin plugin = new Plugin { Host = Ui.Run(() => new FormOpenDental()) };
         readonly StringWriter hostOutput = new StringWriter();
@@ -35,6 +35,9 @@ namespace Tests
 
         public MineMexTests()
         {
+            // The host's app-data folder of this test alone (the other window tests leave theirs set).
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            appData = Application.LocalUserAppDataPath;
             // The camera is named as the MD1070 lamp camera and shows a picture made for the test.
             Devices("UVC Video Device=" + Pictures.Make(Path.Combine(dir, "camera.png"), 640, 480, Color.Red));
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.Combine(dir, "pf"));
@@ -56,6 +59,7 @@ namespace Tests
         public void Dispose()
         {
             if (form != null && Ui.Run(() => Application.OpenForms.Cast<Form>().Contains(form))) Close();
+            if (form != null) Ui.Release(form);
             Devices(previousDevices);
         }
 

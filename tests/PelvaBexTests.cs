@@ -53,6 +53,7 @@ namespace Tests
                     Ui.Run(() => ((Form)form).Dispose());
                 }
             }
+            if (form != null) Ui.Release(form);
         }
 
         void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>
@@ -64,6 +65,7 @@ namespace Tests
         {
             Ui.Run(() => form.Close());
             Assert.True(Ui.WaitFor(() => form.IsDisposed), "the window did not close");
+            Ui.Release(form);
         }
 
         T Field<T>(string name) => Ui.Field<T>(form, name);

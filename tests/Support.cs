@@ -123,6 +123,15 @@ namespace Tests
         public static object Call(object target, string method, params object[] args) =>
             Run(() => target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args));
 
+        /// <summary>
+        /// Tears down a closed capture window's DirectShow graph as its finalizer would (its own
+        /// public Dispose()), on the UI thread, and keeps the finalizer from doing it again: under
+        /// Mono the finalizer may run after the graph's COM wrappers were finalized, and a call
+        /// through such a wrapper ends the process (Windows throws an exception the code catches).
+        /// </summary>
+        public static void Release(Form form) =>
+            Run(() => { form.GetType().GetMethod("Dispose", Type.EmptyTypes).Invoke(form, null); GC.SuppressFinalize(form); });
+
         public static T Field<T>(object target, string field) =>
             Run(() => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target));
     }
