@@ -77,18 +77,6 @@ namespace Tests
 
         string Data(string name) => Path.Combine(data, name);
 
-        static void AssertFrame(string file, Color topLeft)
-        {
-            using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(file))))
-            {
-                int w = picture.Width, h = picture.Height;
-                Assert.True(Pictures.Near(picture.GetPixel(w / 4, h / 4), topLeft), file + " top left " + picture.GetPixel(w / 4, h / 4));
-                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, h / 4), Color.Blue), file + " top right");
-                Assert.True(Pictures.Near(picture.GetPixel(w / 4, 3 * h / 4), Color.Lime), file + " bottom left");
-                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, 3 * h / 4), Color.White), file + " bottom right");
-            }
-        }
-
         /// <summary>The live picture as panel1 shows it.</summary>
         Color PanelTopLeft() => Ui.Run(() =>
         {
@@ -99,9 +87,6 @@ namespace Tests
                 return shot.GetPixel(panel.Width / 4, panel.Height / 4);
             }
         });
-
-        static void Mouse(Control control, string on, MouseButtons button, int x, int y, int clicks = 1) =>
-            typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(button, clicks, x, y, 0) });
 
         [Fact]
         public void Job1_2_StartsWithTheSavedCameraLiveAndRebuildsTheGraphForAnotherOne()
@@ -127,8 +112,8 @@ namespace Tests
             Open();
             PressC();
             PressC();
-            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
-            AssertFrame(Data("FastSnapshot1.jpg"), Color.Red);
+            Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+            Pictures.AssertFrame(Data("FastSnapshot1.jpg"), Color.Red);
             Assert.Equal(new[] { "FastSnapshot.jpg", "FastSnapshot1.jpg" }, Thumbnails());
         }
 
@@ -143,7 +128,7 @@ namespace Tests
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot.jpg")) && Thumbnails().Length == 1), "the second press saved nothing");
             Assert.True(Ui.WaitFor(() => Field<Control>("panel1").Visible));
-            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+            Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
 
             Click("checkBox4");
             Assert.True(Settings.Default.EnableOneClickCapture);
@@ -191,7 +176,7 @@ namespace Tests
             Assert.True(Settings.Default.EnableVMR9);
             Assert.NotNull(Field<IVMRWindowlessControl9>("windowlessCtrlVmr9"));
             PressC();
-            AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+            Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
         }
 
         [Fact]
@@ -200,9 +185,9 @@ namespace Tests
             Open();
             PressC();
             Control thumbnail = Viewers().Single();
-            Ui.Run(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Left, 5, 5));
+            Ui.Run(() => Ui.Mouse(thumbnail, "OnMouseClick", MouseButtons.Left, 5, 5));
             Assert.True((bool)Ui.Run(() => Property(thumbnail, "IsActive")));
-            Ui.Run(() => Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
+            Ui.Run(() => Ui.Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
             var dialog = Field<Form>("m_ImageDialog");
             Assert.True(Ui.WaitFor(() => dialog.Visible), "the image dialog did not open");
             Ui.Run(() => dialog.Close());
@@ -210,7 +195,7 @@ namespace Tests
             Ui.Run(() => Field<TrackBar>("trackBarSize").Value = 150);
             Assert.Equal(150, Ui.Run(() => thumbnail.Width));
 
-            Ui.Post(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
+            Ui.Post(() => Ui.Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
             Ui.Answer("Confirm Image Deletion", "Yes");
             Assert.True(Ui.WaitFor(() => !File.Exists(Data("FastSnapshot.jpg")) && Thumbnails().Length == 0));
 
@@ -239,28 +224,13 @@ namespace Tests
             Assert.True(Ui.WaitFor(() => Flags() != first, 5000), "the mode was not switched");
         }
 
-        /// <summary>Puts a stand-in program where the window starts it: Mono looks for the path with
-        /// slashes and then runs the name as given.</summary>
-        void PutProgram(string stub, string name)
-        {
-            string source = Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs", stub, "bin/Debug", Path.GetFileName(name.Replace('\\', '/'))));
-            foreach (string path in new[] { pf + name, (pf + name).Replace('\\', '/') })
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.Copy(source, path, true);
-                Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
-            }
-        }
-
-        static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
-
         const string Files = @"\LANRAREL Snapshot\Files";
 
         void LiveOn()
         {
-            PutProgram("BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
-            PutProgram("SnowyImageCopy", Files + @"\SnowyImageCopy\SnowyImageCopy.exe");
-            PutProgram("airnefcmd", Files + @"\airnef\airnefcmd.exe");
+            Support.PutProgram(pf, "BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
+            Support.PutProgram(pf, "SnowyImageCopy", Files + @"\SnowyImageCopy\SnowyImageCopy.exe");
+            Support.PutProgram(pf, "airnefcmd", Files + @"\airnef\airnefcmd.exe");
             Directory.CreateDirectory(pf + Files + @"\airnef\Images");
             Directory.CreateDirectory(pf + Files + @"\SnowyImageCopy\FlashAirImages");
             Click("button4");
@@ -270,7 +240,7 @@ namespace Tests
         void AssertAllStopped()
         {
             Assert.Equal(SystemColors.Control, Ui.Run(() => Field<Button>("button4").BackColor));
-            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null
+            Assert.True(Ui.WaitFor(() => Support.Running("SnowyImageCopy") == null && Support.Running("airnefcmd") == null
                 && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled && !Field<System.Windows.Forms.Timer>("airneffolderTimer").Enabled), "something still runs");
             Assert.Null(Field<object>("server"));
         }
@@ -280,12 +250,12 @@ namespace Tests
         {
             Open();
             LiveOn();
-            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") != null && Running("airnefcmd") != null), "the download programs did not start");
+            Assert.True(Ui.WaitFor(() => Support.Running("SnowyImageCopy") != null && Support.Running("airnefcmd") != null), "the download programs did not start");
             Pictures.Make(Path.Combine(pf + Files + @"\SnowyImageCopy\FlashAirImages", "a.jpg"), 400, 300, Color.Purple);
             Pictures.Make(Path.Combine(pf + Files + @"\airnef\Images", "b.jpg"), 400, 300, Color.Yellow);
             Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "no thumbnails of the imports");
-            AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Snowy"))), Color.Purple);
-            AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Airnef"))), Color.Yellow);
+            Pictures.AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Snowy"))), Color.Purple);
+            Pictures.AssertFrame(Data(Thumbnails().Single(t => t.StartsWith("Airnef"))), Color.Yellow);
 
             Click("button4");
             AssertAllStopped();
@@ -318,15 +288,6 @@ namespace Tests
             AssertAllStopped();
         }
 
-        static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void Live2_TheCanonWifiCameraHandsOverItsPicturesTurnedByTheirOrientation()
         {
@@ -340,7 +301,7 @@ namespace Tests
             File.WriteAllBytes(turned, jpeg.Take(2).Concat(new byte[] { 0xFF, 0xE1, 0, (byte)(8 + tiff.Length) })
                 .Concat(Encoding.ASCII.GetBytes("Exif\0\0")).Concat(tiff).Concat(jpeg.Skip(2)).ToArray());
             var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            int port = FreePort(), ssdpPort = FreePort();
+            int port = Support.FreePort(), ssdpPort = Support.FreePort();
             info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
             info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
             info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
@@ -354,7 +315,7 @@ namespace Tests
                     LiveOn();
                     Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "the camera's pictures did not come");
                     Assert.Equal(new[] { "CCAPI_Snap.jpg", "CCAPI_Snap1.jpg" }, Thumbnails());
-                    AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
+                    Pictures.AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
                     using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(Data("CCAPI_Snap1.jpg")))))
                     {
                         Assert.Equal(new Size(400, 300), picture.Size);
@@ -381,7 +342,7 @@ namespace Tests
             Assert.True(Ui.WaitFor(() => Field<ListBox>("CameraListBox").Items.Count == 1 && Field<object>("MainCamera") != null), "the camera was not added");
             Pictures.Make(Path.Combine(dir, "canon", "IMG_0042.JPG"), 400, 300, Color.Purple);
             Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "IMG_0042.JPG" })), "the photo was not shown");
-            AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
+            Pictures.AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
         }
     }
 }

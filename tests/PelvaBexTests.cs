@@ -91,18 +91,6 @@ namespace Tests
 
         string Data(string name) => Path.Combine(data, name);
 
-        static void AssertFrame(string file, Color topLeft)
-        {
-            using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(file))))
-            {
-                int w = picture.Width, h = picture.Height;
-                Assert.True(Pictures.Near(picture.GetPixel(w / 4, h / 4), topLeft), file + " top left " + picture.GetPixel(w / 4, h / 4));
-                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, h / 4), Color.Blue), file + " top right");
-                Assert.True(Pictures.Near(picture.GetPixel(w / 4, 3 * h / 4), Color.Lime), file + " bottom left");
-                Assert.True(Pictures.Near(picture.GetPixel(3 * w / 4, 3 * h / 4), Color.White), file + " bottom right");
-            }
-        }
-
         /// <summary>The live picture as panel1 shows it.</summary>
         Color PanelTopLeft() => Ui.Run(() =>
         {
@@ -113,21 +101,6 @@ namespace Tests
                 return shot.GetPixel(panel.Width / 4, panel.Height / 4);
             }
         });
-
-        /// <summary>Puts a stand-in program where the window starts it: Mono looks for the path with
-        /// slashes and then runs the name as given.</summary>
-        void PutProgram(string stub, string name)
-        {
-            string source = Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs", stub, "bin/Debug", Path.GetFileName(name.Replace('\\', '/'))));
-            foreach (string path in new[] { pf + name, (pf + name).Replace('\\', '/') })
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.Copy(source, path, true);
-                Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
-            }
-        }
-
-        static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
 
         [Fact]
         public void Job1_StartsWithTheSavedCameraLiveAndSwitchesToAnotherOne()
@@ -150,8 +123,8 @@ namespace Tests
             Open();
             PressC();
             PressC();
-            AssertFrame(Data("DEXIS.BMP"), Color.Red);
-            AssertFrame(Data("DEXIS1.BMP"), Color.Red);
+            Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
+            Pictures.AssertFrame(Data("DEXIS1.BMP"), Color.Red);
             Assert.Equal(new[] { "DEXIS.BMP", "DEXIS1.BMP" }, Thumbnails());
         }
 
@@ -166,7 +139,7 @@ namespace Tests
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 1), "the second press saved nothing");
             Assert.True(Ui.WaitFor(() => !Field<PictureBox>("pictureBox1").Visible));
-            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+            Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
 
             Click("checkBox4");
             Assert.True(Settings.Default.EnableOneClickCapture);
@@ -206,14 +179,14 @@ namespace Tests
             Assert.True(Settings.Default.EnableVMR9);
             Assert.NotNull(Field<IVMRWindowlessControl9>("windowlessCtrlVmr9"));
             PressC();
-            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+            Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
         }
 
         void LiveOn()
         {
-            PutProgram("BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
-            PutProgram("SnowyImageCopy", @"\IOC Snapshot\Files\SnowyImageCopy\SnowyImageCopy.exe");
-            PutProgram("airnefcmd", @"\IOC Snapshot\Files\airnef\airnefcmd.exe");
+            Support.PutProgram(pf, "BroadcastMulticastDNS", @"\LANRAREL Snapshot\BroadcastMulticastDNS.exe");
+            Support.PutProgram(pf, "SnowyImageCopy", @"\IOC Snapshot\Files\SnowyImageCopy\SnowyImageCopy.exe");
+            Support.PutProgram(pf, "airnefcmd", @"\IOC Snapshot\Files\airnef\airnefcmd.exe");
             Directory.CreateDirectory(pf + @"\IOC Snapshot\Files\airnef\Images");
             Directory.CreateDirectory(pf + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages");
             Click("button3");
@@ -225,17 +198,17 @@ namespace Tests
         {
             Open();
             LiveOn();
-            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") != null && Running("airnefcmd") != null), "the download programs did not start");
+            Assert.True(Ui.WaitFor(() => Support.Running("SnowyImageCopy") != null && Support.Running("airnefcmd") != null), "the download programs did not start");
             // What the download programs fetch from the cameras lands in the folders the window polls.
             Pictures.Make(Path.Combine(pf + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages", "a.jpg"), 400, 300, Color.Purple);
             Pictures.Make(Path.Combine(pf + @"\IOC Snapshot\Files\airnef\Images", "b.jpg"), 400, 300, Color.Yellow);
             Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "no thumbnails of the imports");
-            AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Snowy"))), Color.Purple);
-            AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Airnef"))), Color.Yellow);
+            Pictures.AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Snowy"))), Color.Purple);
+            Pictures.AssertFrame(Data(Thumbnails().First(t => t.StartsWith("Airnef"))), Color.Yellow);
 
             Click("button3");
             Assert.Equal(SystemColors.Control, Ui.Run(() => Field<Button>("button3").BackColor));
-            Assert.True(Ui.WaitFor(() => Running("SnowyImageCopy") == null && Running("airnefcmd") == null && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled));
+            Assert.True(Ui.WaitFor(() => Support.Running("SnowyImageCopy") == null && Support.Running("airnefcmd") == null && !Field<System.Windows.Forms.Timer>("snowyfolderTimer").Enabled));
             Assert.Null(Field<object>("server"));
         }
 
@@ -287,19 +260,10 @@ namespace Tests
             Assert.Equal("RESULT:" + zip, SendFromPhone(zip));
             Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2));
             Assert.Equal(new[] { "iPhoneSnap.jpg", "iPhoneSnap1.jpg" }, Thumbnails());
-            AssertFrame(Data("iPhoneSnap.jpg"), Color.Purple);
-            AssertFrame(Data("iPhoneSnap1.jpg"), Color.Yellow);
+            Pictures.AssertFrame(Data("iPhoneSnap.jpg"), Color.Purple);
+            Pictures.AssertFrame(Data("iPhoneSnap1.jpg"), Color.Yellow);
             Assert.Empty(Directory.GetFiles(data, "Transfer*"));
             Ui.Call(form, "iPhoneStopListener");
-        }
-
-        static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         [Fact]
@@ -309,7 +273,7 @@ namespace Tests
             Pictures.Make(Path.Combine(card, "IMG_0001.jpg"), 400, 300, Color.Purple);
             Pictures.Make(Path.Combine(card, "IMG_0002.jpg"), 400, 300, Color.Yellow);
             var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            int port = FreePort(), ssdpPort = FreePort();
+            int port = Support.FreePort(), ssdpPort = Support.FreePort();
             info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
             info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
             info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
@@ -323,7 +287,7 @@ namespace Tests
                     LiveOn();
                     Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2 && Field<Button>("button3").BackColor == SystemColors.Control), "the camera's pictures did not come");
                     Assert.Equal(new[] { "CCAPI_Snap.jpg", "CCAPI_Snap1.jpg" }, Thumbnails());
-                    AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
+                    Pictures.AssertFrame(Data("CCAPI_Snap.jpg"), Color.Purple);
                     Assert.Empty(Directory.GetFiles(card));
                     Assert.True(Ui.WaitFor(() => Field<object>("server") == null), "the session did not end");
                     Thread.Sleep(1000);
@@ -345,11 +309,8 @@ namespace Tests
             Assert.True(Ui.WaitFor(() => Field<ListBox>("CameraListBox").Items.Count == 1 && Field<object>("MainCamera") != null), "the camera was not added");
             Pictures.Make(Path.Combine(dir, "canon", "IMG_0042.JPG"), 400, 300, Color.Purple);
             Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "IMG_0042.JPG" })), "the photo was not shown");
-            AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
+            Pictures.AssertFrame(Data("IMG_0042.JPG"), Color.Purple);
         }
-
-        static void Mouse(Control control, string on, MouseButtons button, int x, int y, int clicks = 1) =>
-            typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(button, clicks, x, y, 0) });
 
         [Fact]
         public void Job7_ACropInTheImageDialogRewritesTheFileAndADeleteRemovesIt()
@@ -357,7 +318,7 @@ namespace Tests
             Open();
             PressC();
             Control thumbnail = Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().Single());
-            Ui.Run(() => Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
+            Ui.Run(() => Ui.Mouse(thumbnail, "OnMouseDoubleClick", MouseButtons.Left, 5, 5, 2));
             var dialog = Field<Form>("m_ImageDialog");
             var viewer = Ui.Field<Control>(dialog, "imageViewerFull");
             Assert.True(Ui.WaitFor(() => Property(viewer, "Image") != null), "the dialog shows no picture");
@@ -368,9 +329,9 @@ namespace Tests
                 Rectangle shown = viewer.ClientRectangle;
                 int width = Math.Min(shown.Width, shown.Height * 4 / 3), height = width * 3 / 4;
                 int left = (shown.Width - width) / 2, top = (shown.Height - height) / 2;
-                Mouse(viewer, "OnMouseDown", MouseButtons.Left, left + 2, top + 2);
-                Mouse(viewer, "OnMouseMove", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
-                Mouse(viewer, "OnMouseUp", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
+                Ui.Mouse(viewer, "OnMouseDown", MouseButtons.Left, left + 2, top + 2);
+                Ui.Mouse(viewer, "OnMouseMove", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
+                Ui.Mouse(viewer, "OnMouseUp", MouseButtons.Left, left + width / 2 - 2, top + height / 2 - 2);
                 dialog.Close();
             });
             using (var cropped = new Bitmap(new MemoryStream(File.ReadAllBytes(Data("DEXIS.BMP")))))
@@ -379,7 +340,7 @@ namespace Tests
                 Assert.True(Pictures.Near(cropped.GetPixel(cropped.Width - 5, cropped.Height - 5), Color.Red));
             }
 
-            Ui.Post(() => Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
+            Ui.Post(() => Ui.Mouse(thumbnail, "OnMouseClick", MouseButtons.Right, 5, 5));
             Ui.Answer("Confirm Image Deletion", "Yes");
             Assert.True(Ui.WaitFor(() => !File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 0));
         }
@@ -433,7 +394,7 @@ namespace Tests
             Assert.Equal("Intraoral Camera", Settings.Default.CameraSelection);
             // Put on the clipboard for DEXIS, the picture was written again as a 32-bit BMP.
             Assert.Equal(640 * 480 * 4 + 54, new FileInfo(Data("DEXIS.BMP")).Length);
-            AssertFrame(Data("DEXIS.BMP"), Color.Red);
+            Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
         }
 
         [Fact]

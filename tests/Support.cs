@@ -34,6 +34,30 @@ namespace Tests
             return path;
         }
 
+        /// <summary>Puts a stand-in program where a window starts it (pf + the Windows name): Mono
+        /// looks for the path with slashes and then runs the name as given.</summary>
+        public static void PutProgram(string pf, string stub, string name)
+        {
+            string source = Path.GetFullPath(Path.Combine(Bin, "../../../stubs", stub, "bin/Debug", Path.GetFileName(name.Replace('\\', '/'))));
+            foreach (string path in new[] { pf + name, (pf + name).Replace('\\', '/') })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.Copy(source, path, true);
+                Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+            }
+        }
+
+        public static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
+
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>Runs `mono exe` in dir and returns its standard output; fails on a non-zero exit.</summary>
         public static string RunMono(string exe, string dir, params (string, string)[] env)
         {
@@ -132,6 +156,10 @@ namespace Tests
         public static void Release(Form form) =>
             Run(() => { form.GetType().GetMethod("Dispose", Type.EmptyTypes).Invoke(form, null); GC.SuppressFinalize(form); });
 
+        /// <summary>Raises a mouse event of a control (its protected On… method), as a click does.</summary>
+        public static void Mouse(Control control, string on, MouseButtons button, int x, int y, int clicks = 1) =>
+            typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(button, clicks, x, y, 0) });
+
         public static T Field<T>(object target, string field) =>
             Run(() => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target));
     }
@@ -155,6 +183,19 @@ namespace Tests
                 bitmap.Save(path, path.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) ? ImageFormat.Jpeg : ImageFormat.Png);
             }
             return path;
+        }
+
+        /// <summary>A saved frame of a picture made by Make: its four quadrants in place.</summary>
+        public static void AssertFrame(string file, Color topLeft)
+        {
+            using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(file))))
+            {
+                int w = picture.Width, h = picture.Height;
+                Assert.True(Near(picture.GetPixel(w / 4, h / 4), topLeft), file + " top left " + picture.GetPixel(w / 4, h / 4));
+                Assert.True(Near(picture.GetPixel(3 * w / 4, h / 4), Color.Blue), file + " top right");
+                Assert.True(Near(picture.GetPixel(w / 4, 3 * h / 4), Color.Lime), file + " bottom left");
+                Assert.True(Near(picture.GetPixel(3 * w / 4, 3 * h / 4), Color.White), file + " bottom right");
+            }
         }
 
         /// <summary>Whether a pixel is near a colour (JPEG and scaling move colours a little).</summary>
