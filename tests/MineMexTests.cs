@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
@@ -92,8 +93,22 @@ namespace Tests
             Ui.Answer("Syncfusion License", "OK");
             Assert.True(Ui.WaitFor(() => (form = Application.OpenForms.OfType<FormImageFloatP>().FirstOrDefault(f => f.Visible)) != null));
             Assert.True(Ui.WaitFor(() => State(form) == FilterState.Running));
+            FirstFrame(form);
             Thread.Sleep(500);
             return form;
+        }
+
+        /// <summary>Waits for the first frame of a new graph: the renderer has no picture to give before it.</summary>
+        static void FirstFrame(FormImageFloatP form)
+        {
+            var renderer = Ui.Field<IVMRWindowlessControl9>(form, "windowlessCtrlVmr9");
+            Assert.True(Ui.WaitFor(() =>
+            {
+                if (renderer == null) return true;
+                bool shown = renderer.GetCurrentImage(out IntPtr dib) == 0;
+                Marshal.FreeCoTaskMem(dib);
+                return shown;
+            }));
         }
 
         /// <summary>Closes the window; the plug-in then files the photos. Returns what the host printed.</summary>
@@ -205,6 +220,7 @@ namespace Tests
             Ui.Call(form, "panel1_Click", null, EventArgs.Empty);
             Assert.NotSame(graph, Ui.Field<IGraphBuilder>(form, "graphBuilder"));
             Assert.Equal(FilterState.Running, State(form));
+            FirstFrame(form);
             Snap(form);
             Assert.Single(Photos("IOC_Image*.jpg"));
         }
