@@ -907,25 +907,5 @@ namespace Saraff.Twain.DS.Screen.Forms {
         private static extern IntPtr RegisterDeviceNotification(IntPtr recipient, IntPtr notificationFilter, int flags);
         [DllImport("user32.dll")]
         private static extern bool UnregisterDeviceNotification(IntPtr handle);
-        // The frame gets the object as its IUnknown and hands it back: the runtime maps the pointer
-        // back to the object's wrapper, one more reference that the callers' ReleaseComObject gives
-        // back. Mono leaves an unchanged pointer unmapped, so the mapping is done here.
-        private static int OleCreatePropertyFrame(IntPtr hwndOwner, int x, int y, string lpszCaption,
-            int cObjects, ref object ppUnk, int cPages, IntPtr lpPageClsID, int lcid, int dwReserved, IntPtr lpvReserved)
-        {
-            IntPtr unknown = Marshal.GetIUnknownForObject(ppUnk);
-            try
-            {
-                return OleCreatePropertyFrame(hwndOwner, x, y, lpszCaption, cObjects, ref unknown, cPages, lpPageClsID, lcid, dwReserved, lpvReserved);
-            }
-            finally
-            {
-                ppUnk = Marshal.GetObjectForIUnknown(unknown);
-                Marshal.Release(unknown);
-            }
-        }
-        [DllImport("oleaut32.dll")]
-        private static extern int OleCreatePropertyFrame(IntPtr hwndOwner, int x, int y, [MarshalAs(UnmanagedType.LPWStr)] string lpszCaption,
-            int cObjects, ref IntPtr ppUnk, int cPages, IntPtr lpPageClsID, int lcid, int dwReserved, IntPtr lpvReserved);
     }
 }

@@ -853,8 +853,9 @@ namespace PelvaBex
 
             // Release COM objects
             Marshal.FreeCoTaskMem(caGUID.pElems);
-            // The CLSID array and the graph reference gathered above are released after the dialog
-            // closes; the filter itself (spec is the same object) stays the caller's.
+            // The CLSID array and the COM references gathered above are released after the dialog
+            // closes.
+            Marshal.ReleaseComObject(spec);
             if (info.pGraph != null)
             {
                 Marshal.ReleaseComObject(info.pGraph);

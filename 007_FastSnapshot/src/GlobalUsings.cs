@@ -1,1 +1,2 @@
 global using CaptureCommon;
+global using static CaptureCommon.PropertyFrame;

@@ -27,10 +27,6 @@ namespace MineMex
 		[DllImport("kernel32", EntryPoint = "RtlMoveMemory")]
 		static extern void CopyMemory(IntPtr Destination, IntPtr Source, int Length);
 
-		[DllImport("oleaut32.dll")]
-		static extern int OleCreatePropertyFrame(IntPtr hwndOwner, int x, int y, [MarshalAs(UnmanagedType.LPWStr)] string lpszCaption, int cObjects,
-			[MarshalAs(UnmanagedType.Interface)] ref object ppUnk, int cPages, IntPtr lpPageClsID, int lcid, int dwReserved, IntPtr lpvReserved);
-
 		[DllImport("user32.dll")]
 		static extern bool SetForegroundWindow(IntPtr hWnd);
 

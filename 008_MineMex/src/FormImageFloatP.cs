@@ -590,6 +590,7 @@ namespace MineMex
 
 				// Clean up
 				Marshal.FreeCoTaskMem(caGUID.pElems);
+				Marshal.ReleaseComObject(pProp);
 				// QueryFilterInfo returns the graph with a reference that must be released here.
 				if (filterInfo.pGraph != null)
 				{
