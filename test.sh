@@ -9,7 +9,9 @@ export MONO_CFG_DIR="$PWD/mono-cfg"
 # Mono's registry (HKLM) of the whole run: 001's tests write the key that the program reads.
 export MONO_REGISTRY_PATH="${TMPDIR:-/tmp}/suite-tests/registry"
 rm -f results.xml
-setsid xvfb-run -a -s "-screen 0 1600x1200x24" mono xunit.console.exe Tests.dll -noshadow -noappdomain -xml results.xml "$@" &
+# -noreset: Xvfb would otherwise reset when its last client leaves, and a program the tests start
+# at that moment could not open the display.
+setsid xvfb-run -a -s "-screen 0 1600x1200x24 -noreset" mono xunit.console.exe Tests.dll -noshadow -noappdomain -xml results.xml "$@" &
 runner=$!
 # The results are written once the last test has run. Mono's end of the process can still crash
 # afterwards (README, "Build and test") and then hangs in its crash report: the results decide,
