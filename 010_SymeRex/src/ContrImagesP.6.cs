@@ -253,8 +253,8 @@ namespace SymeRex
                 object comObj = dev;
                 DsError.ThrowExceptionForHR(OleCreatePropertyFrame(this.Handle, 0, 0, filterInfo.achName, 1, ref comObj, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero));
 
-                // pProp is the caller's filter itself (capFilter), which stays in use: it is not released.
                 Marshal.FreeCoTaskMem(caGUID.pElems);
+                Marshal.ReleaseComObject(pProp);
                 if (filterInfo.pGraph != null)
                 {
                     Marshal.ReleaseComObject(filterInfo.pGraph);

@@ -1,4 +1,5 @@
 global using CaptureCommon;
+global using static CaptureCommon.PropertyFrame;
 global using PelvaBex;
 global using SymeRex;
 global using static SymeRex.Plugin;
