@@ -104,7 +104,6 @@ namespace Tests
             var renderer = Ui.Field<IVMRWindowlessControl9>(form, "windowlessCtrlVmr9");
             Assert.True(Ui.WaitFor(() =>
             {
-                if (renderer == null) return true;
                 bool shown = renderer.GetCurrentImage(out IntPtr dib) == 0;
                 Marshal.FreeCoTaskMem(dib);
                 return shown;
