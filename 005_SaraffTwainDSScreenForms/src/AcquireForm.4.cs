@@ -160,6 +160,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
                     // A non-null m_VidControl marks the still-pin graph. The connection step below
                     // uses it to pick which wiring to build.
                     m_VidControl = this.capFilter as IAMVideoControl;
+                    // The trigger goes to this graph's still pin (ChangeGraph's probe released its own).
+                    m_pinStill = pRawForStillPin;
 
                     //it supports still pin
 

@@ -543,6 +543,8 @@ namespace PelvaBex
                     // A device with a real still pin is driven through IAMVideoControl. A non-null
                     // m_VidControl later selects the second wiring branch below.
                     m_VidControl = capFilter as IAMVideoControl;
+                    // The trigger goes to this graph's still pin (ChangeGraph's probe released its own).
+                    m_pinStill = pStill;
                     // Find it's Capture pin
                     pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
 

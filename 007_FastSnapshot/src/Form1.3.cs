@@ -263,6 +263,8 @@ namespace FastSnapshot
                 {
                     // Find the IAMVideoControl interface on the device
                     m_VidControl = capFilter as IAMVideoControl;
+                    // The trigger goes to this graph's still pin (ChangeGraph's probe released its own).
+                    m_pinStill = sourcePin;
 
                     // Video Capture Pin, will be used to attach renderer instead of raw
                     pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);

@@ -145,6 +145,8 @@ namespace SymeRex
                 else
                 {
                     this.m_VidControl = capFilter as IAMVideoControl;
+                    // The trigger goes to this graph's still pin, not to the one ChangeGraph probed.
+                    this.m_pinStill = pin;
                     this.pCaptureOut = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
                     if ((iHeight + iWidth) + iBPP > 0)
                     {

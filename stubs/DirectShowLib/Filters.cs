@@ -528,11 +528,11 @@ namespace DirectShowLib.StandIn
             }
         }
 
-        /// <summary>A trigger sends one frame out of the Still pin (named by this or another filter of the same device).</summary>
+        /// <summary>A trigger sends one frame out of this filter's Still pin.</summary>
         public int SetMode(IPin pin, VideoControlFlags mode)
         {
             var target = ComServer.Unwrap<DevicePin>(pin);
-            if (target == null || target.Category != PinCategory.Still || ((VideoCaptureFilter)target.Owner).Device != Device) return HResult.E_INVALIDARG;
+            if (target != still) return HResult.E_INVALIDARG;
             if ((mode & VideoControlFlags.Trigger) != 0 && State == FilterState.Running) stillWanted = true;
             return HResult.S_OK;
         }
