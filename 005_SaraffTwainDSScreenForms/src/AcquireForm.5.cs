@@ -451,6 +451,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                                 connection.Send("RESULT:" + System.Convert.ToBase64String(System.IO.File.ReadAllBytes(zipFile)));
                             }
                         }
+                        iPhoneStopListener();
                         disableSnowy();
                         disableAirnef();
                     }

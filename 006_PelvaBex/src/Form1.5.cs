@@ -613,6 +613,7 @@ namespace PelvaBex
                                 connection.Close();
                             }
                         }
+                        iPhoneStopListener();
                         disableSnowy();
                         disableAirnef();
                     }
