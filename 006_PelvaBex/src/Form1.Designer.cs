@@ -170,6 +170,7 @@ namespace PelvaBex
             this.button1.Size = new System.Drawing.Size(141, 26);
             this.button1.TabIndex = 3;
             this.button1.Text = "Snapshot";
+            this.button1.Click += new System.EventHandler(this.button1_Click);
             // 
             // button2
             // 

@@ -499,6 +499,24 @@ namespace FastSnapshot
             MinimumSize = new System.Drawing.Size(width + 173, height + 170);
         }
 
+        private void button1_Click(object sender, EventArgs e)
+        {
+            var i = 1;
+            const string pre = "FastSnapshot";
+            const string fileExtension = ".jpg";
+            var fileName = pre;
+            // Same naming rule as the C key: FastSnapshot.jpg, then FastSnapshot1.jpg and so on.
+            while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension)))
+            {
+                fileName = pre + i;
+                i++;
+            }
+            Cursor.Current = Cursors.WaitCursor;
+            snapImage();
+            m_Controller.AddFile(Path.Combine(Application.LocalUserAppDataPath, fileName + fileExtension));
+            Cursor.Current = Cursors.Default;
+        }
+
         private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
         {
             // This text is the placeholder item shown when no camera exists. It must not rebuild

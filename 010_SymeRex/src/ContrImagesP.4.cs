@@ -322,11 +322,11 @@ namespace SymeRex
 				iPhone_Image3 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
 				int iiPhone_Image3 = iPhone_Image3.Length;
 
-				// This flag is never set back to true, so once any import fails, no later file in
-				// this call is deleted, in this loop or the ones after it.
 				bool BwasThere = true;
 				for (int i = 0; i < iIOC_Image; i++)
 				{
+					// Set again for every file, so that one failed file does not keep the files after it.
+					BwasThere = true;
 					long count = 0;
 					// The last matching category wins. An empty Category value falls back to
 					// "photos", compared case-insensitively. A missing key yields "Default", which
@@ -419,6 +419,7 @@ namespace SymeRex
 				//PANORAMIC_NCV300II_x86
 				for (int i = 0; i < iPANORAMIC_NCV300II_x86; i++)
 				{
+					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long count = 0;
@@ -497,6 +498,7 @@ namespace SymeRex
 				//Nikon_Image
 				for (int i = 0; i < iNikon_Image; i++)
 				{
+					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long count = 0;
@@ -573,6 +575,7 @@ namespace SymeRex
 				//iPhone_Image
 				for (int i = 0; i < iiPhone_Image; i++)
 				{
+					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long count = 0;
@@ -649,6 +652,7 @@ namespace SymeRex
 				//iPhone_Image2
 				for (int i = 0; i < iiPhone_Image2; i++)
 				{
+					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long count = 0;
@@ -725,6 +729,7 @@ namespace SymeRex
 				//iPhone_Image3
 				for (int i = 0; i < iiPhone_Image3; i++)
 				{
+					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long count = 0;
