@@ -107,11 +107,11 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_TheCKeySavesTheFrameAsFastSnapshotJpgWithAThumbnail()
+        public void Job3_TheCKeyAndTheSnapshotButtonSaveTheFrameAsFastSnapshotJpgWithAThumbnail()
         {
             Open();
             PressC();
-            PressC();
+            Click("button1");
             Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
             Pictures.AssertFrame(Data("FastSnapshot1.jpg"), Color.Red);
             Assert.Equal(new[] { "FastSnapshot.jpg", "FastSnapshot1.jpg" }, Thumbnails());
@@ -135,6 +135,17 @@ namespace Tests
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot1.jpg"))), "one-click mode saved nothing");
             Assert.False(Ui.Run(() => Field<PictureBox>("pictureBox1").Visible));
+        }
+
+        [Fact]
+        public void Job4_WithTriggerAndOneClickTheWindowTriggersTheStillPinAndSavesEachStill()
+        {
+            Settings.Default.EnableStillPin = Settings.Default.EnableStillPinTrigger = Settings.Default.EnableOneClickCapture = true;
+            Open();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot1.jpg"))), "the trigger saved no stills");
+            Settings.Default.EnableStillPin = false;
+            Thread.Sleep(500);
+            Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
         }
 
         [Fact]
@@ -177,6 +188,22 @@ namespace Tests
             Assert.NotNull(Field<IVMRWindowlessControl9>("windowlessCtrlVmr9"));
             PressC();
             Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+        }
+
+        [Fact]
+        public void Job8_DeleteAtStartupEmptiesTheFolderOfTheStripAtTheNextStartAndOffKeepsIt()
+        {
+            Pictures.Make(Data("a.jpg"), 40, 30, Color.Red);
+            Open();
+            Click("buttonBrowseFolder");
+            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "a.jpg" })), "off, the picture was not kept");
+            Click("checkBox5");
+            Dispose();
+            Open();
+            Assert.Empty(Directory.GetFiles(data, "*.jpg"));
+            Click("buttonBrowseFolder");
+            Thread.Sleep(1000);
+            Assert.Empty(Thumbnails());
         }
 
         [Fact]

@@ -118,11 +118,11 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_TheCKeySavesTheFrameAsDexisBmpWithAThumbnail()
+        public void Job2_TheCKeyAndTheSnapshotButtonSaveTheFrameAsDexisBmpWithAThumbnail()
         {
             Open();
             PressC();
-            PressC();
+            Click("button1");
             Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
             Pictures.AssertFrame(Data("DEXIS1.BMP"), Color.Red);
             Assert.Equal(new[] { "DEXIS.BMP", "DEXIS1.BMP" }, Thumbnails());
@@ -146,6 +146,17 @@ namespace Tests
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS1.BMP"))), "one-click mode saved nothing");
             Assert.False(Ui.Run(() => Field<PictureBox>("pictureBox1").Visible));
+        }
+
+        [Fact]
+        public void Job3_WithTriggerAndOneClickTheWindowTriggersTheStillPinAndSavesEachStill()
+        {
+            Settings.Default.EnableStillPin = Settings.Default.EnableStillPinTrigger = Settings.Default.EnableOneClickCapture = true;
+            Open();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS1.BMP"))), "the trigger saved no stills");
+            Settings.Default.EnableStillPin = false;
+            Thread.Sleep(500);
+            Pictures.AssertFrame(Data("DEXIS.BMP"), Color.Red);
         }
 
         [Fact]
@@ -212,24 +223,6 @@ namespace Tests
             Assert.Null(Field<object>("server"));
         }
 
-        static string Zip(params string[] jpegs)
-        {
-            using (var memory = new MemoryStream())
-            {
-                using (var zip = new ZipArchive(memory, ZipArchiveMode.Create))
-                {
-                    foreach (string jpeg in jpegs)
-                    {
-                        using (var entry = zip.CreateEntry(Path.GetFileName(jpeg)).Open())
-                        {
-                            entry.Write(File.ReadAllBytes(jpeg), 0, (int)new FileInfo(jpeg).Length);
-                        }
-                    }
-                }
-                return Convert.ToBase64String(memory.ToArray());
-            }
-        }
-
         static string SendFromPhone(string message)
         {
             using (var phone = new ClientWebSocket())
@@ -256,14 +249,19 @@ namespace Tests
         {
             Open();
             LiveOn();
-            string zip = Zip(Pictures.Make(Path.Combine(dir, "Transfer1.jpg"), 400, 300, Color.Purple), Pictures.Make(Path.Combine(dir, "Transfer2.jpg"), 400, 300, Color.Yellow));
+            string zip = Support.Zip(Pictures.Make(Path.Combine(dir, "Transfer1.jpg"), 400, 300, Color.Purple), Pictures.Make(Path.Combine(dir, "Transfer2.jpg"), 400, 300, Color.Yellow));
             Assert.Equal("RESULT:" + zip, SendFromPhone(zip));
             Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2));
             Assert.Equal(new[] { "iPhoneSnap.jpg", "iPhoneSnap1.jpg" }, Thumbnails());
             Pictures.AssertFrame(Data("iPhoneSnap.jpg"), Color.Purple);
             Pictures.AssertFrame(Data("iPhoneSnap1.jpg"), Color.Yellow);
             Assert.Empty(Directory.GetFiles(data, "Transfer*"));
-            Ui.Call(form, "iPhoneStopListener");
+            // The transfer ended Live and its listener; Live on again listens again, Live off ends it.
+            Assert.True(Ui.WaitFor(() => Field<object>("server") == null && !Support.Listening(8181)), "the listener is still there");
+            Click("button3");
+            Assert.True(Ui.WaitFor(() => Support.Listening(8181) && Support.Listening(42345)), "Live did not listen again");
+            Click("button3");
+            Assert.Null(Field<object>("server"));
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -48,6 +50,37 @@ namespace Tests
         }
 
         public static Process Running(string name) => Process.GetProcessesByName(name).FirstOrDefault();
+
+        /// <summary>The phone app's message: a zip of the pictures, as base64 text.</summary>
+        public static string Zip(params string[] jpegs)
+        {
+            using (var memory = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(memory, ZipArchiveMode.Create))
+                {
+                    foreach (string jpeg in jpegs)
+                    {
+                        using (var entry = zip.CreateEntry(Path.GetFileName(jpeg)).Open())
+                        {
+                            entry.Write(File.ReadAllBytes(jpeg), 0, (int)new FileInfo(jpeg).Length);
+                        }
+                    }
+                }
+                return Convert.ToBase64String(memory.ToArray());
+            }
+        }
+
+        public static bool Listening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
 
         public static int FreePort()
         {

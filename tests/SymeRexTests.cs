@@ -167,6 +167,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportHookFilesAndRemovesTheNextPictureAfterOneThatCannotBeFiled()
+        {
+            Ini("Category=Photos");
+            Settings.Default.CustomDescriptions = true;
+            File.Copy(Pictures.Make(Path.Combine(dir, "a.jpg"), 320, 240, Color.Red), Path.Combine(Captures, "IOC_Image.jpg"));
+            File.Copy(Pictures.Make(Path.Combine(dir, "b.jpg"), 320, 240, Color.Red), Path.Combine(Captures, "ImportedImage.jpg"));
+            var done = Host(() => plugin.HookMethod(new ContrImages(), "ContrImages.ToolBarImport_Click_Start", Patients.GetPat(32)));
+            var form = Window();
+            Ui.Run(() => form.Close());
+            // The first picture goes while its description is asked for: it cannot be filed.
+            var first = Ui.Dialog("Description of IOC_Image.jpg");
+            File.Delete(Path.Combine(Captures, "IOC_Image.jpg"));
+            Ui.Answer("Description of IOC_Image.jpg", "OK");
+            Assert.True(Ui.WaitFor(() => !first.Visible));
+            Ui.Answer("", "OK");
+            Ui.Answer("Description of ImportedImage.jpg", "OK");
+            Assert.True(done.WaitOne(30000), "the host call did not return");
+
+            Assert.Equal("ImportedImage.jpg", Assert.Single(Documents(32)).FileName);
+            Assert.Empty(Directory.GetFiles(Captures, "*.jpg"));
+        }
+
+        [Fact]
         public void CustomDescriptionIsStoredOnTheDocumentWithItsTeeth()
         {
             Ini("Category=Photos");

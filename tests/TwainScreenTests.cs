@@ -6,9 +6,10 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
@@ -47,6 +48,8 @@ namespace Tests
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", pf);
             Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", devices?.Invoke());
             Environment.SetEnvironmentVariable("STANDIN_CANON_FOLDER", null);
+            Environment.SetEnvironmentVariable("STANDIN_SNOWY_FOLDER", null);
+            Environment.SetEnvironmentVariable("STANDIN_AIRNEF_FOLDER", null);
             Settings s = Settings.Default;
             s.CameraSelection = "";
             s.CameraResolutionList = new StringCollection();
@@ -259,6 +262,20 @@ namespace Tests
         }
 
         [Fact]
+        public void WithTriggerAndOneClickTheScreenTriggersTheStillPinAndSavesEachStill()
+        {
+            NewRun(() => "Cam A=" + Picture("a.png", 640, 480, Color.Red));
+            Settings.Default.EnableStillPin = Settings.Default.EnableStillPinTrigger = Settings.Default.EnableOneClickCapture = true;
+            Settings.Default.EnableVMR9 = false;
+            var form = Open();
+            Assert.True(Ui.WaitFor(() => File.Exists(Path.Combine(temp, "IOC1.JPG"))), "the trigger saved no stills");
+            Settings.Default.EnableStillPin = false;
+            Wait(500);
+            Assert.True(Pictures.Near(TopLeft(Path.Combine(temp, "IOC.JPG")), Color.Red));
+            Close(form);
+        }
+
+        [Fact]
         public void TheOptionsAreSavedAndTheStillPinOptionIsWrittenToSettingsIni()
         {
             NewRun();
@@ -329,25 +346,19 @@ namespace Tests
             }
         }
 
-        static bool Listening(int port)
+        /// <summary>The programs that Live starts, where the screen starts them.</summary>
+        void PlaceLivePrograms()
         {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port)) return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            Place("BroadcastMulticastDNS.exe", @"\IOC Snapshot");
+            Place("SnowyImageCopy.exe", @"\IOC Snapshot\Files\SnowyImageCopy");
+            Place("airnefcmd.exe", @"\IOC Snapshot\Files\airnef");
         }
 
         [Fact]
         public void LiveStartsTheImportsAndTheirPhotosComeIntoTheStripUntilLiveIsOff()
         {
             NewRun();
-            Place("BroadcastMulticastDNS.exe", @"\IOC Snapshot");
-            Place("SnowyImageCopy.exe", @"\IOC Snapshot\Files\SnowyImageCopy");
-            Place("airnefcmd.exe", @"\IOC Snapshot\Files\airnef");
+            PlaceLivePrograms();
             Picture("snowy/s.jpg", 320, 240, Color.Red);
             Picture("airnef/a.jpg", 320, 240, Color.Blue);
             Environment.SetEnvironmentVariable("STANDIN_SNOWY_FOLDER", Path.Combine(dir, "snowy"));
@@ -364,7 +375,34 @@ namespace Tests
             Click(form, "button3");
             Assert.False(Ui.Run(() => Ui.Field<System.Windows.Forms.Timer>(form, "snowyfolderTimer").Enabled || Ui.Field<System.Windows.Forms.Timer>(form, "airneffolderTimer").Enabled));
             Assert.Empty(Process.GetProcessesByName("SnowyImageCopy").Concat(Process.GetProcessesByName("airnefcmd")));
-            Assert.True(Ui.WaitFor(() => !Listening(42345), 10000), "the announcer was not told to end");
+            Assert.True(Ui.WaitFor(() => !Support.Listening(42345), 10000), "the announcer was not told to end");
+            Close(form);
+        }
+
+        [Fact]
+        public void ThePhonesZipBecomesIPhoneSnapsAndLiveCanBeStartedAgain()
+        {
+            NewRun();
+            PlaceLivePrograms();
+            var form = Open();
+            Click(form, "button3");
+            Assert.True(Ui.WaitFor(() => Support.Listening(42345)), "the announcer did not start");
+            using (var phone = new ClientWebSocket())
+            {
+                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
+                string zip = Support.Zip(Picture("Transfer1.jpg", 320, 240, Color.Red), Picture("Transfer2.jpg", 320, 240, Color.Blue));
+                phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(zip)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                Assert.True(Ui.WaitFor(() => Thumbnails(form).Length == 2), "the phone's photos did not come");
+            }
+            Assert.Equal(new[] { "iPhoneSnap.jpg", "iPhoneSnap1.jpg" }, Files(TempImages));
+            Assert.True(Pictures.Near(TopLeft(Path.Combine(temp, "iPhoneSnap1.jpg")), Color.Blue));
+
+            // The transfer ended Live with its listener: Live on listens again, Live off ends it.
+            Assert.True(Ui.WaitFor(() => !Support.Listening(8181) && !Support.Listening(42345)), "the transfer left the listener running");
+            Click(form, "button3");
+            Assert.True(Ui.WaitFor(() => Support.Listening(8181) && Support.Listening(42345)), "Live did not listen again");
+            Click(form, "button3");
+            Assert.True(Ui.WaitFor(() => !Support.Listening(8181) && !Support.Listening(42345)), "Live off left the listener running");
             Close(form);
         }
 
