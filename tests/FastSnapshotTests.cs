@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -15,78 +13,12 @@ using Settings = FastSnapshot.Properties.Settings;
 
 namespace Tests
 {
-    /// <summary>
-    /// FastSnapshot (007): its capture window opened as Program.Main opens it, on the stand-in
-    /// cameras "Intraoral Camera" (640x480, red corner) and "Other Camera" (800x600, orange corner).
-    /// </summary>
-    public class FastSnapshotTests : IDisposable
+    /// <summary>FastSnapshot (007): the jobs of its capture window (see CaptureWindowTests).</summary>
+    public class FastSnapshotTests : CaptureWindowTests<Form1>
     {
-        readonly string dir = Support.NewFolder();
-        readonly string pf, data;
-        Form1 form;
-
-        public FastSnapshotTests()
+        public FastSnapshotTests() : base(Settings.Default)
         {
-            pf = Path.Combine(dir, "pf");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
-            Environment.SetEnvironmentVariable("ProgramFiles(x86)", pf);
-            Environment.SetEnvironmentVariable("STANDIN_CANON_FOLDER", Path.Combine(dir, "canon"));
-            Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", null);
-            Cameras("Intraoral Camera", "Other Camera");
-            Settings.Default.Reset();
-            Settings.Default.CameraSelection = "Intraoral Camera";
-            data = Ui.Run(() => Application.LocalUserAppDataPath);
         }
-
-        public void Dispose()
-        {
-            if (form != null && !Ui.Run(() => form.IsDisposed))
-            {
-                Ui.Run(() => form.Close());
-                Ui.Run(() => ((Form)form).Dispose());
-            }
-            if (form != null) Ui.Release(form);
-        }
-
-        void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>
-            name + "=" + Pictures.Make(Path.Combine(dir, name + ".png"), name == "Other Camera" ? 800 : 640, name == "Other Camera" ? 600 : 480, name == "Other Camera" ? Color.Orange : Color.Red))));
-
-        Form1 Open() => form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
-
-        T Field<T>(string name) => Ui.Field<T>(form, name);
-
-        void Click(string control) => Ui.Run(() => Field<Control>(control).GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Control>(control), new object[] { EventArgs.Empty }));
-
-        void PressC() => Ui.Run(() => { var m = Message.Create(form.Handle, 0x0100, (IntPtr)Keys.C, IntPtr.Zero); form.PreProcessMessage(ref m); });
-
-        /// <summary>What the camera's own button does, once the window waits for it: one frame out
-        /// of its Still pin.</summary>
-        void PressCameraButton()
-        {
-            Assert.True(Ui.WaitFor(() => Field<bool>("m_WantOne")), "the window does not wait for the camera's button");
-            Ui.Run(() => Field<IAMVideoControl>("m_VidControl").SetMode(DsFindPin.ByCategory(Field<IBaseFilter>("capFilter"), PinCategory.Still, 0), VideoControlFlags.Trigger));
-        }
-
-        static object Property(object viewer, string name) => viewer.GetType().GetProperty(name).GetValue(viewer);
-
-        Control[] Viewers() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().ToArray());
-
-        string[] Thumbnails() => Ui.Run(() => Viewers().Select(v => Path.GetFileName((string)Property(v, "ImageLocation"))).ToArray());
-
-        FilterState GraphState() => Ui.Run(() => { ((IMediaControl)Field<IGraphBuilder>("graphBuilder")).GetState(0, out FilterState state); return state; });
-
-        string Data(string name) => Path.Combine(data, name);
-
-        /// <summary>The live picture as panel1 shows it.</summary>
-        Color PanelTopLeft() => Ui.Run(() =>
-        {
-            var panel = Field<Control>("panel1");
-            using (var shot = new Bitmap(panel.Width, panel.Height))
-            {
-                panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
-                return shot.GetPixel(panel.Width / 4, panel.Height / 4);
-            }
-        });
 
         [Fact]
         public void Job1_2_StartsWithTheSavedCameraLiveAndRebuildsTheGraphForAnotherOne()
@@ -198,7 +130,7 @@ namespace Tests
             Click("buttonBrowseFolder");
             Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "a.jpg" })), "off, the picture was not kept");
             Click("checkBox5");
-            Dispose();
+            Close();
             Open();
             Assert.Empty(Directory.GetFiles(data, "*.jpg"));
             Click("buttonBrowseFolder");
@@ -288,29 +220,16 @@ namespace Tests
             AssertAllStopped();
         }
 
-        static void SendFromPhone(params string[] messages)
-        {
-            using (var phone = new ClientWebSocket())
-            {
-                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
-                foreach (string message in messages)
-                {
-                    phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-                    Thread.Sleep(500);
-                }
-            }
-        }
-
         [Fact]
         public void Live1_ThePhoneAnnouncesItsTransfersWhichBecomeThumbnailsAndCompleteEndsLive()
         {
             Open();
             LiveOn();
             Pictures.Make(Data("Transfer1.jpg"), 400, 300, Color.Purple);
-            SendFromPhone("Ready to Transfer", "Transfer1.jpg", @"Transfer../../x.jpg");
+            Support.SendFromPhone("Ready to Transfer", "Transfer1.jpg", @"Transfer../../x.jpg");
             Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "Transfer1.jpg" })), "the transfer was not shown");
             Assert.True(Ui.Run(() => Field<Thread>("progressDialogThread").IsAlive), "no progress shown");
-            SendFromPhone("Complete");
+            Support.SendFromPhone("Complete");
             Assert.True(Ui.WaitFor(() => !Field<Thread>("progressDialogThread").IsAlive));
             AssertAllStopped();
         }
@@ -327,17 +246,10 @@ namespace Tests
             byte[] jpeg = File.ReadAllBytes(turned);
             File.WriteAllBytes(turned, jpeg.Take(2).Concat(new byte[] { 0xFF, 0xE1, 0, (byte)(8 + tiff.Length) })
                 .Concat(Encoding.ASCII.GetBytes("Exif\0\0")).Concat(tiff).Concat(jpeg.Skip(2)).ToArray());
-            var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            int port = Support.FreePort(), ssdpPort = Support.FreePort();
-            info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
-            info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
-            info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
-            using (var camera = Process.Start(info))
+            using (var camera = StartCanonWifiCamera(card))
             {
                 try
                 {
-                    camera.StandardOutput.ReadLine();
-                    Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", "127.0.0.1:" + ssdpPort);
                     Open();
                     LiveOn();
                     Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2), "the camera's pictures did not come");

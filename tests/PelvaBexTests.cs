@@ -17,90 +17,12 @@ using Settings = PelvaBex.Properties.Settings;
 
 namespace Tests
 {
-    /// <summary>
-    /// PelvaBex (006): its capture window opened as Program.Main opens it, on the stand-in cameras
-    /// "Intraoral Camera" (640x480, red corner) and "Other Camera" (800x600, orange corner).
-    /// </summary>
-    public class PelvaBexTests : IDisposable
+    /// <summary>PelvaBex (006): the jobs of its capture window (see CaptureWindowTests).</summary>
+    public class PelvaBexTests : CaptureWindowTests<Form1>
     {
-        readonly string dir = Support.NewFolder();
-        readonly string pf, data;
-        Form1 form;
-
-        public PelvaBexTests()
+        public PelvaBexTests() : base(Settings.Default)
         {
-            pf = Path.Combine(dir, "pf");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
-            Environment.SetEnvironmentVariable("ProgramFiles(x86)", pf);
-            Environment.SetEnvironmentVariable("STANDIN_CANON_FOLDER", Path.Combine(dir, "canon"));
-            Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", null);
-            Cameras("Intraoral Camera", "Other Camera");
-            Settings.Default.Reset();
-            Settings.Default.CameraSelection = "Intraoral Camera";
-            data = Ui.Run(() => Application.LocalUserAppDataPath);
         }
-
-        public void Dispose()
-        {
-            if (form != null && !Ui.Run(() => form.IsDisposed))
-            {
-                try
-                {
-                    Close();
-                }
-                finally
-                {
-                    Ui.Run(() => ((Form)form).Dispose());
-                }
-            }
-            if (form != null) Ui.Release(form);
-        }
-
-        void Cameras(params string[] names) => Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", string.Join(";", names.Select(name =>
-            name + "=" + Pictures.Make(Path.Combine(dir, name + ".png"), name == "Other Camera" ? 800 : 640, name == "Other Camera" ? 600 : 480, name == "Other Camera" ? Color.Orange : Color.Red))));
-
-        Form1 Open() => form = Ui.Run(() => { var f = new Form1(); f.Show(); return f; });
-
-        void Close()
-        {
-            Ui.Run(() => form.Close());
-            Assert.True(Ui.WaitFor(() => form.IsDisposed), "the window did not close");
-            Ui.Release(form);
-        }
-
-        T Field<T>(string name) => Ui.Field<T>(form, name);
-
-        void Click(string control) => Ui.Run(() => Field<Control>(control).GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Field<Control>(control), new object[] { EventArgs.Empty }));
-
-        void PressC() => Ui.Run(() => { var m = Message.Create(form.Handle, 0x0100, (IntPtr)Keys.C, IntPtr.Zero); form.PreProcessMessage(ref m); });
-
-        /// <summary>What the camera's own button does, once the window waits for it: one frame out
-        /// of its Still pin.</summary>
-        void PressCameraButton()
-        {
-            Assert.True(Ui.WaitFor(() => Field<bool>("m_WantOne")), "the window does not wait for the camera's button");
-            Ui.Run(() => Field<IAMVideoControl>("m_VidControl").SetMode(DsFindPin.ByCategory(Field<IBaseFilter>("capFilter"), PinCategory.Still, 0), VideoControlFlags.Trigger));
-        }
-
-        /// <summary>A property of a thumbnail viewer (the shared ImageViewer, linked into several parts).</summary>
-        static object Property(object viewer, string name) => viewer.GetType().GetProperty(name).GetValue(viewer);
-
-        string[] Thumbnails() => Ui.Run(() => Field<FlowLayoutPanel>("flowLayoutPanelMain").Controls.Cast<Control>().Select(v => Path.GetFileName((string)Property(v, "ImageLocation"))).ToArray());
-
-        FilterState GraphState() => Ui.Run(() => { ((IMediaControl)Field<IGraphBuilder>("graphBuilder")).GetState(0, out FilterState state); return state; });
-
-        string Data(string name) => Path.Combine(data, name);
-
-        /// <summary>The live picture as panel1 shows it.</summary>
-        Color PanelTopLeft() => Ui.Run(() =>
-        {
-            var panel = Field<Control>("panel1");
-            using (var shot = new Bitmap(panel.Width, panel.Height))
-            {
-                panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
-                return shot.GetPixel(panel.Width / 4, panel.Height / 4);
-            }
-        });
 
         [Fact]
         public void Job1_StartsWithTheSavedCameraLiveAndSwitchesToAnotherOne()
@@ -270,17 +192,10 @@ namespace Tests
             string card = Path.Combine(dir, "card");
             Pictures.Make(Path.Combine(card, "IMG_0001.jpg"), 400, 300, Color.Purple);
             Pictures.Make(Path.Combine(card, "IMG_0002.jpg"), 400, 300, Color.Yellow);
-            var info = new ProcessStartInfo("mono", "\"" + Path.GetFullPath(Path.Combine(Support.Bin, "../../../stubs/CanonWifiCamera/bin/Debug/CanonWifiCamera.exe")) + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            int port = Support.FreePort(), ssdpPort = Support.FreePort();
-            info.EnvironmentVariables["STANDIN_CCAPI_FOLDER"] = card;
-            info.EnvironmentVariables["STANDIN_CCAPI_PORT"] = port.ToString();
-            info.EnvironmentVariables["STANDIN_CCAPI_SSDP_PORT"] = ssdpPort.ToString();
-            using (var camera = Process.Start(info))
+            using (var camera = StartCanonWifiCamera(card))
             {
                 try
                 {
-                    camera.StandardOutput.ReadLine();
-                    Environment.SetEnvironmentVariable("CANON_CCAPI_DISCOVERY", "127.0.0.1:" + ssdpPort);
                     Open();
                     LiveOn();
                     Assert.True(Ui.WaitFor(() => Thumbnails().Length == 2 && Field<Button>("button3").BackColor == SystemColors.Control), "the camera's pictures did not come");

@@ -5,8 +5,10 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net.WebSockets;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -67,6 +69,20 @@ namespace Tests
                     }
                 }
                 return Convert.ToBase64String(memory.ToArray());
+            }
+        }
+
+        /// <summary>The phone app: its messages, one after the other, to the capture program's listener.</summary>
+        public static void SendFromPhone(params string[] messages)
+        {
+            using (var phone = new ClientWebSocket())
+            {
+                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
+                foreach (string message in messages)
+                {
+                    phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+                    Thread.Sleep(500);
+                }
             }
         }
 

@@ -6,10 +6,8 @@ using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.WebSockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
@@ -387,13 +385,8 @@ namespace Tests
             var form = Open();
             Click(form, "button3");
             Assert.True(Ui.WaitFor(() => Support.Listening(42345)), "the announcer did not start");
-            using (var phone = new ClientWebSocket())
-            {
-                phone.ConnectAsync(new Uri("ws://127.0.0.1:8181/"), CancellationToken.None).Wait();
-                string zip = Support.Zip(Picture("Transfer1.jpg", 320, 240, Color.Red), Picture("Transfer2.jpg", 320, 240, Color.Blue));
-                phone.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(zip)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-                Assert.True(Ui.WaitFor(() => Thumbnails(form).Length == 2), "the phone's photos did not come");
-            }
+            Support.SendFromPhone(Support.Zip(Picture("Transfer1.jpg", 320, 240, Color.Red), Picture("Transfer2.jpg", 320, 240, Color.Blue)));
+            Assert.True(Ui.WaitFor(() => Thumbnails(form).Length == 2), "the phone's photos did not come");
             Assert.Equal(new[] { "iPhoneSnap.jpg", "iPhoneSnap1.jpg" }, Files(TempImages));
             Assert.True(Pictures.Near(TopLeft(Path.Combine(temp, "iPhoneSnap1.jpg")), Color.Blue));
 
