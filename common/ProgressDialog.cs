@@ -15,35 +15,28 @@ namespace CaptureCommon
         public ProgressDialog()
         {
             InitializeComponent();
-            Load += (sender, e) => { if (ended) BeginInvoke(new Action(Close)); };
         }
-
-        private volatile bool ended;
 
         /// <summary>
         /// Shows the dialog until the calling thread, which the callers start for it, is ended
-        /// (they abort it when the transfer is done): the window then goes with that thread, as
-        /// Windows destroys the windows of a thread that ends. The window runs on a thread of its
-        /// own that the caller's thread waits for, so that the abort lands in that wait and never
-        /// inside the window's drawing (Mono's windows of all threads share one X connection).
+        /// (they abort it when the transfer is done) or the dialog is closed. The window runs on
+        /// the thread of the program's main window, so that no second message loop takes that
+        /// thread's X events (Mono's windows of all threads share one X connection).
         /// </summary>
         public new DialogResult ShowDialog()
         {
-            var window = new Thread(() => { if (!ended) Application.Run(this); }) { IsBackground = true };
-            window.SetApartmentState(ApartmentState.STA);
-            window.Start();
+            var owner = Application.OpenForms[0];
+            var closed = new ManualResetEvent(false);
+            FormClosed += (sender, e) => closed.Set();
             try
             {
-                window.Join();
+                owner.BeginInvoke(new Action(() => Show(owner)));
+                closed.WaitOne();
             }
             catch (ThreadAbortException)
             {
-                // Without a window yet, Load closes it as soon as it has one.
-                ended = true;
-                if (IsHandleCreated)
-                {
-                    BeginInvoke(new Action(Close));
-                }
+                // Queued after Show, so the window is closed once it is there.
+                owner.BeginInvoke(new Action(Close));
             }
             return DialogResult;
         }

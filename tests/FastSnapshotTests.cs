@@ -225,12 +225,16 @@ namespace Tests
         {
             Open();
             LiveOn();
-            Pictures.Make(Data("Transfer1.jpg"), 400, 300, Color.Purple);
-            Support.SendFromPhone("Ready to Transfer", "Transfer1.jpg", @"Transfer../../x.jpg");
-            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(new[] { "Transfer1.jpg" })), "the transfer was not shown");
+            // Enough pictures that the strip scrolls while the progress window is up.
+            var names = Enumerable.Range(1, 24).Select(i => "Transfer" + i + ".jpg").ToArray();
+            foreach (string name in names) Pictures.Make(Data(name), 400, 300, Color.Purple);
+            Support.SendFromPhone(new[] { "Ready to Transfer" }.Concat(names).Concat(new[] { @"Transfer../../x.jpg" }).ToArray());
+            Assert.True(Ui.WaitFor(() => Thumbnails().SequenceEqual(names)), "the transfer was not shown");
             Assert.True(Ui.Run(() => Field<Thread>("progressDialogThread").IsAlive), "no progress shown");
+            Ui.Dialog("Progress");
             Support.SendFromPhone("Complete");
             Assert.True(Ui.WaitFor(() => !Field<Thread>("progressDialogThread").IsAlive));
+            Assert.True(Ui.WaitFor(() => !Application.OpenForms.Cast<Form>().Any(f => f.Text == "Progress")), "the progress window stays");
             AssertAllStopped();
         }
 

@@ -158,9 +158,28 @@ namespace Tests
             }
         }
 
-        public static T Run<T>(Func<T> function) => (T)Loop.Invoke(function);
+        public static T Run<T>(Func<T> function) => (T)Call(function);
 
-        public static void Run(Action action) => Loop.Invoke(action);
+        public static void Run(Action action) => Call(action);
+
+        static bool hung;
+
+        /// <summary>
+        /// Calls on the UI thread. A UI thread that gives no answer within a minute hangs (a window
+        /// waits for an X event that it will not get): that test and all later window tests fail,
+        /// rather than the run hanging.
+        /// </summary>
+        static object Call(Delegate call)
+        {
+            if (!Loop.InvokeRequired) return Loop.Invoke(call);
+            var answer = Loop.BeginInvoke(call);
+            if (hung || !answer.AsyncWaitHandle.WaitOne(60000))
+            {
+                hung = true;
+                throw new TimeoutException("the UI thread does not answer");
+            }
+            return Loop.EndInvoke(answer);
+        }
 
         /// <summary>Starts an action that opens a modal dialog, without waiting for it.</summary>
         public static void Post(Action action) => Loop.BeginInvoke(action);
