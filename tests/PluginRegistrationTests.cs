@@ -19,9 +19,9 @@ namespace Tests
         static readonly string Password = Environment.GetEnvironmentVariable("TEST_DB_PASSWORD") ?? "plugin";
         const string Source = @"C:\Program Files (x86)\IOC Snapshot\Files\Open Dental\";
 
-        static string Config(string password, string passHash = null) =>
+        static string Config(string password, string passHash = null, string database = "opendental") =>
             "<?xml version=\"1.0\"?><ConnectionSettings><DatabaseConnection><ComputerName>localhost</ComputerName>" +
-            "<Database>opendental</Database><User>" + User + "</User><Password>" + password + "</Password>" +
+            "<Database>" + database + "</Database><User>" + User + "</User><Password>" + password + "</Password>" +
             (passHash == null ? "" : "<MySQLPassHash>" + passHash + "</MySQLPassHash>") +
             "</DatabaseConnection></ConnectionSettings>";
 
@@ -49,11 +49,11 @@ namespace Tests
             }
         }
 
-        static List<string> Rows()
+        static List<string> Rows(string database = "opendental")
         {
             var rows = new List<string>();
             using (var connection = Open())
-            using (var reader = new MySqlCommand("SELECT ProgDesc, PluginDllName FROM opendental.program ORDER BY ProgramNum", connection).ExecuteReader())
+            using (var reader = new MySqlCommand("SELECT ProgDesc, PluginDllName FROM " + database + ".program ORDER BY ProgramNum", connection).ExecuteReader())
                 while (reader.Read()) rows.Add(reader.GetString(0) + "|" + reader.GetString(1));
             return rows;
         }
@@ -145,6 +145,22 @@ namespace Tests
 
             Assert.Empty(Rows());
             Assert.True(File.Exists(app + "MineMex.dll"));
+        }
+
+        [Fact]
+        public void AddAndRemoveUseTheDatabaseThatTheConfigNames()
+        {
+            FreshDatabase();
+            using (var connection = Open())
+                new MySqlCommand("DROP DATABASE IF EXISTS clinic2; CREATE DATABASE clinic2; CREATE TABLE clinic2.program LIKE opendental.program;", connection).ExecuteNonQuery();
+            var (dir, _, registry) = Install(null, Config(Password, database: "clinic2"));
+
+            Support.RunMono("AddOpenDentalPlugin.exe", dir, ("MONO_REGISTRY_PATH", registry));
+            Assert.Equal(new[] { "MineMex|MineMex.dll" }, Rows("clinic2"));
+            Assert.Empty(Rows());
+
+            RemoveRun(Config(Password, database: "clinic2"));
+            Assert.Empty(Rows("clinic2"));
         }
 
         /// <summary>009 reads the config as c:\… (exists) and C:\… (load): both names are given.</summary>

@@ -45,7 +45,7 @@ namespace AddOpenDentalPlugin {
             try {
               connection = new MySqlConnection(strConnectionString);
               connection.Open();
-              MySqlCommand command = new MySqlCommand("INSERT INTO opendental.program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
+              MySqlCommand command = new MySqlCommand("INSERT INTO program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
               // Only MySqlException is swallowed. A failed connect or insert is silently ignored,
               // and any other exception ends the program.
               MySqlDataReader reader = command.ExecuteReader();
@@ -80,7 +80,7 @@ namespace AddOpenDentalPlugin {
               try {
                 connection = new MySqlConnection(strConnectionString);
                 connection.Open();
-                MySqlCommand command = new MySqlCommand("INSERT INTO opendental.program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
+                MySqlCommand command = new MySqlCommand("INSERT INTO program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
                 MySqlDataReader reader = command.ExecuteReader();
               }
               catch(MySqlException) {

@@ -44,11 +44,10 @@ namespace RemoveOpenDentalPlugin {
 						// whole run, and the remaining passes are skipped.
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						// The table is qualified with the opendental schema, so the row is removed
-						// there whatever the Database setting names. LIMIT 1 removes at most one
-						// matching row per pass. For example, two 'MineMex' rows with
-						// one config file present leave one row behind.
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
+						// The row is removed from the database that the Database setting names.
+						// LIMIT 1 removes at most one matching row per pass. For example, two
+						// 'MineMex' rows with one config file present leave one row behind.
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -75,7 +74,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -105,7 +104,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -128,7 +127,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'MineMex' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -161,7 +160,7 @@ namespace RemoveOpenDentalPlugin {
 						conn.Open();
 						// Matching is on ProgDesc text only, so any row with exactly this
 						// description is a candidate, whatever program it belongs to.
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -185,7 +184,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -214,7 +213,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -236,7 +235,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC Snapshot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -268,7 +267,7 @@ namespace RemoveOpenDentalPlugin {
 						conn.Open();
 						// Under a case-insensitive collation this can match a row left over by the
 						// 'IOC Snapshot' passes, since each pass deletes at most one row.
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -290,7 +289,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -320,7 +319,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
@@ -342,7 +341,7 @@ namespace RemoveOpenDentalPlugin {
 					try {
 						conn=new MySqlConnection(connStr);
 						conn.Open();
-						MySqlCommand command=new MySqlCommand("DELETE FROM opendental.program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
+						MySqlCommand command=new MySqlCommand("DELETE FROM program WHERE ProgDesc = 'IOC SnapShot' LIMIT 1;",conn);
 						command.ExecuteReader();//DELETE statement so nothing to read.
 						command.ExecuteReader();
 					}
