@@ -158,6 +158,32 @@ namespace Tests
             Assert.Null(factory.Create("Intraoral", "address"));
         }
 
+        /// <summary>A device's own source, which raises its stills itself (the library's still path stops under Mono: README, "002 under Mono").</summary>
+        class StillCamera : Camera
+        {
+            public StillCamera() : base("Intraoral", "address", new Preferences()) { }
+
+            public void Still(NewFrameEventArgs still) => OnNewStill(still);
+        }
+
+        [Fact]
+        public void AStillReachesEachOfItsSubscribers()
+        {
+            var camera = Ui.Run(() => new StillCamera());
+            // No frame: its type is WPF's, which the tests do not reference.
+            var still = (NewFrameEventArgs)Activator.CreateInstance(typeof(NewFrameEventArgs), null, new Dictionary<string, object>(), new AcquisitionContext());
+            var heard = new List<string>();
+            camera.NewStill += (sender, e) => { lock (heard) heard.Add("first " + (e == still)); };
+            camera.NewStill += (sender, e) => { lock (heard) heard.Add("second " + (e == still)); };
+            try
+            {
+                camera.Still(still);
+                Assert.True(Ui.WaitFor(() => { lock (heard) return heard.Count == 2; }, 5000));
+                Assert.Equal(new[] { "first True", "second True" }, heard.OrderBy(h => h));
+            }
+            finally { Ui.Run(camera.Dispose); }
+        }
+
         [Fact]
         public void TheEventLogWriterRegistersItsSourceAndWritesEntries()
         {

@@ -392,19 +392,19 @@ namespace Dental.Acquisition.Camera
         }
 
         /// <summary>
-        /// Delegate BeginInvoke supports only a single subscriber; with more than one it throws
-        /// ArgumentException.
+        /// Delegate BeginInvoke supports only a single subscriber, so each subscriber is called
+        /// through its own.
         /// </summary>
         protected void OnNewStill(NewFrameEventArgs args)
         {
             // Note - this event is raised on different thread
-            NewStill?.BeginInvoke(this, args, null, null);
+            foreach (EventHandler<NewFrameEventArgs> handler in NewStill?.GetInvocationList() ?? new Delegate[0]) handler.BeginInvoke(this, args, null, null);
         }
 
         private void OnNewFrameAcquired(NewFrameEventArgs args)
         {
             // Note - this event is raised on different thread
-            NewFrame?.BeginInvoke(this, args, null, null);
+            foreach (EventHandler<NewFrameEventArgs> handler in NewFrame?.GetInvocationList() ?? new Delegate[0]) handler.BeginInvoke(this, args, null, null);
         }
 
         private void VideoSourceError(object sender, VideoSourceErrorEventArgs eventArgs)
