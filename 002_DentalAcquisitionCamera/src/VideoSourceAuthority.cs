@@ -149,10 +149,11 @@ namespace Dental.Acquisition.Camera
             //we check whether the device is a camera first before accessing devices
             var instance = (ManagementBaseObject) e.NewEvent["TargetInstance"];
 
-            // Rescans only for multimedia or imaging class devices. Any change triggers a full
-            // rescan, not a per-device update.
-            if (new Guid((string) instance["ClassGUID"]) == MultimediaClassGuid || new Guid((string) instance["ClassGUID"]) == ImagingDeviceClassGuid)
-                EvaluateAttachedDevices();
+            // Rescans only for multimedia or imaging class devices (a device without a class has
+            // none). Any change triggers a full rescan, not a per-device update, on the dispatcher
+            // thread.
+            if (Guid.TryParse((string) instance["ClassGUID"], out var classGuid) && (classGuid == MultimediaClassGuid || classGuid == ImagingDeviceClassGuid))
+                _dispatcher.Invoke(EvaluateAttachedDevices);
         }
 
         private void EvaluateAttachedDevices()
@@ -162,8 +163,9 @@ namespace Dental.Acquisition.Camera
                 .Select(o => new DeviceWrapper(new AttachedDevice(o.Name, o.MonikerString)))
                 .Where(a => IsStandardDirectShowDevice(a.Device.Name)).ToArray();
 
-            // Evaluation runs from the constructor and from both watcher threads. The lock keeps
-            // the list diff and its updates atomic.
+            // Evaluation runs on the dispatcher thread, from the constructor and for both watcher
+            // threads, so no watcher thread holds the lock while it waits for the dispatcher
+            // (where Dispose takes the lock). The lock keeps the list diff and its updates atomic.
             lock (_deviceListAccessLock)
             {
                 var devicesToBeAdded = attachedDevices.Except(_registeredDevices, new DeviceWrapperComparer()).ToArray();
@@ -215,10 +217,10 @@ namespace Dental.Acquisition.Camera
                 _preferences.GetStringValue("NonStandardDeviceList", "CariVu\tDIAGNOcam")
                     .Split(new[] {'\t'}, StringSplitOptions.RemoveEmptyEntries);
 
-            // A listed device is kept only if some PnP entity's description contains one of the
-            // listed names, not necessarily this one.
+            // A listed device is kept only if some PnP entity's description contains a listed name
+            // that this device's name contains.
             if (nonStandardDeviceList.Any(name.Contains))
-                return IsDirectShowDeviceConnected(nonStandardDeviceList);
+                return IsDirectShowDeviceConnected(nonStandardDeviceList.Where(name.Contains).ToArray());
             return true;
         }
 
