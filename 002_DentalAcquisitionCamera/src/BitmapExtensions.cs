@@ -87,8 +87,8 @@ namespace Dental.Acquisition.Camera
         {
             using (var memoryStream               = new MemoryStream())
             {
-                memoryStream.Position             = 0;
                 bitmap          .Save(memoryStream, format);
+                memoryStream.Position             = 0;
 
                 var bitmapImage                   = new BitmapImage();
                 bitmapImage                    .BeginInit  ();
@@ -152,8 +152,9 @@ namespace Dental.Acquisition.Camera
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(image));
                 enc.Save  (outStream);
-                // The Bitmap is created while the stream is still open.
-                return new System.Drawing.Bitmap(outStream);
+                // A Bitmap read from a stream needs it for its lifetime, so a copy is returned while
+                // the stream is still open.
+                using (var bitmap = new System.Drawing.Bitmap(outStream)) return new System.Drawing.Bitmap(bitmap);
             }
         }
 

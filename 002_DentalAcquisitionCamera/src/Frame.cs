@@ -50,9 +50,9 @@ namespace Dental.Acquisition.Camera
         {
             get
             {
-                // After CacheToDisk the field is null, so every read loads a new Image from the
-                // temporary file.
-                var originalBitmap = _orginalBitmap ?? Image.FromFile(_originalBitmapPath);
+                // After CacheToDisk the field is null, so the first read loads the Image from the
+                // temporary file and keeps it until Dispose.
+                var originalBitmap = _orginalBitmap ?? (_orginalBitmap = Image.FromFile(_originalBitmapPath));
 
                 return originalBitmap;
             }
@@ -159,6 +159,10 @@ namespace Dental.Acquisition.Camera
         {
             if (isDisposing)
             {
+                // The images go first, since one loaded from the temporary file keeps it open.
+                _orginalBitmap?.Dispose();
+                _processedBitmap?.Dispose();
+
                 // After CacheToDisk both paths are equal. File.Delete does not throw when the file
                 // was already deleted.
                 if (!string.IsNullOrEmpty(_originalBitmapPath))
