@@ -14,8 +14,9 @@ namespace Tests
 {
     /// <summary>
     /// 002's camera library joined by its example's caller part (source, factory, preferences):
-    /// cameras listed, one opened, paused and continued, its resolution changed; the event log
-    /// writer. The still, frame and tracking jobs stop under Mono (WPF, WMI) and are not here.
+    /// cameras listed, one opened, paused and continued, its resolution changed; a still that a
+    /// source raises reaching each subscriber; the event log writer. The library's still, frame and
+    /// tracking jobs stop under Mono (WPF, WMI) and are not here.
     /// </summary>
     public class CameraLibraryTests
     {
