@@ -79,18 +79,21 @@ namespace Tests
 
         string Photo(string name) => Pictures.Make(Path.Combine(appData, name), 320, 240, Color.Red);
 
-        /// <summary>The toolbar button: the licence box answered, the capture window open on its camera.</summary>
-        FormImageFloatP Open(long patNum)
+        /// <summary>
+        /// The toolbar button (the licence box answered), or another import button of the plug-in
+        /// given the patient: the capture window open on its camera.
+        /// </summary>
+        FormImageFloatP Open(long patNum, Action<Patient> importButton = null)
         {
             done = false;
             Ui.Post(() =>
             {
                 TextWriter console = Console.Out;
                 Console.SetOut(hostOutput);
-                try { plugin.LaunchToolbarButton(patNum); }
+                try { if (importButton == null) plugin.LaunchToolbarButton(patNum); else importButton(Patients.GetPat(patNum)); }
                 finally { Console.SetOut(console); done = true; }
             });
-            Ui.Answer("Syncfusion License", "OK");
+            if (importButton == null) Ui.Answer("Syncfusion License", "OK");
             Assert.True(Ui.WaitFor(() => (form = Application.OpenForms.OfType<FormImageFloatP>().FirstOrDefault(f => f.Visible)) != null));
             Assert.True(Ui.WaitFor(() => State(form) == FilterState.Running));
             FirstFrame(form);
@@ -233,6 +236,28 @@ namespace Tests
             Settings["EnableStillPin"] = false;
             using (var still = new Bitmap(new MemoryStream(File.ReadAllBytes(Path.Combine(appData, "IOC_Image.jpg")))))
                 Assert.True(Pictures.Near(still.GetPixel(20, 20), Color.Red), "the still is upright");
+        }
+
+        [Fact]
+        public void Window_ASnapshotThroughTheCapturePinLeavesTheStillPinTriggering()
+        {
+            Settings["EnableStillPin"] = Settings["EnableStillPinTrigger"] = Settings["EnableOneClickCapture"] = true;
+            Open(21);
+            // With the old renderer a snapshot comes through the capture pin.
+            Click(Ui.Field<CheckBox>(form, "checkBox5"));
+            Snap(form);
+            int taken = Photos().Length;
+            Assert.True(Ui.WaitFor(() => Photos().Length >= taken + 3), "stills keep coming after the snapshot");
+            Settings["EnableStillPin"] = false;
+        }
+
+        [Fact]
+        public void Window_SizeSliderMovesBeforeAnyPhoto()
+        {
+            Open(22);
+            Ui.Run(() => Ui.Field<TrackBar>(form, "trackBarSize").Value = 150);
+            Snap(form);
+            Assert.Equal(150, Ui.Run(() => Ui.Field<FlowLayoutPanel>(form, "flowLayoutPanelMain").Controls[0].Width));
         }
 
         [Fact]
@@ -424,6 +449,59 @@ namespace Tests
             Assert.Equal(new[] { "Intraoral Camera", "Imported Photo", "Canon Digital Camera", "iPhone Camera", "Digital Camera", "Digital Camera" },
                 Stored.ListDocuments.Select(d => d.Description));
             Assert.Empty(Photos("*.*"));
+        }
+
+        static void ImportButton(bool single, Patient patient)
+        {
+            if (single) FormImageFloatP.ToolBarImportSingle_Click_Start(new FormImageFloat(), patient);
+            else FormImageFloatP.ToolBarImport_Click(new ControlImages(), patient);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ImportButtons_AMountTakesOnePhotoPerItemAndTheRestStay(bool single)
+        {
+            Host(new Store
+            {
+                ListMountDefs = { new MountDef { MountDefNum = 4, Description = "Pair" } },
+                ListMountItemDefs = { new MountItemDef { MountDefNum = 4, ItemOrder = 1 }, new MountItemDef { MountDefNum = 4, ItemOrder = 2 } },
+            });
+            Support.Put(dir, @"pf\IOC Snapshot\Settings.ini", "[OPENDENTAL]\r\nMount=Enabled\r\nMountName=Pair\r\nCategory=\r\n");
+            foreach (string name in new[] { "IOC_Image.jpg", "IOC_Image1.jpg", "ImportedImage1.jpg" })
+                Photo(name);
+            Open(19, patient => ImportButton(single, patient));
+            Close();
+            Assert.Equal(Stored.ListMountItems.Select(i => i.MountItemNum), Stored.ListDocuments.Select(d => d.MountItemNum));
+            Assert.Single(Photos());
+        }
+
+        [Theory]
+        [InlineData("Mount=Enabled\r\nMountName=One")]
+        [InlineData("Mount=Disabled")]
+        public void ImportButton_APhotoThatCannotBeFiledKeepsOnlyItself(string keys)
+        {
+            Host(new Store
+            {
+                ListMountDefs = { new MountDef { MountDefNum = 2, Description = "One" } },
+                ListMountItemDefs = { new MountItemDef { MountDefNum = 2, ItemOrder = 1 } },
+            });
+            Support.Put(dir, @"pf\IOC Snapshot\Settings.ini", "[OPENDENTAL]\r\n" + keys + "\r\n");
+            Settings["CustomDescriptions"] = true;
+            Photo("IOC_Image.jpg");
+            Photo("ImportedImage1.jpg");
+            Open(20, patient => ImportButton(false, patient));
+            Ui.Run(() => form.Close());
+            // The first photo goes while its description is asked for: it cannot be filed.
+            Form first = Ui.Dialog("Description of IOC_Image.jpg");
+            File.Delete(Path.Combine(appData, "IOC_Image.jpg"));
+            Ui.Answer("Description of IOC_Image.jpg", "OK");
+            Assert.True(Ui.WaitFor(() => !first.Visible));
+            Ui.Answer("", "OK");
+            Ui.Answer("Description of ImportedImage1.jpg", "OK");
+            Assert.True(Ui.WaitFor(() => done));
+            Assert.Equal("ImportedImage1.jpg", Assert.Single(Stored.ListDocuments).FileName);
+            Assert.Empty(Photos());
         }
 
         [Fact]

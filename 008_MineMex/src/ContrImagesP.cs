@@ -120,17 +120,19 @@ namespace MineMex {//Namespace must be MineMex or OpenDentalFingerPrint, all oth
 			IAMStreamConfig videoConfig = (IAMStreamConfig)VideoOutPin;
 			hr = videoConfig.GetNumberOfCapabilities(out iCount, out iSize);
 			IntPtr TaskMemPointer = Marshal.AllocCoTaskMem(iSize);
+			// MJPEG is reset once, so after the loop it tells whether any capability offered
+			// motion JPEG.
+			MJPEG = "";
 			for (int iTypeIndex = 0; iTypeIndex < iCount; iTypeIndex++) {
 				videoConfig.GetStreamCaps(iTypeIndex, out media, TaskMemPointer);
 				VideoInfoHeader v = new VideoInfoHeader();
 				Marshal.PtrToStructure(media.formatPtr, v);
-				// MJPEG is reset on every pass, so after the loop it reflects only the last
-				// capability, not whether any capability offered motion JPEG.
-				MJPEG = "";
 				if (media.subType == MediaSubType.MJPG) {
 					MJPEG = "YES";
 				}
+				DsUtils.FreeAMMediaType(media);
 			}
+			Marshal.FreeCoTaskMem(TaskMemPointer);
 		}
 		#endregion
 		#region old stuff
@@ -163,6 +165,7 @@ namespace MineMex {//Namespace must be MineMex or OpenDentalFingerPrint, all oth
 			// The page list is freed before the HRESULT is checked, so it is not leaked when the
 			// frame fails.
 			Marshal.FreeCoTaskMem(caGUID.pElems);
+			Marshal.ReleaseComObject(infoDevice.filter);
 			DsError.ThrowExceptionForHR(hr);
 
 			return true;

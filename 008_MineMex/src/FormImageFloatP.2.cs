@@ -41,6 +41,7 @@ namespace MineMex
             ICaptureGraphBuilder2 captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
             mediaControl = (IMediaControl)graphBuilder;
             DsError.ThrowExceptionForHR(captureGraphBuilder.SetFiltergraph(graphBuilder));
+            Marshal.ReleaseComObject(captureGraphBuilder);
             // A device must be selected in comboBox1. SelectedItem is dereferenced without a
             // check, so an empty selection throws here.
             string IChoose = comboBox1.SelectedItem.ToString();
@@ -60,6 +61,7 @@ namespace MineMex
                 VIDEOWIDTHCAPTURE = point.X;
                 VIDEOHEIGHTCAPTURE = point.Y;
             }
+            if (pinStill != null) Marshal.ReleaseComObject(pinStill);
             if (IChoose == "DEXIS CariVu" || IChoose == "DIAGNOcam 2170")
             {
                 VIDEOWIDTHCAPTURE = 640;

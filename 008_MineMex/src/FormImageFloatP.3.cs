@@ -33,9 +33,9 @@ namespace MineMex
       {
         Marshal.FreeCoTaskMem(m_ip); m_ip = IntPtr.Zero;
       }
-      // StillPinClick returns IntPtr.Zero if the trigger throws, and the Bitmap below is then
-      // built over a null pointer.
+      // StillPinClick returns IntPtr.Zero if the trigger fails or times out: no frame this tick.
       m_ip = StillPinClick();
+      if (m_ip == IntPtr.Zero) { CameraTimer(); return; }
 
      Control.CheckForIllegalCrossThreadCalls = false;
 
@@ -51,7 +51,7 @@ namespace MineMex
         StillPinImage = null;
 
         // find next file name
-        StillPinImage = new Bitmap(Width2, Height2, Stride, PixelFormat.Format24bppRgb, m_ip);
+        StillPinImage = new Bitmap(Width2, Height2, Stride, PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), PixelFormat.Format24bppRgb);
         // The raw frame arrives bottom-up, so a 180° rotation plus horizontal flip is a vertical
         // flip that puts it upright.
         StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
@@ -137,8 +137,7 @@ namespace MineMex
           c++;
         }
 
-        // StillPinImage still points into m_ip, which OnTimedEvent frees on its next run, so the
-        // save has to happen before another capture.
+        // StillPinImage holds its own copy of the pixels, so m_ip may be freed by then.
         StillPinImage.Save(Path.Combine(Application.LocalUserAppDataPath, Filename + fileext), ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid), new EncoderParameters
         {
           Param = new[] { new EncoderParameter(Encoder.Quality, 100L) }
@@ -572,8 +571,7 @@ namespace MineMex
 
     private void trackBarSize_ValueChanged(object sender, EventArgs e)
     {
-      // Invoke throws a NullReferenceException if no thumbnail has subscribed yet.
-      OnImageSizeChanged.Invoke(this, new ThumbnailImageEventArgs(ImageSize));
+      OnImageSizeChanged?.Invoke(this, new ThumbnailImageEventArgs(ImageSize));
     }
     #endregion
 
@@ -637,12 +635,13 @@ namespace MineMex
         }
 
         //wait for iamge
-        m_PictureReady.WaitOne(9999000, false);
+        if (!m_PictureReady.WaitOne(9999000, false))
+          throw new Exception("Timeout waiting to get picture");
       }
       catch
       {
-        // If triggering fails, the buffer is freed and IntPtr.Zero is returned instead of
-        // throwing.
+        // If triggering fails or times out, the buffer is freed and IntPtr.Zero is returned
+        // instead of throwing.
         Marshal.FreeCoTaskMem(m_ipBuffer); 
         m_ipBuffer = IntPtr.Zero;
         return m_ipBuffer;
@@ -667,8 +666,8 @@ namespace MineMex
         if (m_VidControl != null)
         {
           //switch from preview pin to capture pin
-          IBaseFilter videoDeviceFilter = null; 
-          m_pinStill = DsFindPin.ByCategory(videoDeviceFilter, PinCategory.Capture, 0);
+          IPin capturePin = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
+          if (capturePin != null) Marshal.ReleaseComObject(capturePin);
         }
 
 

@@ -106,8 +106,8 @@ namespace MineMex{
 		} //SetConfigParms 
  
 		/// <summary>
-		/// Enumerates every capability of the pin. MJPEG ends up reflecting only the last
-		/// capability listed, because it is reset on each pass.
+		/// Enumerates every capability of the pin. MJPEG tells whether any capability listed
+		/// offers motion JPEG.
 		/// </summary>
 		public void SetAndGetAllAvailableResolution(IPin VideoOutPin){ 
 			DirectShowLib.IAMStreamConfig videoStreamConfig=(DirectShowLib.IAMStreamConfig) VideoOutPin; 
@@ -120,11 +120,11 @@ namespace MineMex{
 			// One scratch block of the reported size is reused for every GetStreamCaps call and
 			// freed once after the loop.
 			IntPtr TaskMemPointer=Marshal.AllocCoTaskMem(iSize); 
+			MJPEG=""; 
 			for(int iFormat=0;iFormat<iCount;iFormat++){ 
 				hr=videoStreamConfig.GetStreamCaps(iFormat,out mediatype1,TaskMemPointer); 
 				VideoInfoHeader v=new VideoInfoHeader(); 
 				Marshal.PtrToStructure(mediatype1.formatPtr,v); 
-				MJPEG=""; 
 				if(mediatype1.subType==MediaSubType.MJPG) 
 					MJPEG="YES"; 
 				DsUtils.FreeAMMediaType(mediatype1); 
@@ -143,6 +143,7 @@ namespace MineMex{
 			// The frame is modal, so the pages array is only freed once the user closes it.
 			int hr=OleCreatePropertyFrame(form.Handle,0,0,pinInfo.name,1,ref pins,cauuid.cElems,cauuid.pElems,0,0,IntPtr.Zero); 
 			Marshal.FreeCoTaskMem(cauuid.pElems); 
+			Marshal.ReleaseComObject(pinInfo.filter); 
 			DsError.ThrowExceptionForHR(hr); 
 			return true; 
 		} 

@@ -27,6 +27,8 @@ namespace MineMex
 			// The dialog is modal, so the import below runs only after it closes. It runs whatever
 			// result the dialog returns.
 			importSingent.ShowDialog();
+			// FormImageFloatP.Dispose() only closes the camera graph; the window is disposed as a form.
+			((Form)importSingent).Dispose();
 
 			StringBuilder returnstringMount = new StringBuilder(256);
 			// When the key or file is missing, the read falls back to "Default". The 256-character
@@ -65,9 +67,9 @@ namespace MineMex
 							// Creating the mount from its definition also supplies the mount items
 							// used below. Photos attach to those items by key.
 							Mount InsertMount4 = Mounts.CreateMountFromDef(MountDefs[i], PatCur.PatNum, IntDefNum);
-							// This is the offset of the next photo from the current mount item's
-							// key. It is shared by all six groups, so positions continue from one
-							// group to the next.
+							// This is the position of the next photo among the mount's items. It
+							// is shared by all six groups, so positions continue from one group to
+							// the next; photos beyond the last item are not filed and stay.
 							long SequenceCount = 0L;
 							List<MountItem> ListMountItems = InsertMount4.ListMountItems;
 							// The folder is scanned again for each mount item. Successful imports
@@ -97,7 +99,7 @@ namespace MineMex
 								bool boolDelete = true;
 								bool isCloudStorage = CloudStorage.IsCloudStorage;
 
-								for (int l = 0; l < IOC_ImagesCount; l++)
+								for (int l = 0; l < IOC_ImagesCount && SequenceCount < ListMountItems.Count; l++)
 								{
 									// The category is resolved again for every photo. This lets a
 									// category created for an earlier photo be found here instead
@@ -177,12 +179,9 @@ namespace MineMex
 											// storage under the resolved category. The document is
 											// then updated with its mount slot and description.
 											Document doc = ImageStore.Import(IOC_Images[l], IntDefNum2, PatCur);
-											// The mount item is derived as the current item's key
-											// plus the count of photos already placed. This relies
-											// on the mount's item keys being consecutive. For
-											// example, with a first item key of 500 and two photos
-											// already imported, the third photo is assigned 502.
-											doc.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											// The mount item is the one at the count of photos
+											// already placed: the third photo goes to the third item.
+											doc.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc.Description = returnstringDescription.ToString();
 											doc.ToothNumbers = Teeth;
 											Documents.Update(doc);
@@ -190,7 +189,7 @@ namespace MineMex
 										else
 										{
 											Document doc = ImageStore.Import(IOC_Images[l], IntDefNum2, PatCur);
-											doc.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc.Description = "Intraoral Camera";
 											// Without custom descriptions, each group gets a fixed
 											// description naming its source, and tooth numbers are
@@ -209,7 +208,7 @@ namespace MineMex
 										// If the delete throws, the exception is not caught here
 										// and ends the whole import.
 										File.Delete(IOC_Images[l]);
-										// The offset advances only after a successful import and
+										// The position advances only after a successful import and
 										// delete. A failed file therefore takes no mount position,
 										// and the next photo uses that slot.
 										SequenceCount += 1L;
@@ -219,7 +218,7 @@ namespace MineMex
 								// This group and the ones after it repeat the intraoral steps
 								// unchanged. Only the file list and the default description
 								// differ.
-								for (int m = 0; m < ImportedImagesCount; m++)
+								for (int m = 0; m < ImportedImagesCount && SequenceCount < ListMountItems.Count; m++)
 								{
 									long IntDefNum3 = 0L;
 									List<Def> CategoryList3 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -270,9 +269,9 @@ namespace MineMex
 											char[] trimChars2 = new char[]{'T', 'o', 'o', 't', 'h', ':', ' '};
 											string Teeth2 = returnstringDescription2.ToString().Trim(trimChars2);
 											Document doc2 = ImageStore.Import(ImportedImages[m], IntDefNum3, PatCur);
-											// This uses the same shared offset, so imported photos
+											// This uses the same shared position, so imported photos
 											// follow on after the intraoral ones in the mount.
-											doc2.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc2.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc2.Description = returnstringDescription2.ToString();
 											doc2.ToothNumbers = Teeth2;
 											Documents.Update(doc2);
@@ -280,7 +279,7 @@ namespace MineMex
 										else
 										{
 											Document doc2 = ImageStore.Import(ImportedImages[m], IntDefNum3, PatCur);
-											doc2.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc2.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc2.Description = "Imported Photo";
 											Documents.Update(doc2);
 										}
@@ -297,7 +296,7 @@ namespace MineMex
 									}
 								}
 								isCloudStorage = CloudStorage.IsCloudStorage;
-								for (int n = 0; n < IMG_ImagesCount; n++)
+								for (int n = 0; n < IMG_ImagesCount && SequenceCount < ListMountItems.Count; n++)
 								{
 									long IntDefNum4 = 0L;
 									List<Def> CategoryList4 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -350,7 +349,7 @@ namespace MineMex
 											Document doc3 = ImageStore.Import(IMG_Images[n], IntDefNum4, PatCur);
 											// Canon-style IMG_ files take the next mount positions
 											// after the earlier groups.
-											doc3.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc3.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc3.Description = returnstringDescription3.ToString();
 											doc3.ToothNumbers = Teeth3;
 											Documents.Update(doc3);
@@ -358,7 +357,7 @@ namespace MineMex
 										else
 										{
 											Document doc3 = ImageStore.Import(IMG_Images[n], IntDefNum4, PatCur);
-											doc3.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc3.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc3.Description = "Canon Digital Camera";
 											Documents.Update(doc3);
 										}
@@ -375,7 +374,7 @@ namespace MineMex
 									}
 								}
 								isCloudStorage = CloudStorage.IsCloudStorage;
-								for (int num = 0; num < IPHOTO_ImagesCount; num++)
+								for (int num = 0; num < IPHOTO_ImagesCount && SequenceCount < ListMountItems.Count; num++)
 								{
 									long IntDefNum5 = 0L;
 									List<Def> CategoryList5 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -427,7 +426,7 @@ namespace MineMex
 											string Teeth4 = returnstringDescription4.ToString().Trim(trimChars4);
 											Document doc4 = ImageStore.Import(IPHOTO_Images[num], IntDefNum5, PatCur);
 											// iPhone photos continue the shared sequence.
-											doc4.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc4.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc4.Description = returnstringDescription4.ToString();
 											doc4.ToothNumbers = Teeth4;
 											Documents.Update(doc4);
@@ -435,7 +434,7 @@ namespace MineMex
 										else
 										{
 											Document doc4 = ImageStore.Import(IPHOTO_Images[num], IntDefNum5, PatCur);
-											doc4.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc4.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc4.Description = "iPhone Camera";
 											Documents.Update(doc4);
 										}
@@ -452,7 +451,7 @@ namespace MineMex
 									}
 								}
 								isCloudStorage = CloudStorage.IsCloudStorage;
-								for (int num2 = 0; num2 < SNOWY_ImagesCount; num2++)
+								for (int num2 = 0; num2 < SNOWY_ImagesCount && SequenceCount < ListMountItems.Count; num2++)
 								{
 									long IntDefNum6 = 0L;
 									List<Def> CategoryList6 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -504,7 +503,7 @@ namespace MineMex
 											string Teeth5 = returnstringDescription5.ToString().Trim(trimChars5);
 											Document doc5 = ImageStore.Import(SNOWY_Images[num2], IntDefNum6, PatCur);
 											// Snowy photos continue the shared sequence.
-											doc5.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc5.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc5.Description = returnstringDescription5.ToString();
 											doc5.ToothNumbers = Teeth5;
 											Documents.Update(doc5);
@@ -512,7 +511,7 @@ namespace MineMex
 										else
 										{
 											Document doc5 = ImageStore.Import(SNOWY_Images[num2], IntDefNum6, PatCur);
-											doc5.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc5.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc5.Description = "Digital Camera";
 											Documents.Update(doc5);
 										}
@@ -529,7 +528,7 @@ namespace MineMex
 									}
 								}
 								isCloudStorage = CloudStorage.IsCloudStorage;
-								for (int num3 = 0; num3 < AIRNEF_ImagesCount; num3++)
+								for (int num3 = 0; num3 < AIRNEF_ImagesCount && SequenceCount < ListMountItems.Count; num3++)
 								{
 									long IntDefNum7 = 0L;
 									List<Def> CategoryList7 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -582,7 +581,7 @@ namespace MineMex
 											Document doc6 = ImageStore.Import(AIRNEF_Images[num3], IntDefNum7, PatCur);
 											// Airnef photos are last in the sequence. They use the
 											// same default description as the Snowy group.
-											doc6.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc6.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc6.Description = returnstringDescription6.ToString();
 											doc6.ToothNumbers = Teeth6;
 											Documents.Update(doc6);
@@ -590,7 +589,7 @@ namespace MineMex
 										else
 										{
 											Document doc6 = ImageStore.Import(AIRNEF_Images[num3], IntDefNum7, PatCur);
-											doc6.MountItemNum = InsertMountItem.MountItemNum + SequenceCount;
+											doc6.MountItemNum = ListMountItems[(int)SequenceCount].MountItemNum;
 											doc6.Description = "Digital Camera";
 											Documents.Update(doc6);
 										}

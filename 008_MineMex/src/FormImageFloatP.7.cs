@@ -20,7 +20,10 @@ namespace MineMex
         {
             // ShowDialog blocks, so the folder is scanned only after the capture window has closed
             // and written its files.
-            new FormImageFloatP() { PatNum = PatCur.PatNum }.ShowDialog();
+            FormImageFloatP capture = new FormImageFloatP() { PatNum = PatCur.PatNum };
+            capture.ShowDialog();
+            // FormImageFloatP.Dispose() only closes the camera graph; the window is disposed as a form.
+            ((Form)capture).Dispose();
 
             // Each INI lookup below uses a 256-character buffer. A longer value comes back cut to
             // fit that buffer.
@@ -46,8 +49,7 @@ namespace MineMex
                     }
                 }
 
-                // Starts out empty and is reassigned to each mount item in turn. Its MountItemNum
-                // is the base that offsets are added to.
+                // Starts out empty and is reassigned to each mount item in turn.
                 MountItem mntItm = new MountItem();
                 List<MountDef> listMountDef = MountDefs.GetDeepCopy(false);
                 for (int i = 0; i < listMountDef.Count; i++)
@@ -66,9 +68,9 @@ namespace MineMex
                         if (listMountDef[i].Description.ToLower() == MountDef.ToString().ToLower())
                         {
                             var mnt = Mounts.CreateMountFromDef(listMountDef[i], PatCur.PatNum, selectedDef);
-                            // Counts the files imported and deleted so far in this mount item's
-                            // pass. It is added to the item's MountItemNum to choose where the
-                            // next photo goes.
+                            // Counts the files imported and deleted so far: the next photo goes
+                            // to the mount item at that position, and photos beyond the last item
+                            // are not filed and stay.
                             long mountCount = 0;
 
                             List<MountItem> listMountItems = mnt.ListMountItems;
@@ -91,14 +93,13 @@ namespace MineMex
                                 string[] fileNames3 = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
                                 string[] fileNames4 = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
                                 string[] fileNames5 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
-                                // Starts true once per scan. It becomes false after any failed
-                                // import and is never set back to true inside these loops, so
-                                // every later file in the same scan stays undeleted.
+                                // Set true before each file and false after a failed import, so
+                                // only the file that failed stays undeleted.
                                 bool saveNewFile = true;
                                 // The value is read here and again before each loop, but nothing
                                 // in this method uses it.
                                 bool isCloud = CloudStorage.IsCloudStorage;
-                                for (int i1 = 0; i1 < fileNames.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames.Length && mountCount < listMountItems.Count; i1++)
                                 {
                                     // The image category is resolved again for every file, so a
                                     // category created for an earlier file is found by name for
@@ -165,6 +166,7 @@ namespace MineMex
                                         // another one.
                                         Cache.Refresh(InvalidType.Defs);
                                     }
+                                    saveNewFile = true;
                                     try
                                     {
 
@@ -198,11 +200,10 @@ namespace MineMex
                                             // store under the chosen category. If it throws, the
                                             // catch below keeps the local file.
                                             Document doc = ImageStore.Import(fileNames[i1], defNum, PatCur);
-                                            // The photo's slot is the current item's MountItemNum
-                                            // plus the number already placed. For example, with a
-                                            // base of 200 and two photos done, the third photo
-                                            // gets 202.
-                                            doc.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            // The photo's slot is the mount item at the number
+                                            // already placed: with two photos done, the third
+                                            // photo goes to the third item.
+                                            doc.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             // The full text including the "Tooth:" label is kept
                                             // as the description. Only the tooth numbers field
@@ -221,7 +222,7 @@ namespace MineMex
                                             // Without custom descriptions, each file pattern gets
                                             // its own fixed description and no tooth numbers.
                                             Document doc = ImageStore.Import(fileNames[i1], defNum, PatCur);
-                                            doc.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc.Description = "Intraoral Camera";
 
@@ -251,7 +252,7 @@ namespace MineMex
                                 isCloud = CloudStorage.IsCloudStorage;
                                 // Same steps as the IOC_Image loop, for ImportedImage files. The
                                 // slot offset continues from where that loop ended.
-                                for (int i1 = 0; i1 < fileNames1.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames1.Length && mountCount < listMountItems.Count; i1++)
                                 {
                                     long defNum = 0;
                                     List<Def> listDefs1 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -293,6 +294,7 @@ namespace MineMex
                                         defNum = Defs.Insert(defPhoto);
                                         Cache.Refresh(InvalidType.Defs);
                                     }
+                                    saveNewFile = true;
                                     try
                                     {
                                         // Same description dialog and INI read as the first loop.
@@ -309,7 +311,7 @@ namespace MineMex
 
 
                                             Document doc1 = ImageStore.Import(fileNames1[i1], defNum, PatCur);
-                                            doc1.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc1.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc1.Description = ImageDescription.ToString();
                                             doc1.ToothNumbers = ToothDesc;
@@ -322,7 +324,7 @@ namespace MineMex
                                             // Files matched by this pattern default to the
                                             // "Imported Photo" description.
                                             Document doc1 = ImageStore.Import(fileNames1[i1], defNum, PatCur);
-                                            doc1.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc1.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc1.Description = "Imported Photo";
 
@@ -343,7 +345,7 @@ namespace MineMex
                                 isCloud = CloudStorage.IsCloudStorage;
                                 // Same steps again, for IMG_ files. The slot offset keeps counting
                                 // across patterns within one mount item.
-                                for (int i1 = 0; i1 < fileNames2.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames2.Length && mountCount < listMountItems.Count; i1++)
                                 {
 
                                     long defNum = 0;
@@ -389,6 +391,7 @@ namespace MineMex
                                         Cache.Refresh(InvalidType.Defs);
                                     }
 
+                                    saveNewFile = true;
                                     try
                                     {
                                         if (Properties.Settings.Default.CustomDescriptions)
@@ -404,7 +407,7 @@ namespace MineMex
 
 
                                             Document doc2 = ImageStore.Import(fileNames2[i1], defNum, PatCur);
-                                            doc2.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc2.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc2.Description = ImageDescription.ToString();
                                             doc2.ToothNumbers = ToothDesc;
@@ -416,7 +419,7 @@ namespace MineMex
                                             // Files matched by this pattern default to the "Canon
                                             // Digital Camera" description.
                                             Document doc2 = ImageStore.Import(fileNames2[i1], defNum, PatCur);
-                                            doc2.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc2.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
                                             doc2.Description = "Canon Digital Camera";
                                             Documents.Update(doc2);
                                         }
@@ -435,7 +438,7 @@ namespace MineMex
                                 }
                                 isCloud = CloudStorage.IsCloudStorage;
                                 // Same steps again, for iPhoneSnap files.
-                                for (int i1 = 0; i1 < fileNames3.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames3.Length && mountCount < listMountItems.Count; i1++)
                                 {
                                     long defNum = 0;
                                     List<Def> listDefs1 = Defs.GetDefsForCategory(DefCat.ImageCats, false);
@@ -480,6 +483,7 @@ namespace MineMex
                                         defNum = Defs.Insert(defPhoto);
                                         Cache.Refresh(InvalidType.Defs);
                                     }
+                                    saveNewFile = true;
                                     try
                                     {
                                         if (Properties.Settings.Default.CustomDescriptions)
@@ -495,7 +499,7 @@ namespace MineMex
 
 
                                             Document doc3 = ImageStore.Import(fileNames3[i1], defNum, PatCur);
-                                            doc3.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc3.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc3.Description = ImageDescription.ToString();
                                             doc3.ToothNumbers = ToothDesc;
@@ -507,7 +511,7 @@ namespace MineMex
                                             // Files matched by this pattern default to the "iPhone
                                             // Camera" description.
                                             Document doc3 = ImageStore.Import(fileNames3[i1], defNum, PatCur);
-                                            doc3.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc3.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
                                             doc3.Description = "iPhone Camera";
                                             Documents.Update(doc3);
                                         }
@@ -526,7 +530,7 @@ namespace MineMex
                                 }
                                 isCloud = CloudStorage.IsCloudStorage;
                                 // Same steps again, for Snowy files.
-                                for (int i1 = 0; i1 < fileNames4.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames4.Length && mountCount < listMountItems.Count; i1++)
                                 {
 
                                     long defNum = 0;
@@ -571,6 +575,7 @@ namespace MineMex
                                         defNum = Defs.Insert(defPhoto);
                                         Cache.Refresh(InvalidType.Defs);
                                     }
+                                    saveNewFile = true;
                                     try
                                     {
                                         if (Properties.Settings.Default.CustomDescriptions)
@@ -586,7 +591,7 @@ namespace MineMex
 
 
                                             Document doc4 = ImageStore.Import(fileNames4[i1], defNum, PatCur);
-                                            doc4.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc4.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc4.Description = ImageDescription.ToString();
                                             doc4.ToothNumbers = ToothDesc;
@@ -598,7 +603,7 @@ namespace MineMex
                                             // Files matched by this pattern default to the
                                             // "Digital Camera" description.
                                             Document doc4 = ImageStore.Import(fileNames4[i1], defNum, PatCur);
-                                            doc4.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc4.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
                                             doc4.Description = "Digital Camera";
                                             Documents.Update(doc4);
                                         }
@@ -618,7 +623,7 @@ namespace MineMex
                                 isCloud = CloudStorage.IsCloudStorage;
                                 // Same steps again, for Airnef files. These also default to
                                 // "Digital Camera".
-                                for (int i1 = 0; i1 < fileNames5.Length; i1++)
+                                for (int i1 = 0; i1 < fileNames5.Length && mountCount < listMountItems.Count; i1++)
                                 {
 
                                     long defNum = 0;
@@ -663,6 +668,7 @@ namespace MineMex
                                         defNum = Defs.Insert(defPhoto);
                                         Cache.Refresh(InvalidType.Defs);
                                     }
+                                    saveNewFile = true;
                                     try
                                     {
                                         if (Properties.Settings.Default.CustomDescriptions)
@@ -678,7 +684,7 @@ namespace MineMex
 
 
                                             Document doc5 = ImageStore.Import(fileNames5[i1], defNum, PatCur);
-                                            doc5.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc5.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
 
                                             doc5.Description = ImageDescription.ToString();
                                             doc5.ToothNumbers = ToothDesc;
@@ -688,7 +694,7 @@ namespace MineMex
                                         {
 
                                             Document doc5 = ImageStore.Import(fileNames5[i1], defNum, PatCur);
-                                            doc5.MountItemNum = mntItm.MountItemNum + mountCount;
+                                            doc5.MountItemNum = listMountItems[(int)mountCount].MountItemNum;
                                             doc5.Description = "Digital Camera";
                                             Documents.Update(doc5);
                                         }
@@ -728,8 +734,8 @@ namespace MineMex
 
 
 
-                // Shared by all six loops. After one failure, no later file in any pattern is
-                // deleted during this run.
+                // Shared by all six loops, set true before each file: a failure keeps only that
+                // file.
                 bool saveNewFile = true;
                 bool isCloud = CloudStorage.IsCloudStorage;
                 for (int i = 0; i < fileNames.Length; i++)
@@ -785,6 +791,7 @@ namespace MineMex
                         // and insert a duplicate.
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         // The dialog writes the description to the INI file. The text is read
@@ -877,6 +884,7 @@ namespace MineMex
                         defNum = Defs.Insert(defPhoto);
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         if (Properties.Settings.Default.CustomDescriptions)
@@ -965,6 +973,7 @@ namespace MineMex
                         defNum = Defs.Insert(defPhoto);
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         if (Properties.Settings.Default.CustomDescriptions)
@@ -1049,6 +1058,7 @@ namespace MineMex
                         defNum = Defs.Insert(defPhoto);
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         if (Properties.Settings.Default.CustomDescriptions)
@@ -1134,6 +1144,7 @@ namespace MineMex
                         defNum = Defs.Insert(defPhoto);
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         if (Properties.Settings.Default.CustomDescriptions)
@@ -1219,6 +1230,7 @@ namespace MineMex
                         defNum = Defs.Insert(defPhoto);
                         Cache.Refresh(InvalidType.Defs);
                     }
+                    saveNewFile = true;
                     try
                     {
                         if (Properties.Settings.Default.CustomDescriptions)

@@ -183,6 +183,7 @@ namespace MineMex
                                 if (prop.Id == 0x112) //PropertyTagOrientation
                                 {
                                     var val = prop.Value[0];
+                                    img.RemovePropertyItem(0x112);
                                     if (val == 6)
                                     {
                                         img.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -198,10 +199,6 @@ namespace MineMex
                                         img.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    // This line runs only for an orientation value that needs no
-                                    // turn. A turned image breaks out of the loop first, so it
-                                    // keeps its tag.
-                                    img.RemovePropertyItem(0x112);
                                 }
                             }
                         }

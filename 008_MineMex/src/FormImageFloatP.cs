@@ -48,6 +48,9 @@ namespace MineMex
 
 			var proc = new Process { StartInfo = procStInfo, EnableRaisingEvents = true };
 			proc.Start();
+			// The redirected output is read (and dropped), so a full pipe never stops the downloader.
+			proc.BeginOutputReadLine();
+			proc.BeginErrorReadLine();
 			// The form's timers must be touched on the UI thread, so callers on other threads go
 			// through BeginInvoke.
 			if (InvokeRequired)
@@ -111,11 +114,12 @@ namespace MineMex
 							foreach (PropertyItem itm in canvas.PropertyItems)
 							{
 								// The orientation tag is checked. Values 6, 8 and 3 rotate the
-								// pixels by 90, 270 and 180 degrees. Any other value has its tag
-								// removed so viewers do not rotate it again.
+								// pixels by 90, 270 and 180 degrees. The tag is removed in every
+								// case so viewers do not rotate it again.
 								if (itm.Id == 0x112)
 								{
 									int orientation = (int)itm.Value[0];
+									canvas.RemovePropertyItem(0x112);
 
 									if (orientation == 6)
 									{
@@ -131,10 +135,6 @@ namespace MineMex
 									{
 										canvas.RotateFlip(RotateFlipType.Rotate180FlipNone);
 										break; // rotate
-									}
-									else
-									{
-										canvas.RemovePropertyItem(0x112);
 									}
 								}
 							}

@@ -198,10 +198,10 @@ namespace MineMex
 
                 mountItemList = MountItems.GetItemsForMount(mount.MountNum);
 
-                // Each mount slot receives at most one photo. Every source group below imports its
-                // files in the order Directory.GetFiles returns them and stops at the first
-                // success, so one slot can take one file from each group. Files left over when the
-                // slots run out are not filed and stay on disk.
+                // Each mount slot receives at most one photo. The source groups below are tried in
+                // turn, each in the order Directory.GetFiles returns its files, and the first
+                // success ends the slot's pass. Files left over when the slots run out are not
+                // filed and stay on disk.
                 for (int i = 0; i < mountItemList.Count; i++)
                 {
                     // The slot number is kept as text and turned back into a long when it is
@@ -271,9 +271,9 @@ namespace MineMex
                         if (deleteFile == true)
                         {
                             File.Delete(files[f]);
-                            // Only a successful import ends the group's loop, so the slot is never
-                            // given a second file from the same group.
-                            break;
+                            // Only a successful import ends the slot's pass, so the slot is never
+                            // given a second file.
+                            goto nextItem;
                         }
                     }
 
@@ -326,7 +326,7 @@ namespace MineMex
                         if (deleteFile == true)
                         {
                             File.Delete(files[f]);
-                            break;
+                            goto nextItem;
                         }
                     }
 
@@ -381,7 +381,7 @@ namespace MineMex
                         {
                             File.Delete(files[f]);
 
-                            break;
+                            goto nextItem;
                         }
                     }
 
@@ -436,7 +436,7 @@ namespace MineMex
                         {
                             File.Delete(files[f]);
 
-                            break;
+                            goto nextItem;
                         }
                     }
 
@@ -492,7 +492,7 @@ namespace MineMex
                         {
                             File.Delete(files[f]);
 
-                            break;
+                            goto nextItem;
                         }
                     }
 
@@ -551,7 +551,7 @@ namespace MineMex
                             break;
                         }
                     }
-
+                nextItem: ;
                 }
 
             }
