@@ -81,6 +81,21 @@ namespace Tests
         }
 
         [Fact]
+        public void Job3_4_WithTheStillPinOnTheCKeySavesTheFrameAndTheTriggerStillReachesTheStillPin()
+        {
+            Settings.Default.EnableStillPin = true;
+            Open();
+            Assert.True(Ui.WaitFor(() => Field<bool>("m_WantOne")), "the window does not wait for the camera's button");
+            PressC();
+            Pictures.AssertFrame(Data("FastSnapshot.jpg"), Color.Red);
+            Settings.Default.EnableStillPinTrigger = Settings.Default.EnableOneClickCapture = true;
+            PressCameraButton();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("FastSnapshot2.jpg"))), "the trigger saved no still after the snapshot");
+            Settings.Default.EnableStillPin = false;
+            Thread.Sleep(500);
+        }
+
+        [Fact]
         public void Job5_6_7_8_PauseFolderOptionsAndPropertyPages()
         {
             Settings.Default.CameraResolutionList.Add("Intraoral Camera,1024,768");

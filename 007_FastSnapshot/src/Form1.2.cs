@@ -658,7 +658,8 @@ namespace FastSnapshot
 
             object source = null;
             Guid iid = typeof(IBaseFilter).GUID;
-            foreach (DsDevice device in DsDevice.GetDevicesOfCat(category))
+            DsDevice[] devices = DsDevice.GetDevicesOfCat(category);
+            foreach (DsDevice device in devices)
             {
                 if (device.Name.CompareTo(friendlyname) == 0)
                 {
@@ -666,6 +667,10 @@ namespace FastSnapshot
                     device.Mon.BindToObject(null, null, ref iid, out source);
                     break;
                 }
+            }
+            foreach (DsDevice device in devices)
+            {
+                device.Dispose();
             }
 
             return (IBaseFilter)source;
@@ -675,9 +680,10 @@ namespace FastSnapshot
         //Find window by process, activate it, show it in normal mode and set focus to it
         public void WindowTimer()
         {
-            // This is a one-shot timer that fires once after 1 s. Its Elapsed handler runs on a
-            // thread-pool thread, not the UI thread.
+            // This is a one-shot timer that fires once after 1 s. Its Elapsed handler runs on the
+            // UI thread, since it sets this form's properties.
             System.Timers.Timer myTimer = new System.Timers.Timer();
+            myTimer.SynchronizingObject = this;
             myTimer.Elapsed += new ElapsedEventHandler(ActiveWindowTimer);
             myTimer.AutoReset = false;
             myTimer.Interval = 1000;   
@@ -738,7 +744,7 @@ namespace FastSnapshot
             SetForegroundWindow(mainWindowHandle);
             SetFocus(mainWindowHandle);
 
-            // These are form members set from a timer thread through the callers above. They apply
+            // These are form members set on the UI thread through the callers above. They apply
             // to this form whichever process handle was passed in.
             WindowState = FormWindowState.Normal;
             StartPosition = FormStartPosition.WindowsDefaultBounds;

@@ -706,7 +706,7 @@ namespace FastSnapshot
                     try
                     {
                         // Same readback as the VMR7 case but through the VMR9 interface. A failure
-                        // is swallowed and no file is written.
+                        // goes to the caller, as on the capture-pin path, and no file is written.
                         int hr = windowlessCtrlVmr9.GetCurrentImage(out currentImagePtr);
                         DsError.ThrowExceptionForHR(hr);
 
@@ -731,6 +731,7 @@ namespace FastSnapshot
 
                     catch (Exception)
                     {
+                        throw;
                     }
                     finally
                     {

@@ -738,6 +738,7 @@ namespace FastSnapshot
                                 if (prop.Id == 0x0112) //value of EXIF
                                 {
                                     int orientationValue = myImage.GetPropertyItem(prop.Id).Value[0];
+                                    myImage.RemovePropertyItem(0x0112);
                                     if (orientationValue == 6)
                                     {
                                         myImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -753,7 +754,6 @@ namespace FastSnapshot
                                         myImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    myImage.RemovePropertyItem(0x0112);
                                 }
                             }
                         }
@@ -806,6 +806,7 @@ namespace FastSnapshot
                                 if (prop.Id == 0x0112) //value of EXIF
                                 {
                                     int orientationValue = myImage.GetPropertyItem(prop.Id).Value[0];
+                                    myImage.RemovePropertyItem(0x0112);
                                     if (orientationValue == 6)
                                     {
                                         myImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -821,7 +822,6 @@ namespace FastSnapshot
                                         myImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    myImage.RemovePropertyItem(0x0112);
                                 }
                             }
                         }

@@ -39,6 +39,12 @@ namespace FastSnapshot
 
             //Capture New still image:
             m_ip = StillPinClick();
+            // No still came (the catch in StillPinClick freed the buffer): wait for the next one.
+            if (m_ip == IntPtr.Zero)
+            {
+                CameraTimer();
+                return;
+            }
 
             // Turns off the cross-thread check for every control, so timer callbacks can write to
             // textBox1 and the picture controls directly.
@@ -51,8 +57,8 @@ namespace FastSnapshot
             {
                 int count = 1;
                 StillPinImage = null;
-                //Construct Still image
-                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip);
+                //Construct Still image (a copy: the next trigger frees m_ip)
+                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 //flip image to correct orientation
                 StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 
@@ -225,9 +231,12 @@ namespace FastSnapshot
                     if (Settings.Default.EnableStillPinExternalTrigger == true)
                         m_VidControl.SetMode(m_pinStill, VideoControlFlags.ExternalTriggerEnable);
                 }
-                // The wait is 9,999,000 ms, about 2.8 hours. Its result is ignored here, so on a
-                // timeout the buffer is returned unfilled.
-                m_PictureReady.WaitOne(9999000, false);
+                // The wait is 9,999,000 ms, about 2.8 hours. A timeout throws, and the catch below
+                // frees the buffer.
+                if (!m_PictureReady.WaitOne(9999000, false))
+                {
+                    throw new Exception("Timeout waiting to get picture");
+                }
 
             }
             catch
@@ -255,13 +264,14 @@ namespace FastSnapshot
 
                 if (m_VidControl != null)
                 {
-                    IBaseFilter capfilter = null;
-
-                    m_pinStill = DsFindPin.ByCategory(capfilter, PinCategory.Capture, 0);
-
+                    IPin pinCapture = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
+                    if (pinCapture != null)
+                    {
+                        Marshal.ReleaseComObject(pinCapture);
+                    }
                 }
 
-                // Unlike StillPinClick, a timeout here throws. The catch below frees the buffer
+                // As in StillPinClick, a timeout here throws. The catch below frees the buffer
                 // and rethrows to the caller.
                 if (!m_PictureReady2.WaitOne(9999000, false))
                 {

@@ -263,6 +263,7 @@ namespace FastSnapshot
                                 if (prop.Id == 0x112) //PropertyTagOrientation
                                 {
                                     var val = prop.Value[0];
+                                    img.RemovePropertyItem(0x112);
                                     if (val == 6)
                                     {
                                         img.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -278,10 +279,6 @@ namespace FastSnapshot
                                         img.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    // This line runs only for an orientation value that needs no
-                                    // turn. A turned image breaks out of the loop first, so it
-                                    // keeps its tag.
-                                    img.RemovePropertyItem(0x112);
                                 }
                             }
                         }
@@ -342,6 +339,7 @@ namespace FastSnapshot
                                 if (prop.Id == 0x112) //PropertyTagOrientation
                                 {
                                     var val = prop.Value[0];
+                                    img.RemovePropertyItem(0x112);
                                     if (val == 6)
                                     {
                                         img.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -357,7 +355,6 @@ namespace FastSnapshot
                                         img.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    img.RemovePropertyItem(0x112);
                                 }
                             }
                         }
