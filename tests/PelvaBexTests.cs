@@ -82,6 +82,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ASnapshotWithTheStillPinOnLeavesTheStillPinTriggered()
+        {
+            Settings.Default.EnableStillPin = Settings.Default.EnableStillPinTrigger = Settings.Default.EnableOneClickCapture = true;
+            Open();
+            Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS.BMP"))), "the trigger saved no stills");
+            PressC();
+            int saved = Directory.GetFiles(data, "DEXIS*.BMP").Length;
+            Assert.True(Ui.WaitFor(() => Directory.GetFiles(data, "DEXIS*.BMP").Length >= saved + 2), "the trigger stopped after the snapshot");
+            Settings.Default.EnableStillPin = false;
+            Thread.Sleep(500);
+        }
+
+        [Fact]
         public void Job4_PauseResumePropertyPagesAndOptions()
         {
             // A resolution the camera does not offer, as a camera that was exchanged leaves behind.

@@ -65,7 +65,7 @@ namespace PelvaBex
                 int count = 1;
                 StillPinImage = null;
                 //Construct Still image
-                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip);
+                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 //flip image to correct orientation
                 StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 

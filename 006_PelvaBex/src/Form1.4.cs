@@ -302,9 +302,9 @@ namespace PelvaBex
 
                 if (m_VidControl != null)
                 {
-                    IBaseFilter capfilter = null;
-
-                    m_pinStill = DsFindPin.ByCategory(capfilter, PinCategory.Capture, 0);
+                    IPin capturePin = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
+                    if (capturePin != null)
+                        Marshal.ReleaseComObject(capturePin);
 
                 }
 

@@ -739,6 +739,7 @@ namespace PelvaBex
                                 if (prop.Id == 274)
                                 {
                                     int orientation = prop.Value[0];
+                                    thumb.RemovePropertyItem(prop.Id);
                                     if (orientation == 6)
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -753,10 +754,6 @@ namespace PelvaBex
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
-                                    }
-                                    else
-                                    {
-                                        thumb.RemovePropertyItem(prop.Id);
                                     }
                                 }
                             }
@@ -803,6 +800,7 @@ namespace PelvaBex
                                 if (prop.Id == 274)
                                 {
                                     int orientation = prop.Value[0];
+                                    thumb.RemovePropertyItem(prop.Id);
                                     if (orientation == 6)
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -817,10 +815,6 @@ namespace PelvaBex
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
-                                    }
-                                    else
-                                    {
-                                        thumb.RemovePropertyItem(prop.Id);
                                     }
                                 }
                             }

@@ -282,13 +282,12 @@ namespace PelvaBex
                                     // values run from 1 to 8, so the low byte holds the whole
                                     // value as long as the data is little-endian.
                                     int orientationValue = prop.Value[0];
+                                    // reset EXIF orientation flag
+                                    image.RemovePropertyItem(274);
                                     // flip image base on exif orientaton
                                     if (orientationValue == 6)
                                     {
                                         image.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                                        // The break ends the property scan. The RemovePropertyItem
-                                        // call below is reached only for orientation values other
-                                        // than 3, 6 and 8.
                                         break;
                                     }
                                     if (orientationValue == 8)
@@ -301,8 +300,6 @@ namespace PelvaBex
                                         image.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    // reset EXIF orientation flag
-                                    image.RemovePropertyItem(274);
                                 }
                             }
                         }
@@ -365,6 +362,8 @@ namespace PelvaBex
                                 if (prop.Id == 0x0112) // value of EXIF
                                 {
                                     int orientationValue = prop.Value[0];
+                                    // reset EXIF orientation flag
+                                    image.RemovePropertyItem(274);
                                     // flip image base on exif orientaton
                                     if (orientationValue == 6)
                                     {
@@ -381,8 +380,6 @@ namespace PelvaBex
                                         image.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    // reset EXIF orientation flag
-                                    image.RemovePropertyItem(274);
                                 }
                             }
                         }
