@@ -341,8 +341,8 @@ namespace PelvaBex
 
             PelvaBex.Properties.Settings.Default.Size = Size;
 
-            // Requires an item to be selected in comboBox1.
-            string name = comboBox1.SelectedItem.ToString();
+            // Null when no item is selected in comboBox1; the next start then takes the first camera.
+            string name = comboBox1.SelectedItem?.ToString();
             PelvaBex.Properties.Settings.Default.CameraSelection = name;
             PelvaBex.Properties.Settings.Default.Save();
 

@@ -101,9 +101,9 @@ namespace PelvaBex
 
                         // The install path decides which automation sequence runs: C:\dexis is the
                         // older layout, whose version is read from xpat.exe, and Program Files is
-                        // the newer one. The comparison is case-sensitive; only the Snowy group
-                        // also accepts C:\DEXIS.
-                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe"))
+                        // the newer one. The comparison is case-sensitive, so both spellings of
+                        // the folder are accepted.
+                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe") || (DEXIS_PathModul == @"C:\DEXIS\Dexis.exe"))
                         {
                             var exePath = "C:\\DEXIS\\xpat.exe";
                             // Throws if xpat.exe is missing; FileVersion may also be null, in
@@ -165,9 +165,9 @@ namespace PelvaBex
                                 {
                                     RECT rect = new RECT();
                                     GetClientRect(hWnd4, ref rect);
-                                    // Converts the pane's client rectangle to the parent's
+                                    // Converts the pane's client rectangle to screen
                                     // coordinates; cPoints=2 maps both corners.
-                                    MapWindowPoints(hWnd4, GetParent(hWnd4), ref rect, 2);
+                                    MapWindowPoints(hWnd4, IntPtr.Zero, ref rect, 2);
 
                                     Point p = new Point();
 
@@ -182,9 +182,7 @@ namespace PelvaBex
                                     hWnd4 = WindowFromPoint(p);
 
                                     // With a null handle ClientToScreen leaves the point
-                                    // unchanged, so p is used as a screen point even though it was
-                                    // mapped to parent coordinates; this only lines up when the
-                                    // parent's client area starts at the screen origin.
+                                    // unchanged, so p is used as the screen point it was mapped to.
                                     ClickScreen(IntPtr.Zero, new Point(p.X, p.Y));
 
                                     IntPtr img_handleWnd32 = FindWindowByCaption(IntPtr.Zero, "Assign Teeth:");
@@ -306,7 +304,7 @@ namespace PelvaBex
                         var DEXIS_PathModul = process.MainModule.FileName;
 
 
-                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe"))
+                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe") || (DEXIS_PathModul == @"C:\DEXIS\Dexis.exe"))
                         {
                             var exePath = "C:\\DEXIS\\xpat.exe";
                             var myFileVersionInfo = FileVersionInfo.GetVersionInfo(exePath);
@@ -351,7 +349,7 @@ namespace PelvaBex
                                 {
                                     RECT rect = new RECT();
                                     GetClientRect(hWnd4, ref rect);
-                                    MapWindowPoints(hWnd4, GetParent(hWnd4), ref rect, 2);
+                                    MapWindowPoints(hWnd4, IntPtr.Zero, ref rect, 2);
 
                                     Point p = new Point();
 
@@ -463,7 +461,7 @@ namespace PelvaBex
                         var DEXIS_PathModul = process.MainModule.FileName;
 
 
-                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe"))
+                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe") || (DEXIS_PathModul == @"C:\DEXIS\Dexis.exe"))
                         {
                             var exePath = "C:\\DEXIS\\xpat.exe";
                             var myFileVersionInfo = FileVersionInfo.GetVersionInfo(exePath);
@@ -508,7 +506,7 @@ namespace PelvaBex
                                 {
                                     RECT rect = new RECT();
                                     GetClientRect(hWnd4, ref rect);
-                                    MapWindowPoints(hWnd4, GetParent(hWnd4), ref rect, 2);
+                                    MapWindowPoints(hWnd4, IntPtr.Zero, ref rect, 2);
 
                                     Point p = new Point();
 
@@ -664,7 +662,7 @@ namespace PelvaBex
                                 {
                                     RECT rect = new RECT();
                                     GetClientRect(hWnd4, ref rect);
-                                    MapWindowPoints(hWnd4, GetParent(hWnd4), ref rect, 2);
+                                    MapWindowPoints(hWnd4, IntPtr.Zero, ref rect, 2);
 
                                     Point p = new Point();
 
@@ -776,7 +774,7 @@ namespace PelvaBex
                         var DEXIS_PathModul = process.MainModule.FileName;
 
 
-                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe"))
+                        if ((DEXIS_PathModul == @"C:\dexis\Dexis.exe") || (DEXIS_PathModul == @"C:\DEXIS\Dexis.exe"))
                         {
                             var exePath = "C:\\DEXIS\\xpat.exe";
                             var myFileVersionInfo = FileVersionInfo.GetVersionInfo(exePath);
@@ -821,7 +819,7 @@ namespace PelvaBex
                                 {
                                     RECT rect = new RECT();
                                     GetClientRect(hWnd4, ref rect);
-                                    MapWindowPoints(hWnd4, GetParent(hWnd4), ref rect, 2);
+                                    MapWindowPoints(hWnd4, IntPtr.Zero, ref rect, 2);
 
                                     Point p = new Point();
 

@@ -603,7 +603,7 @@ namespace PelvaBex
                          */
                         processZipFile();
 
-                        button3.BackColor = System.Drawing.SystemColors.Control;
+                        this.BeginInvoke(new System.Threading.ThreadStart(() => button3.BackColor = System.Drawing.SystemColors.Control));
                         allSockets = allSockets.Where(x => x.IsAvailable).ToList();
                         foreach (var connection in allSockets)
                         {
@@ -832,7 +832,7 @@ namespace PelvaBex
             isProcessRunning = false;
             progressDialogThread.Abort();
 
-            button3.BackColor = System.Drawing.SystemColors.Control;
+            this.BeginInvoke(new System.Threading.ThreadStart(() => button3.BackColor = System.Drawing.SystemColors.Control));
             iPhoneStopListener();
             disableSnowy();
             disableAirnef();

@@ -417,7 +417,7 @@ namespace PelvaBex
                                 break;
                             }
                         }
-                        string moniker = comboBox1.SelectedText;
+                        string moniker = comboBox1.Text;
                         theDevice = CreateFilter(FilterCategory.VideoInputDevice, moniker);
                     }
                     break;

@@ -70,10 +70,13 @@ namespace PelvaBex
             {
                 image = new Bitmap(bmp);
             }
-            imageViewerFull.Image = image;
-            imageViewerFull.ImageLocation = filename.ToString();
+            imageViewerFull.BeginInvoke(new Action(() =>
+            {
+                imageViewerFull.Image = image;
+                imageViewerFull.ImageLocation = filename.ToString();
 
-            imageViewerFull.Invalidate();
+                imageViewerFull.Invalidate();
+            }));
         }
 
         private void RemoveImageIntern(object filename)
