@@ -65,7 +65,7 @@ namespace PelvaBex
                 int count = 1;
                 StillPinImage = null;
                 //Construct Still image
-                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip);
+                StillPinImage = new System.Drawing.Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 //flip image to correct orientation
                 StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 
@@ -341,8 +341,8 @@ namespace PelvaBex
 
             PelvaBex.Properties.Settings.Default.Size = Size;
 
-            // Requires an item to be selected in comboBox1.
-            string name = comboBox1.SelectedItem.ToString();
+            // Null when no item is selected in comboBox1; the next start then takes the first camera.
+            string name = comboBox1.SelectedItem?.ToString();
             PelvaBex.Properties.Settings.Default.CameraSelection = name;
             PelvaBex.Properties.Settings.Default.Save();
 

@@ -603,7 +603,7 @@ namespace PelvaBex
                          */
                         processZipFile();
 
-                        button3.BackColor = System.Drawing.SystemColors.Control;
+                        this.BeginInvoke(new System.Threading.ThreadStart(() => button3.BackColor = System.Drawing.SystemColors.Control));
                         allSockets = allSockets.Where(x => x.IsAvailable).ToList();
                         foreach (var connection in allSockets)
                         {
@@ -739,6 +739,7 @@ namespace PelvaBex
                                 if (prop.Id == 274)
                                 {
                                     int orientation = prop.Value[0];
+                                    thumb.RemovePropertyItem(prop.Id);
                                     if (orientation == 6)
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -753,10 +754,6 @@ namespace PelvaBex
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
-                                    }
-                                    else
-                                    {
-                                        thumb.RemovePropertyItem(prop.Id);
                                     }
                                 }
                             }
@@ -803,6 +800,7 @@ namespace PelvaBex
                                 if (prop.Id == 274)
                                 {
                                     int orientation = prop.Value[0];
+                                    thumb.RemovePropertyItem(prop.Id);
                                     if (orientation == 6)
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -817,10 +815,6 @@ namespace PelvaBex
                                     {
                                         thumb.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
-                                    }
-                                    else
-                                    {
-                                        thumb.RemovePropertyItem(prop.Id);
                                     }
                                 }
                             }
@@ -838,7 +832,7 @@ namespace PelvaBex
             isProcessRunning = false;
             progressDialogThread.Abort();
 
-            button3.BackColor = System.Drawing.SystemColors.Control;
+            this.BeginInvoke(new System.Threading.ThreadStart(() => button3.BackColor = System.Drawing.SystemColors.Control));
             iPhoneStopListener();
             disableSnowy();
             disableAirnef();
