@@ -52,6 +52,12 @@ namespace PelvaBex
 
             //Capture New still image:
             m_ip = StillPinClick();
+            // No still came (the catch in StillPinClick freed the buffer): wait for the next one.
+            if (m_ip == IntPtr.Zero)
+            {
+                CameraTimer();
+                return;
+            }
 
             // Turns off the cross-thread check for every control, so timer callbacks can write to
             // textBox1 and the picture controls directly.

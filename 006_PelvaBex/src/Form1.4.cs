@@ -272,9 +272,9 @@ namespace PelvaBex
                     if (Settings.Default.EnableStillPinExternalTrigger == true)
                         m_VidControl.SetMode(m_pinStill, VideoControlFlags.ExternalTriggerEnable);
                 }
-                // The wait is 9,999,000 ms, about 2.8 hours. Its result is ignored here, so on a
-                // timeout the buffer is returned unfilled.
-                m_PictureReady.WaitOne(9999000, false);
+                // The wait is 9,999,000 ms, about 2.8 hours. A timeout goes to the catch below.
+                if (!m_PictureReady.WaitOne(9999000, false))
+                    throw new Exception("Timeout waiting to get picture");
 
             }
             catch
