@@ -136,6 +136,7 @@ namespace Tests
         {
             Ini("Mount=Enabled");
             long photos = Category("Photos");
+            File.Copy(Pictures.Make(Path.Combine(dir, "imported.jpg"), 320, 240, Color.Yellow), Path.Combine(Captures, "ImportedImage.jpg"));
             var done = Host(() => plugin.LaunchToolbarButton(22));
             var form = Window();
             Click(form, "button1");
@@ -145,10 +146,12 @@ namespace Tests
             Mount mount = Assert.Single(Db.ListMounts);
             Assert.Equal((22L, photos), (mount.PatNum, mount.DocCategory));
             var items = MountItems.GetItemsForMount(mount.MountNum);
-            Assert.Equal(new[] { 1, 2 }, items.Select(i => i.ItemOrder));
+            Assert.Equal(new[] { 1, 2, 3 }, items.Select(i => i.ItemOrder));
             var docs = Documents(22);
             Assert.Equal(items.Select(i => i.MountItemNum), docs.Select(d => d.MountItemNum));
-            Assert.All(docs, d => AssertCameraPicture(Filed(d)));
+            Assert.All(docs.Take(2), d => AssertCameraPicture(Filed(d)));
+            using (var imported = new Bitmap(Filed(docs[2])))
+                Assert.True(Pictures.Near(imported.GetPixel(10, 10), Color.Yellow));
             Assert.Empty(Directory.GetFiles(Captures, "*.jpg"));
         }
 
@@ -227,6 +230,31 @@ namespace Tests
             AssertCameraPicture(saved);
             Close(form, done);
             Assert.Single(Documents(25));
+        }
+
+        [Fact]
+        public void AFrameFromTheCapturePinLeavesTheStillPinToTheCameraButton()
+        {
+            Settings.Default.EnableStillPin = true;
+            var done = Host(() => plugin.LaunchToolbarButton(33));
+            var form = Window();
+            var still = Ui.Field<IPin>(form, "m_pinStill");
+            Action press = () => Ui.Field<IAMVideoControl>(form, "m_VidControl").SetMode(still, VideoControlFlags.Trigger);
+            // The still-pin polling ends with the frame it waits for.
+            Settings.Default.EnableStillPin = false;
+            Assert.True(Ui.WaitFor(() => Ui.Field<bool>(form, "m_WantOne")));
+            press();
+            Assert.True(Ui.WaitFor(() => Ui.Field<PictureBox>(form, "pictureBox1").Visible), "no still preview");
+            IntPtr frame = IntPtr.Zero;
+            var grab = new Thread(() => frame = form.CapturePinClick()) { IsBackground = true };
+            grab.Start();
+            Assert.True(Ui.WaitFor(() => Ui.Field<bool>(form, "m_WantOne")));
+            press();
+            Assert.True(grab.Join(10000), "no frame");
+            Assert.NotEqual(IntPtr.Zero, frame);
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(frame);
+            Assert.Same(still, Ui.Field<IPin>(form, "m_pinStill"));
+            Close(form, done);
         }
 
         [Fact]

@@ -76,8 +76,8 @@ namespace SymeRex
 
         public int Width2
         {
-            // Together with Stride, these give the layout of the raw frame buffer that is wrapped
-            // in StillPinImage.
+            // Together with Stride, these give the layout of the raw frame buffer that is copied
+            // into StillPinImage.
             get { return m_VIDEOWIDTH; }
         }
 
@@ -97,6 +97,12 @@ namespace SymeRex
 
             // Call capture routine
             m_ip = StillPinClick();
+            // No frame came (a timeout or a failed trigger): nothing is counted and polling goes on.
+            if (m_ip == IntPtr.Zero)
+            {
+                CameraTimer();
+                return;
+            }
 
             // The timer callback runs on a pool thread and sets control properties directly. This
             // stops the cross-thread check from throwing.
@@ -111,9 +117,9 @@ namespace SymeRex
             if (ButtonPressed == 1)
             {
                 StillPinImage = null;
-                // The Bitmap reads its pixels from m_ip, so that buffer is freed only at the start
-                // of the next tick, after a new frame has replaced it.
-                StillPinImage = new Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip);
+                // The Bitmap keeps its own copy of the pixels, so the next tick may free m_ip while
+                // the frame is still previewed or waits to be saved.
+                StillPinImage = new Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 
                 if (SymeRex.Properties.Settings.Default.EnableOneClickCapture)
@@ -337,7 +343,7 @@ namespace SymeRex
             UnregisterUsbDeviceNotification(this.Handle);
 
             // Cleanup (free DirectShow interfaces)
-            if (comboBox1.SelectedItem.ToString() != "Intraoral Camera not found!")
+            if (comboBox1.SelectedItem?.ToString() != "Intraoral Camera not found!")
             {
                 IMediaControl control = (IMediaControl)this.graphBuilder;
                 DirectShowLib.FilterState pfs;
@@ -648,10 +654,12 @@ namespace SymeRex
                         m_VidControl.SetMode(m_pinStill, VideoControlFlags.ExternalTriggerEnable);
                     }
                 }
-                // Any exception frees the buffer and returns IntPtr.Zero. Otherwise the buffer is
-                // returned once the wait ends, whether it was signalled or timed out. The caller
-                // frees it with FreeCoTaskMem.
-                m_PictureReady.WaitOne(9999000, false);
+                // A timeout or any exception frees the buffer and returns IntPtr.Zero. Otherwise
+                // the buffer holds the frame; the caller frees it with FreeCoTaskMem.
+                if (!m_PictureReady.WaitOne(9999000, false))
+                {
+                    throw new Exception("Timeout waiting to get picture");
+                }
             }
             catch
             {
@@ -671,10 +679,13 @@ namespace SymeRex
                 m_WantOne = true;
                 if (m_VidControl != null)
                 {
-                    IBaseFilter sourceFilter = null;
-                    m_pinStill = DsFindPin.ByCategory(sourceFilter, PinCategory.Capture, 0);
+                    IPin pinCapture = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
+                    if (pinCapture != null)
+                    {
+                        Marshal.ReleaseComObject(pinCapture);
+                    }
                 }
-                // Unlike StillPinClick, a timeout here throws. Any failure frees the buffer and
+                // As in StillPinClick, a timeout throws. Any failure here frees the buffer and
                 // rethrows.
                 if (!m_PictureReady.WaitOne(9999000, false))
                 {

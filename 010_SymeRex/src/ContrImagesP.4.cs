@@ -204,9 +204,9 @@ namespace SymeRex
 					mi.MountItemNum = MountItems.Insert(mi);
 
 					string[] IOC_Image;
-					// Each mount item takes only the first file of each pattern, then deletes it,
-					// so the next item picks up the next file. One item can receive up to six
-					// images.
+					// Each mount item takes the first file of the first pattern that has one, then
+					// deletes it, so the next item picks up the next file. One item receives one
+					// image.
 					IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 					if (IOC_Image.Length >= 1)
 					{
@@ -219,6 +219,7 @@ namespace SymeRex
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(IOC_Image.First());
+						continue;
 					}
 
 					string[] PANORAMIC_NCV300II_x86;
@@ -232,6 +233,7 @@ namespace SymeRex
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(PANORAMIC_NCV300II_x86.First());
+						continue;
 					}
 
 					string[] Nikon_Image;
@@ -245,6 +247,7 @@ namespace SymeRex
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(Nikon_Image.First());
+						continue;
 					}
 
 					string[] iPhone_Image;
@@ -258,6 +261,7 @@ namespace SymeRex
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(iPhone_Image.First());
+						continue;
 					}
 
 					string[] iPhone_Image2;
@@ -271,6 +275,7 @@ namespace SymeRex
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(iPhone_Image2.First());
+						continue;
 					}
 
 					string[] iPhone_Image3;

@@ -562,6 +562,8 @@ namespace SymeRex
                                 if (prop.Id == 0x0112) // value of EXIF
                                 {
                                     int orientationValue = prop.Value[0];
+                                    // reset EXIF orientation flag
+                                    image.RemovePropertyItem(274);
                                     if (orientationValue == 6)
                                     {
                                         image.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -577,8 +579,6 @@ namespace SymeRex
                                         image.RotateFlip(RotateFlipType.Rotate180FlipNone);
                                         break;
                                     }
-                                    // reset EXIF orientation flag
-                                    image.RemovePropertyItem(274);
                                 }
                             }
                         }

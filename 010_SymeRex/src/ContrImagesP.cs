@@ -346,16 +346,16 @@ namespace SymeRex
                     pictureBox1.Location = new Point(0, 0);
                 }
                 // Larger sizes are fitted against the full bounds height of the screen holding
-                // most of the form, not its working area. If the video is taller, it is shown at
-                // half size. If equal, it is shown at 1/1.2. If shorter, it is shown at native
-                // size.
+                // most of the form, not its working area. If the window at native size (the video
+                // and its height margin) is taller, the video is shown at half size, else at
+                // native size. A video exactly as high as the screen is shown at 1/1.2.
                 if (VIDEOWIDTHCAPTURE == 1280 & VIDEOHEIGHTCAPTURE == 720)
                 {
                     MinimumSize = new Size(VIDEOWIDTHCAPTURE / 2 + 173, VIDEOHEIGHTCAPTURE / 2 + 166);
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 > sHeight)
                     {
                         this.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d) + 173, Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d) + 166);
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d));
@@ -370,7 +370,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 166);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);
@@ -385,10 +385,10 @@ namespace SymeRex
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    // On a 768-high screen, 1280x1024 is halved to a 640x512 panel and an 813x678
-                    // window. On a 1080-high screen it is shown at native size in a 1453x1190
-                    // window.
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    // On a 768- or 1080-high screen, 1280x1024 is halved to a 640x512 panel and an
+                    // 813x678 window. From a 1190-high screen on it is shown at native size in a
+                    // 1453x1190 window.
+                    if (VIDEOHEIGHTCAPTURE + 166 > sHeight)
                     {
                         this.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d) + 173, Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d) + 166);
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d));
@@ -400,7 +400,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 166);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);
@@ -420,7 +420,7 @@ namespace SymeRex
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 > sHeight)
                     {
                         this.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d) + 173, Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d) + 166);
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d));
@@ -432,7 +432,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 166);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);
@@ -449,7 +449,7 @@ namespace SymeRex
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 > sHeight)
                     {
                         this.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d) + 173, Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d) + 166);
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d));
@@ -461,7 +461,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 166);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);
@@ -478,7 +478,7 @@ namespace SymeRex
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 > sHeight)
                     {
                         this.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d) + 173, Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d) + 166);
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 2d), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 2d));
@@ -492,7 +492,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.25), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.25));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.25), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.25));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 166 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 166);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);
@@ -511,7 +511,7 @@ namespace SymeRex
                     Screen s = Screen.FromControl(this);
                     int sWidth = s.Bounds.Width;
                     int sHeight = s.Bounds.Height;
-                    if (VIDEOHEIGHTCAPTURE > sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 146 > sHeight)
                     {
                         // On a 1080-high screen, 1088 lines is taller than the screen, so the
                         // panel is 960x544 and the window 1133x690.
@@ -525,7 +525,7 @@ namespace SymeRex
                         panel1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                         pictureBox1.Size = new Size(Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2), Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2));
                     }
-                    if (VIDEOHEIGHTCAPTURE < sHeight)
+                    if (VIDEOHEIGHTCAPTURE + 146 <= sHeight)
                     {
                         this.Size = new Size(VIDEOWIDTHCAPTURE + 173, VIDEOHEIGHTCAPTURE + 146);
                         panel1.Size = new Size(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE);

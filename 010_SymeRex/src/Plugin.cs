@@ -85,11 +85,11 @@ namespace SymeRex {
 				long docCategory = 0;
 				List<MountItem> mintem1 = UDImages.GetItemsForMount(count);
 				int x3 = 0;
-				// Each mount item takes at most one file per name pattern, in the fixed order IOC,
-				// Imported, IMG, iPhone, Snowy, Airnef. The folder is listed again on every pass
-				// because the file used on the previous pass has already been deleted. For
-				// example, with two IOC files and three items, items 1 and 2 each get one IOC
-				// image and item 3 gets none from that pattern.
+				// Each mount item takes one file, the first found in the fixed order of the name
+				// patterns IOC, Imported, IMG, iPhone, Snowy, Airnef. The folder is listed again on
+				// every pass because the file used on the previous pass has already been deleted.
+				// For example, with two IOC files and one Imported file, items 1 and 2 each get an
+				// IOC image and item 3 the Imported one.
 				foreach (MountItem mountItem in mintem1) {
 					// docCategory is always 0 on this path, so the item always gets the new
 					// mount's key.
@@ -109,6 +109,7 @@ namespace SymeRex {
 						// The array has at least one entry here, so FirstOrDefault gives the same
 						// path as index 0.
 						File.Delete(sourceFilesIOC.FirstOrDefault());
+						continue;
 					}
 					string[] sourceFilesImported = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "ImportedImage*.jpg");
 					if (sourceFilesImported.Length >= 1) {
@@ -119,6 +120,7 @@ namespace SymeRex {
 						}
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesImported[0]);
+						continue;
 					}
 					// Windows file-name matching is case-insensitive, so the upper-case ".JPG" in
 					// this pattern also matches ".jpg" files.
@@ -131,6 +133,7 @@ namespace SymeRex {
 						}
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesIMG[0]);
+						continue;
 					}
 					string[] sourceFilesIPHONE = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
 					if (sourceFilesIPHONE.Length >= 1) {
@@ -141,6 +144,7 @@ namespace SymeRex {
 						}
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesIPHONE[0]);
+						continue;
 					}
 					string[] sourceFilesSNOWY = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "Snowy*.jpg");
 					if (sourceFilesSNOWY.Length >= 1) {
@@ -151,6 +155,7 @@ namespace SymeRex {
 						}
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesSNOWY[0]);
+						continue;
 					}
 					string[] sourceFilesAIRNEF = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "Airnef*.jpg");
 					if (sourceFilesAIRNEF.Length >= 1) {
