@@ -156,6 +156,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewWideCameraGetsAWindowThatFitsTheScreen()
+        {
+            string previous = Environment.GetEnvironmentVariable("STANDIN_VIDEO_DEVICES");
+            Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", "Wide Cam=" + Pictures.Make(Path.Combine(dir, "wide.png"), 1920, 1080, Color.Blue));
+            try
+            {
+                var done = Host(() => plugin.LaunchToolbarButton(34));
+                var form = Window();
+                var (height, screen) = Ui.Run(() => (form.Height, Screen.FromControl(form).Bounds.Height));
+                Assert.True(height <= screen, "a window " + height + " high on a screen " + screen + " high");
+                Close(form, done);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STANDIN_VIDEO_DEVICES", previous);
+            }
+        }
+
+        [Fact]
         public void ImportHookCapturesAndFilesForThePatientAndAnswersTrue()
         {
             Ini("Category=Photos");
