@@ -267,6 +267,10 @@ namespace Tests
             Settings.Default.EnableVMR9 = false;
             var form = Open();
             Assert.True(Ui.WaitFor(() => File.Exists(Path.Combine(temp, "IOC1.JPG"))), "the trigger saved no stills");
+            // A snapshot goes through the capture pin; the trigger goes on saving stills after it.
+            Click(form, "button1");
+            int saved = Files(TempImages).Length;
+            Assert.True(Ui.WaitFor(() => Files(TempImages).Length >= saved + 2), "the trigger stopped after a snapshot");
             Settings.Default.EnableStillPin = false;
             Wait(500);
             Assert.True(Pictures.Near(TopLeft(Path.Combine(temp, "IOC.JPG")), Color.Red));
@@ -374,6 +378,25 @@ namespace Tests
             Assert.False(Ui.Run(() => Ui.Field<System.Windows.Forms.Timer>(form, "snowyfolderTimer").Enabled || Ui.Field<System.Windows.Forms.Timer>(form, "airneffolderTimer").Enabled));
             Assert.Empty(Process.GetProcessesByName("SnowyImageCopy").Concat(Process.GetProcessesByName("airnefcmd")));
             Assert.True(Ui.WaitFor(() => !Support.Listening(42345), 10000), "the announcer was not told to end");
+            Close(form);
+        }
+
+        [Fact]
+        public void TwoNewPhotosInOneTickAreEachImportedUnderTheirOwnName()
+        {
+            NewRun();
+            var form = Open();
+            foreach (var (folder, camera) in new[] { (FlashAir, "card"), (AirnefImages, "nikon") })
+                foreach (string name in new[] { "1.jpg", "2.jpg" })
+                    File.Copy(Picture(name, 64, 48, Color.Red), pf + folder + "/" + camera + name);
+            Ui.Run(() =>
+            {
+                Invoke(form, "snowyfolderTimer_Tick_1", form, EventArgs.Empty);
+                Invoke(form, "airneffolderTimer_Tick_1", form, EventArgs.Empty);
+            });
+            string[] names = { "Airnef3.jpg", "Airnef4.jpg", "Snowy1.jpg", "Snowy2.jpg" };
+            Assert.Equal(names, Files(TempImages));
+            Assert.True(Ui.WaitFor(() => Thumbnails(form).OrderBy(n => n, StringComparer.Ordinal).SequenceEqual(names)), string.Join(" ", Thumbnails(form)));
             Close(form);
         }
 

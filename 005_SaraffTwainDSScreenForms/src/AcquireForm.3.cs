@@ -33,12 +33,14 @@ namespace Saraff.Twain.DS.Screen.Forms
             // grabs a still and either saves it at once (one-click mode) or shows it for review,
             // and 2 is left to OnTimedEvent2.
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-            // The Bitmap made from the previous grab reads its pixels straight from m_ip, so that
-            // buffer is only released here, just before the next grab replaces it.
+            // The Bitmap made from the previous grab holds its own copy of the pixels, so the
+            // buffer can be released here, just before the next grab replaces it.
             if (m_ip != System.IntPtr.Zero) { Marshal.FreeCoTaskMem(m_ip); m_ip = IntPtr.Zero; }
 
-            // StillPinClick returns IntPtr.Zero if the grab throws.
+            // StillPinClick returns IntPtr.Zero if the grab throws or times out: no press is
+            // counted and the next grab is armed.
             m_ip = StillPinClick();
+            if (m_ip == IntPtr.Zero) { CameraTimer(); return; }
             // This handler writes to controls directly, so the cross-thread check is switched off
             // before the first control access.
             CheckForIllegalCrossThreadCalls = false;
@@ -49,9 +51,9 @@ namespace Saraff.Twain.DS.Screen.Forms
             {
                 int i = 1;
                 StillPinImage = null;
-                // This Bitmap does not own its pixels. It reads them from m_ip, which must stay
-                // allocated for as long as StillPinImage is shown or saved.
-                StillPinImage = new Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip);
+                // The Bitmap over m_ip is copied, so StillPinImage owns its pixels and stays
+                // valid while it is shown or saved after the next grab frees m_ip.
+                StillPinImage = new Bitmap(Width2, Height2, Stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, m_ip).Clone(new Rectangle(0, 0, Width2, Height2), System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 // Rotating 180 degrees and then flipping on X gives a vertical flip only. This
                 // turns the bottom-up rows of a DirectShow RGB frame upright.
                 StillPinImage.RotateFlip(RotateFlipType.Rotate180FlipX);
@@ -163,8 +165,8 @@ namespace Saraff.Twain.DS.Screen.Forms
                     fullName = filename +  i;
                     i++;
                 }
-                // StillPinImage was filled by the earlier press in OnTimedEvent and still reads
-                // from m_ip, which stays allocated until the next grab.
+                // StillPinImage was filled by the earlier press in OnTimedEvent and holds its own
+                // copy of that frame.
                 Image image = StillPinImage;
                 ImageCodecInfo myImageCodecInfo;
                 System.Drawing.Imaging.Encoder myEncoder;
@@ -969,14 +971,15 @@ namespace Saraff.Twain.DS.Screen.Forms
                         m_VidControl.SetMode(m_pinStill, VideoControlFlags.ExternalTriggerEnable);
                     }
                 }
-                // The result of the wait is not checked, so after a timeout the buffer is returned
-                // as it is.
-                m_PictureReady.WaitOne(9999000, false);
+                if (!m_PictureReady.WaitOne(9999000, false))
+                {
+                    throw new Exception("Timeout waiting to get picture");
+                }
             }
             catch
             {
-                // After an exception the buffer is freed here and IntPtr.Zero is returned instead
-                // of a pointer.
+                // After an exception or a timeout the buffer is freed here and IntPtr.Zero is
+                // returned instead of a pointer.
                 Marshal.FreeCoTaskMem(m_ipBuffer);
                 m_ipBuffer = IntPtr.Zero;
                 return m_ipBuffer;
@@ -998,8 +1001,8 @@ namespace Saraff.Twain.DS.Screen.Forms
                 m_WantOne2 = true;
                 if (m_VidControl != null)
                 {
-                    IBaseFilter sourceFilter = null;
-                    m_pinStill = DsFindPin.ByCategory(sourceFilter, PinCategory.Capture, 0);
+                    IPin pinCapture = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
+                    if (pinCapture != null) Marshal.ReleaseComObject(pinCapture);
                 }
                 if (!m_PictureReady2.WaitOne(9999000, false))
                 {

@@ -139,7 +139,6 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			string filepath = ProgramFilesx86() + "\\IOC Snapshot\\Files\\SnowyImageCopy\\FlashAirImages";
 			string savename = "Snowy";
 			string exten = ".jpg";
-			string finalfilename = savename + FileCopyNumber.ToString();
 			string[] srcFiles = Directory.GetFiles(filepath, "*.jpg");
 			foreach (var newFile in srcFiles)
 			{
@@ -149,6 +148,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				// imported once per session even if it stays in the folder.
 				if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
 				{
+					string finalfilename = savename + FileCopyNumber.ToString();
 					// The file is read into memory before decoding, so the source file is not held
 					// open. GDI+ needs the stream alive for as long as the image, and the image is
 					// disposed first.
@@ -166,11 +166,12 @@ namespace Saraff.Twain.DS.Screen.Forms {
 									// read, which holds the value for little-endian tags. 6 needs
 									// a 90° clockwise turn, 8 needs 270° and 3 needs 180°.
 									int orientationValue = propItem.Value[0];
+									// 274 is the same Orientation tag (0x0112). It is removed so
+									// viewers do not rotate the saved copy again.
+									img.RemovePropertyItem(274);
 									if (orientationValue == 6)
 									{
 										img.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
-										// Leave the loop after rotating. The Orientation tag is
-										// kept in this case.
 										break;
 									}
 									else if (orientationValue == 8)
@@ -182,13 +183,6 @@ namespace Saraff.Twain.DS.Screen.Forms {
 									{
 										img.RotateFlip(System.Drawing.RotateFlipType.Rotate180FlipNone);
 										break;
-									}
-									else
-									{
-										// 274 is the same Orientation tag (0x0112). For any other
-										// value it is removed so viewers do not rotate the saved
-										// copy.
-										img.RemovePropertyItem(274);
 									}
 								}
 							}
@@ -219,13 +213,13 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			string filepath = ProgramFilesx86() + "\\IOC Snapshot\\Files\\airnef\\Images";
 			string savename = "Airnef";
 			string exten = ".jpg";
-			string finalfilename = savename + FileCopyNumber.ToString();
 			string[] srcFiles = Directory.GetFiles(filepath, "*.jpg");
 			foreach (var newFile in srcFiles)
 			{
 				FileInfo fileInfo = new FileInfo(newFile);
 				if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
 				{
+					string finalfilename = savename + FileCopyNumber.ToString();
 					MemoryStream FileBytes = new MemoryStream(System.IO.File.ReadAllBytes(fileInfo.FullName));
 					System.Drawing.Image img = null;
 					using (img = System.Drawing.Image.FromStream(FileBytes))
@@ -237,9 +231,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 								if (propItem.Id == 0x0112)
 								{
 									// EXIF Orientation, first byte only: 6 means 90°, 8 means
-									// 270°, 3 means 180°. Any other value drops the tag (274 ==
-									// 0x0112).
+									// 270°, 3 means 180°. The tag is dropped (274 == 0x0112).
 									int orientationValue = propItem.Value[0];
+									img.RemovePropertyItem(274);
 									if (orientationValue == 6)
 									{
 										img.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
@@ -254,10 +248,6 @@ namespace Saraff.Twain.DS.Screen.Forms {
 									{
 										img.RotateFlip(System.Drawing.RotateFlipType.Rotate180FlipNone);
 										break;
-									}
-									else
-									{
-										img.RemovePropertyItem(274);
 									}
 								}
 							}
