@@ -49,6 +49,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				this.VIDEOWIDTHCAPTURE = maxFrameSize.X;
 				this.VIDEOHEIGHTCAPTURE = maxFrameSize.Y;
 			}
+			Marshal.ReleaseComObject(captureGraphBuilder2);
+			if (pin != null) Marshal.ReleaseComObject(pin);
 			if (cameraName == "DEXIS CariVu" || cameraName == "DIAGNOcam 2170") {
 				this.VIDEOWIDTHCAPTURE = 640;
 				this.VIDEOHEIGHTCAPTURE = 480;
@@ -454,11 +456,12 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		}
 
 		/// <summary>
-		/// A one-shot 1 second timer. Its handler runs on a thread-pool thread, not on the UI
-		/// thread.
+		/// A one-shot 1 second timer. Its handler runs on the UI thread (the form synchronizes
+		/// it), as it recentres the form.
 		/// </summary>
 		public void WindowTimer() {System.Timers.Timer timer;
 			timer = new System.Timers.Timer();
+			timer.SynchronizingObject = this;
 			timer.Elapsed += new System.Timers.ElapsedEventHandler(this.ActiveWindowTimer);
 			timer.AutoReset = false;
 			timer.Interval = 1000;
