@@ -255,7 +255,25 @@ namespace Tests
             Wait(500);
             PressCameraButton(form);
             Assert.True(Ui.WaitFor(() => File.Exists(Path.Combine(temp, "IOC1.JPG"))));
-            Assert.Equal(new[] { "IOC.JPG", "IOC1.JPG" }, Thumbnails(form));
+            Assert.True(Ui.WaitFor(() => Thumbnails(form).SequenceEqual(new[] { "IOC.JPG", "IOC1.JPG" })), string.Join(" ", Thumbnails(form)));
+            Close(form);
+        }
+
+        [Fact]
+        public void AStillLargerThanThePreviewIsSavedWhole()
+        {
+            NewRun(() => "Cam A=" + Picture("a.png", 640, 480, Color.Red));
+            Settings.Default.CameraResolutionList.Add("Cam A,320,240");
+            Settings.Default.EnableStillPin = Settings.Default.EnableOneClickCapture = true;
+            Settings.Default.EnableVMR9 = false;
+            var form = Open();
+            Wait(500);
+            PressCameraButton(form);
+            Assert.True(Ui.WaitFor(() => File.Exists(Path.Combine(temp, "IOC.JPG"))));
+            Wait(500);
+            Pictures.AssertFrame(Path.Combine(temp, "IOC.JPG"), Color.Red);
+            using (var still = new Bitmap(Path.Combine(temp, "IOC.JPG")))
+                Assert.Equal(new Size(640, 480), still.Size);
             Close(form);
         }
 

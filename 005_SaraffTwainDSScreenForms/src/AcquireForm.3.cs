@@ -995,7 +995,8 @@ namespace Saraff.Twain.DS.Screen.Forms
         public IntPtr CapturePinClick()
         {
             m_PictureReady2.Reset();
-            m_ipBuffer2 = Marshal.AllocCoTaskMem(Math.Abs(m_stride) * m_VIDEOHEIGHT);
+            // The capture frame, as snapImage reads it: 24-bit rows of VIDEOWIDTHCAPTURE pixels.
+            m_ipBuffer2 = Marshal.AllocCoTaskMem(3 * VIDEOWIDTHCAPTURE * VIDEOHEIGHTCAPTURE);
             try
             {
                 m_WantOne2 = true;

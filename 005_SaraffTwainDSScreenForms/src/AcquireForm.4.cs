@@ -333,13 +333,14 @@ namespace Saraff.Twain.DS.Screen.Forms {
                 }
 
                 // The frame sizes have to be read after all connections are made, because the
-                // negotiated media type only exists once the grabber is connected.
-                SaveSizeInfo(this.sampGrabber);
+                // negotiated media type only exists once the grabber is connected. The still
+                // grabber's size is read last: StillPinClick and the still's bitmap use it.
                 if (!Properties.Settings.Default.EnableVMR9)
                 {
                     SaveSizeInfo2(this.sampGrabber2);
                     ConfigVideoWindow(hControl);
                 }
+                SaveSizeInfo(this.sampGrabber);
                 (this.graphBuilder as IMediaControl).Run();
             }
             finally
