@@ -948,7 +948,7 @@ namespace Saraff.Twain.DS.Screen.Forms
         /// <summary>
         /// Allocates the frame buffer, arms the grabber for one frame and waits up to 9,999,000 ms
         /// for the callback. The caller owns the returned buffer and must free it with
-        /// FreeCoTaskMem.
+        /// FreeCoTaskMem; after a failure or a timeout it is IntPtr.Zero.
         /// </summary>
         public IntPtr StillPinClick()
         {
@@ -989,8 +989,8 @@ namespace Saraff.Twain.DS.Screen.Forms
             return m_ipBuffer;
         }
         /// <summary>
-        /// Works like StillPinClick for the capture pin, but a timeout throws. The buffer is freed
-        /// before any exception is passed on.
+        /// Works like StillPinClick for the capture pin, but a timeout or failure is passed on as
+        /// an exception (StillPinClick returns IntPtr.Zero). The buffer is freed first.
         /// </summary>
         public IntPtr CapturePinClick()
         {
