@@ -70,13 +70,10 @@ namespace PelvaBex
             {
                 image = new Bitmap(bmp);
             }
-            imageViewerFull.BeginInvoke(new Action(() =>
-            {
-                imageViewerFull.Image = image;
-                imageViewerFull.ImageLocation = filename.ToString();
+            imageViewerFull.Image = image;
+            imageViewerFull.ImageLocation = filename.ToString();
 
-                imageViewerFull.Invalidate();
-            }));
+            imageViewerFull.Invalidate();
         }
 
         private void RemoveImageIntern(object filename)
