@@ -15,8 +15,10 @@ setsid xvfb-run -a -s "-screen 0 1600x1200x24 -noreset" mono xunit.console.exe T
 runner=$!
 # The results are written once the last test has run. Mono's end of the process can still crash
 # afterwards (README, "Build and test") and then hangs in its crash report: the results decide,
-# and a runner that has not ended half a minute after writing them is stopped.
-while kill -0 "$runner" 2>/dev/null && ! grep -q '</assemblies>' results.xml 2>/dev/null; do sleep 1; done
+# and a runner that has not ended half a minute after writing them is stopped. A runner that
+# crashed before writing them is stopped after half an hour, and the run fails.
+deadline=$((SECONDS + 1800))
+while kill -0 "$runner" 2>/dev/null && ! grep -q '</assemblies>' results.xml 2>/dev/null && [ "$SECONDS" -lt "$deadline" ]; do sleep 1; done
 for _ in $(seq 30); do kill -0 "$runner" 2>/dev/null || break; sleep 1; done
 kill -KILL -- "-$runner" 2>/dev/null || true
 wait "$runner" || true
