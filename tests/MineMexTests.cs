@@ -493,13 +493,7 @@ namespace Tests
             Photo("ImportedImage1.jpg");
             Open(20, patient => ImportButton(false, patient));
             Ui.Run(() => form.Close());
-            // The first photo goes while its description is asked for: it cannot be filed.
-            Form first = Ui.Dialog("Description of IOC_Image.jpg");
-            File.Delete(Path.Combine(appData, "IOC_Image.jpg"));
-            Ui.Answer("Description of IOC_Image.jpg", "OK");
-            Assert.True(Ui.WaitFor(() => !first.Visible));
-            Ui.Answer("", "OK");
-            Ui.Answer("Description of ImportedImage1.jpg", "OK");
+            Ui.LoseFirstWhileDescribed(appData, "IOC_Image.jpg", "ImportedImage1.jpg");
             Assert.True(Ui.WaitFor(() => done));
             Assert.Equal("ImportedImage1.jpg", Assert.Single(Stored.ListDocuments).FileName);
             Assert.Empty(Photos());

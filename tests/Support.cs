@@ -208,6 +208,21 @@ namespace Tests
             Run(() => Controls(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
         }
 
+        /// <summary>
+        /// Two pictures described in turn as they are filed: the first is deleted while its
+        /// description is asked for, so it cannot be filed; its error box is answered, then the
+        /// second picture's description.
+        /// </summary>
+        public static void LoseFirstWhileDescribed(string folder, string first, string next)
+        {
+            Form dialog = Dialog("Description of " + first);
+            File.Delete(Path.Combine(folder, first));
+            Answer("Description of " + first, "OK");
+            Assert.True(WaitFor(() => !dialog.Visible));
+            Answer("", "OK");
+            Answer("Description of " + next, "OK");
+        }
+
         static System.Collections.Generic.IEnumerable<Control> Controls(Control parent) =>
             parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
 

@@ -198,13 +198,7 @@ namespace Tests
             var done = Host(() => plugin.HookMethod(new ContrImages(), "ContrImages.ToolBarImport_Click_Start", Patients.GetPat(32)));
             var form = Window();
             Ui.Run(() => form.Close());
-            // The first picture goes while its description is asked for: it cannot be filed.
-            var first = Ui.Dialog("Description of IOC_Image.jpg");
-            File.Delete(Path.Combine(Captures, "IOC_Image.jpg"));
-            Ui.Answer("Description of IOC_Image.jpg", "OK");
-            Assert.True(Ui.WaitFor(() => !first.Visible));
-            Ui.Answer("", "OK");
-            Ui.Answer("Description of ImportedImage.jpg", "OK");
+            Ui.LoseFirstWhileDescribed(Captures, "IOC_Image.jpg", "ImportedImage.jpg");
             Assert.True(done.WaitOne(30000), "the host call did not return");
 
             Assert.Equal("ImportedImage.jpg", Assert.Single(Documents(32)).FileName);
