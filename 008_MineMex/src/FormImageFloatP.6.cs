@@ -49,7 +49,6 @@ namespace MineMex
 					}
 				}
 				Mount InsertMount = new Mount();
-				MountItem InsertMountItem = new MountItem();
 				List<MountDef> MountDefs = OpenDentBusiness.MountDefs.GetDeepCopy(false);
 				// Every mount definition whose description matches MountName gets its own new
 				// mount. Two definitions with the same description give two mounts.
@@ -77,7 +76,6 @@ namespace MineMex
 							// present for later items.
 							for (int j = 0; j < ListMountItems.Count; j++)
 							{
-								InsertMountItem = ListMountItems[j];
 								// The six groups are scanned separately and imported in this fixed
 								// order. Intraoral, imported, IMG_, iPhone, Snowy and Airnef
 								// photos therefore fill mount positions in that order.

@@ -49,8 +49,6 @@ namespace MineMex
                     }
                 }
 
-                // Starts out empty and is reassigned to each mount item in turn.
-                MountItem mntItm = new MountItem();
                 List<MountDef> listMountDef = MountDefs.GetDeepCopy(false);
                 for (int i = 0; i < listMountDef.Count; i++)
                 {
@@ -79,7 +77,6 @@ namespace MineMex
                             // see fewer files or none.
                             for (int j = 0; j < listMountItems.Count; j++)
                             {
-                                mntItm = listMountItems[j];
 
 
 
