@@ -9,6 +9,9 @@ export MONO_CFG_DIR="$PWD/mono-cfg"
 # Mono's registry (HKLM) of the whole run: 001's tests write the key that the program reads.
 export MONO_REGISTRY_PATH="${TMPDIR:-/tmp}/suite-tests/registry"
 rm -f results.xml
+# Mono's file dialogs open in the folder that they remember from the last run (~/.mono/mwf_config):
+# one that is gone since (an earlier checkout's) makes them refuse every name the tests give.
+rm -f "$HOME/.mono/mwf_config"
 # -noreset: Xvfb would otherwise reset when its last client leaves, and a program the tests start
 # at that moment could not open the display.
 setsid xvfb-run -a -s "-screen 0 1600x1200x24 -noreset" mono xunit.console.exe Tests.dll -noshadow -noappdomain -xml results.xml "$@" &
