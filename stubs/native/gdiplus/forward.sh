@@ -9,6 +9,11 @@ real=$(readlink -f /usr/lib/libgdiplus.so.0)
 work=$(mktemp -d)
 nm -D --defined-only "$real" | awk '$2 == "T" && $3 != "GdipCreateBitmapFromScan0" && $3 != "GdipLoadImageFromDelegate_linux" { print $3 }' > "$work/names"
 count=$(wc -l < "$work/names")
+# Each forwarder jumps through its slot of the table, in the machine's own assembly.
+case $(uname -m) in
+  aarch64|arm64) jump='adrp x16, standin_table+%d\\n ldr x16, [x16, #:lo12:standin_table+%d]\\n br x16' ;;
+  *) jump='jmp *standin_table+%d(%%rip)' ;;
+esac
 {
   echo '#include <dlfcn.h>'
   echo "__attribute__((visibility(\"hidden\"))) void *standin_table[$count];"
@@ -16,7 +21,7 @@ count=$(wc -l < "$work/names")
   echo 'static const char *names[] = {'
   sed 's/.*/    "&",/' "$work/names"
   echo '};'
-  awk '{ printf "__asm__(\".globl %s\\n.type %s,@function\\n%s: jmp *standin_table+%d(%%rip)\\n\");\n", $1, $1, $1, (NR - 1) * 8 }' "$work/names"
+  awk -v jump="$jump" '{ printf "__asm__(\".globl %s\\n.type %s,@function\\n%s: " jump "\\n\");\n", $1, $1, $1, (NR - 1) * 8, (NR - 1) * 8 }' "$work/names"
   echo '__attribute__((constructor)) static void forward(void)'
   echo '{'
   echo "    standin_real = dlopen(\"$real\", RTLD_NOW | RTLD_GLOBAL);"
