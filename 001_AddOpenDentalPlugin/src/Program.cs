@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Xml;
-using MySql.Data;
 using MySql.Data.MySqlClient;
 using System.Reflection;
 using System.Diagnostics;
 using Microsoft.Win32;
-using System.Security.Principal;
 using System.Windows.Forms;
 
 namespace AddOpenDentalPlugin {
@@ -48,7 +46,7 @@ namespace AddOpenDentalPlugin {
               MySqlCommand command = new MySqlCommand("INSERT INTO program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
               // Only MySqlException is swallowed. A failed connect or insert is silently ignored,
               // and any other exception ends the program.
-              MySqlDataReader reader = command.ExecuteReader();
+              command.ExecuteReader();
             }
             catch(MySqlException) {
             }
@@ -68,8 +66,7 @@ namespace AddOpenDentalPlugin {
             // needs a public parameterless constructor, and the insert runs once per type.
             foreach(Type type in types) {
               Object objAuth = Activator.CreateInstance(type);//this creates an instance of the public API class.
-              object[] args2 = null;
-              args2 = new Object[2];
+              object[] args2 = new Object[2];
               args2[0] = strPassHashHex;
               // InvokeMember writes out and ref arguments back into args2, so args2[1] holds the
               // decrypted password after the call.
@@ -81,7 +78,7 @@ namespace AddOpenDentalPlugin {
                 connection = new MySqlConnection(strConnectionString);
                 connection.Open();
                 MySqlCommand command = new MySqlCommand("INSERT INTO program (ProgName,ProgDesc,Enabled,Path,CommandLine,Note,PluginDllName,ButtonImage,FileTemplate,FilePath) VALUES('','MineMex',1,'','','','MineMex.dll','','','');", connection);
-                MySqlDataReader reader = command.ExecuteReader();
+                command.ExecuteReader();
               }
               catch(MySqlException) {
               }
