@@ -777,7 +777,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
             switch (devType)
             {
-                case 0x00000005:  // Device interface
+                case DBT_DEVTYP_DEVICEINTERFACE:
                     var dvi = (DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
 
                     if (comboBox1.Text != "Intraoral Camera not found!")
