@@ -38,9 +38,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			DirectShowLib.DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(this.theDevice, cameraName));
 			// The capture pin is preferred. If the device has none, its first output pin is used
 			// instead.
-			pin = DirectShowLib.DsFindPin.ByCategory((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinCategory.Capture, 0);
+			pin = DirectShowLib.DsFindPin.ByCategory(this.theDevice, DirectShowLib.PinCategory.Capture, 0);
 			if (pin == null)
-				pin = DirectShowLib.DsFindPin.ByDirection((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinDirection.Output, 0);
+				pin = DirectShowLib.DsFindPin.ByDirection(this.theDevice, DirectShowLib.PinDirection.Output, 0);
 			// These named devices skip the pin query, so their capture size comes only from the
 			// fixed assignments below. Any other name is sized from the largest frame its capture
 			// pin offers.
@@ -74,11 +74,11 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				this.VIDEOHEIGHTCAPTURE = 1088;
 			}
 			// A still pin is optional. Without one, the still size keeps its previous value.
-			this.m_pinStill = DirectShowLib.DsFindPin.ByCategory((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinCategory.Still, 0);
+			this.m_pinStill = DirectShowLib.DsFindPin.ByCategory(this.theDevice, DirectShowLib.PinCategory.Still, 0);
 			if (this.m_pinStill != null) {
 				Point maxFrameSize = this.GetMaxFrameSize(this.m_pinStill);
-				this.VIDEOWIDTHSTILL = (int)maxFrameSize.X;
-				this.VIDEOHEIGHTSTILL = (int)maxFrameSize.Y;
+				this.VIDEOWIDTHSTILL = maxFrameSize.X;
+				this.VIDEOHEIGHTSTILL = maxFrameSize.Y;
 			}
 			// For the camera saved last time, the window takes the saved Size and only the minimum
 			// size is derived. Any other camera gets a window size computed from its frame size
@@ -448,7 +448,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				// Names are compared with CompareTo, which uses the current culture rather than an
 				// ordinal comparison.
 				if (dsDevice.Name.CompareTo(friendlyname) == 0) {
-					dsDevice.Mon.BindToObject((System.Runtime.InteropServices.ComTypes.IBindCtx)null, (System.Runtime.InteropServices.ComTypes.IMoniker)null, ref gUID, out source);
+					dsDevice.Mon.BindToObject(null, null, ref gUID, out source);
 					break;
 				}
 			}

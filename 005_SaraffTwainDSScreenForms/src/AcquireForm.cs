@@ -591,7 +591,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				}
 				else
 				{
-					SetupGraph((int)VIDEOWIDTHCAPTURE, (int)VIDEOHEIGHTCAPTURE, 24, panel1);
+					SetupGraph(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 24, panel1);
 				}
 			}
 		}
