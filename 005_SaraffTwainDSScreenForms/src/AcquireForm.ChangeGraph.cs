@@ -459,8 +459,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// A one-shot 1 second timer. Its handler runs on the UI thread (the form synchronizes
 		/// it), as it recentres the form.
 		/// </summary>
-		public void WindowTimer() {System.Timers.Timer timer;
-			timer = new System.Timers.Timer();
+		public void WindowTimer() {
+			System.Timers.Timer timer = new System.Timers.Timer();
 			timer.SynchronizingObject = this;
 			timer.Elapsed += new System.Timers.ElapsedEventHandler(this.ActiveWindowTimer);
 			timer.AutoReset = false;
@@ -516,8 +516,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// runs on a thread-pool thread.
 		/// </summary>
 		public void CameraTimer() {
-			if (Properties.Settings.Default.EnableStillPin == true) {System.Timers.Timer mytimer;
-				mytimer = new System.Timers.Timer();
+			if (Properties.Settings.Default.EnableStillPin == true) {
+				System.Timers.Timer mytimer = new System.Timers.Timer();
 				mytimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent);
 				mytimer.AutoReset = false;
 				mytimer.Interval = 200;
@@ -529,8 +529,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// Same as CameraTimer, but with a 2 second delay and OnTimedEvent2 as the handler.
 		/// </summary>
 		public void CameraTimer2() {
-			if (Properties.Settings.Default.EnableStillPin == true) {System.Timers.Timer mytimer;
-				mytimer = new System.Timers.Timer();
+			if (Properties.Settings.Default.EnableStillPin == true) {
+				System.Timers.Timer mytimer = new System.Timers.Timer();
 				mytimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent2);
 				mytimer.AutoReset = false;
 				mytimer.Interval = 2000;

@@ -853,8 +853,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                                 break;
                             }
                         }
-                        string moniker = comboBox1.SelectedText;
-                        theDevice = CreateFilter(FilterCategory.VideoInputDevice, moniker);
+                        theDevice = CreateFilter(FilterCategory.VideoInputDevice, comboBox1.SelectedText);
                     }
                     break;
             }

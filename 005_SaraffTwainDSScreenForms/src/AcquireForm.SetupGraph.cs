@@ -22,9 +22,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
             try {
                 this.graphBuilder = (IGraphBuilder)new FilterGraph();
                 object o;
-                ICaptureGraphBuilder2 dummy = null;
-
-                dummy = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 dummy = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 DsError.ThrowExceptionForHR(dummy.SetFiltergraph(this.graphBuilder));
                 m_rot = new DsROTEntry(graphBuilder);
 

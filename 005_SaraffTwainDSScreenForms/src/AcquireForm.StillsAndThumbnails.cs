@@ -628,7 +628,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     {
                         if (comboBox1.Items[i].ToString().StartsWith("Virtual"))
                         {
-                            int y = comboBox1.FindString("Virtual");
+                            comboBox1.FindString("Virtual");
                         }
 
                     }
@@ -638,8 +638,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                 // code below then falls back to the first device.
                 if (Settings.Default.CameraSelection != "")
                 {
-                    String CameraSelection = Settings.Default.CameraSelection;
-                    comboBox1.SelectedItem = CameraSelection;
+                    comboBox1.SelectedItem = Settings.Default.CameraSelection;
                 }
                 // The combo box always ends up with a selection, which FormClosing depends on when
                 // it reads SelectedItem.
@@ -729,8 +728,7 @@ namespace Saraff.Twain.DS.Screen.Forms
             }
 
             Settings.Default.Size = Size;
-            string cameraname = comboBox1.SelectedItem?.ToString() ?? Settings.Default.CameraSelection;
-            Settings.Default.CameraSelection = cameraname;
+            Settings.Default.CameraSelection = comboBox1.SelectedItem?.ToString() ?? Settings.Default.CameraSelection;
 
 
 

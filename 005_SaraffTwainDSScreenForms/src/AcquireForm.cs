@@ -80,10 +80,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						Int32 Min, Max, SteppingDelta, Default;
 						VideoProcAmpFlags Flags;
 						Int32 val = 0;
-						IAMVideoProcAmp m_targetDevice = null;
 						// A direct cast, so a capture filter without IAMVideoProcAmp throws here
 						// rather than yielding null.
-						m_targetDevice = (IAMVideoProcAmp)capFilter;
+						IAMVideoProcAmp m_targetDevice = (IAMVideoProcAmp)capFilter;
 						if (m_targetDevice != null)
 						{
 							m_targetDevice.GetRange(VideoProcAmpProperty.WhiteBalance, out Min, out Max, out SteppingDelta, out Default, out Flags);
@@ -303,8 +302,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		private void PreCapture()
 		{
 			// Get the collection of video devices
-			DsDevice[] videoDevices;
-			videoDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
+			DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 			try
 			{
 				graphBuilder = new FilterGraph() as IGraphBuilder;
@@ -376,7 +374,6 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			for (int i = 0; i < capCount; i++)
 			{
 				AMMediaType scc_mediaType = null;
-				IntPtr pSCC = IntPtr.Zero;
 				videoStreamConfig.GetStreamCaps(i, out scc_mediaType, TaskMemPointer);
 				VideoInfoHeader v = (VideoInfoHeader)Marshal.PtrToStructure(scc_mediaType.formatPtr, typeof(VideoInfoHeader));
 				// Keeps the widest format. Its height comes from that same format, and ties keep
