@@ -443,12 +443,12 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// </summary>
 		private DirectShowLib.IBaseFilter CreateFilter(System.Guid category, string friendlyname) {
 			object source = null;
-			System.Guid gUID = typeof(DirectShowLib.IBaseFilter).GUID;
+			System.Guid iid = typeof(DirectShowLib.IBaseFilter).GUID;
 			foreach (DirectShowLib.DsDevice dsDevice in DirectShowLib.DsDevice.GetDevicesOfCat(category)) {
 				// Names are compared with CompareTo, which uses the current culture rather than an
 				// ordinal comparison.
 				if (dsDevice.Name.CompareTo(friendlyname) == 0) {
-					dsDevice.Mon.BindToObject(null, null, ref gUID, out source);
+					dsDevice.Mon.BindToObject(null, null, ref iid, out source);
 					break;
 				}
 			}

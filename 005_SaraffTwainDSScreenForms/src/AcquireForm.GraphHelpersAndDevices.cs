@@ -184,18 +184,18 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
         public void SetAndGetAllAvailableResolution(IPin VideoOutPin)
         {
-            IAMStreamConfig took = (IAMStreamConfig)VideoOutPin;
+            IAMStreamConfig streamConfig = (IAMStreamConfig)VideoOutPin;
             AMMediaType VideoMediaType = new AMMediaType();
             VideoInfoHeader VideoInfoHeader = new VideoInfoHeader();
 
             int VideoStreamConfigSize = 0, VideoStreamConfigCount = 0;
             IntPtr Video_Struct_Config_Ptr;
 
-            took.GetNumberOfCapabilities(out VideoStreamConfigCount, out VideoStreamConfigSize);
+            streamConfig.GetNumberOfCapabilities(out VideoStreamConfigCount, out VideoStreamConfigSize);
             Video_Struct_Config_Ptr = Marshal.AllocCoTaskMem(VideoStreamConfigSize);
             for (int i = 0; i < VideoStreamConfigCount; i++)
             {
-                took.GetStreamCaps(i, out VideoMediaType, Video_Struct_Config_Ptr);
+                streamConfig.GetStreamCaps(i, out VideoMediaType, Video_Struct_Config_Ptr);
                 Marshal.PtrToStructure(VideoMediaType.formatPtr, VideoInfoHeader);
 
                 MJPEG = "";
@@ -358,17 +358,17 @@ namespace Saraff.Twain.DS.Screen.Forms {
             /*
              * List out all the jpg files in the folder.
              */
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(tempImages);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(tempImages, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 

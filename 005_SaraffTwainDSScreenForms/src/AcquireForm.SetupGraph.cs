@@ -181,7 +181,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 
                 IBaseFilter iFilter = new AVIDec() as IBaseFilter;
                 IBaseFilter iFilter2 = new AVIDec() as IBaseFilter;
-                IBaseFilter muxier2 = new MjpegDec() as IBaseFilter;
+                IBaseFilter mjpegDec = new MjpegDec() as IBaseFilter;
                 IBaseFilter mjpegDec2 = new MjpegDec() as IBaseFilter;
                 pColorSpaceConverter = (IBaseFilter)new DirectShowLib.Colour();
 
@@ -199,7 +199,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                     DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(iFilter, "AVI Decompressor"));
                     DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(iFilter2, "AVI Decompressor2"));
                     DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(mjpegDec2, "MJPEG Decompressor for Sample Grabber"));
-                    DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(muxier2, "MJPEG Decompressor"));
+                    DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(mjpegDec, "MJPEG Decompressor"));
                     DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(pColorSpaceConverter, "Color Space Converter"));
                     }    
 
@@ -218,8 +218,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             pRenderAVI2In = DsFindPin.ByDirection(iFilter2, PinDirection.Input, 0);
                             pRenderAVI2Out = DsFindPin.ByDirection(iFilter2, PinDirection.Output, 0);
 
-                            pRenderMJPEGIn = DsFindPin.ByDirection(muxier2, PinDirection.Input, 0);
-                            pRenderMJPEGOut = DsFindPin.ByDirection(muxier2, PinDirection.Output, 0);
+                            pRenderMJPEGIn = DsFindPin.ByDirection(mjpegDec, PinDirection.Input, 0);
+                            pRenderMJPEGOut = DsFindPin.ByDirection(mjpegDec, PinDirection.Output, 0);
                             pRenderMJPEG2In = DsFindPin.ByDirection(mjpegDec2, PinDirection.Input, 0);
                             pRenderMJPEG2Out = DsFindPin.ByDirection(mjpegDec2, PinDirection.Output, 0);
 
@@ -383,20 +383,20 @@ namespace Saraff.Twain.DS.Screen.Forms {
         {
             ///snapShot
             int i = 1;
-            string b1 = "IOC";
-            string c1 = ".JPG";
-            string d1 = b1;
+            string prefix = "IOC";
+            string extension = ".JPG";
+            string fileName = prefix;
             // Once IOC9.JPG exists the prefix changes to "IOC_", so later names read IOC_1, IOC_2
             // and so on. Before that the names run IOC, IOC1, IOC2 and so on.
             if(File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", "IOC9.JPG")))
             {
-                b1 = "IOC_";
+                prefix = "IOC_";
             }
             // This picks the first free name. It starts from the bare prefix "IOC" and appends 1,
             // 2, ... until no file of that name exists.
-            while (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1)))
+            while (File.Exists(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", fileName + extension)))
             {
-                d1 = b1 + i;
+                fileName = prefix + i;
                 i++;
             }
             if (!Properties.Settings.Default.EnableVMR9)
@@ -423,7 +423,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters currentImageJpegFormat = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, currentImageJpegFormat);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", fileName + extension), jgpEncoder, currentImageJpegFormat);
 
                         }
                         // Once the windowless VMR7 control exists, this branch always returns, so
@@ -472,7 +472,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters myEncoderParameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, myEncoderParameters);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", fileName + extension), jgpEncoder, myEncoderParameters);
                         }
                 }
                 Cursor.Current = Cursors.Default;
@@ -498,7 +498,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
                             b.RotateFlip(RotateFlipType.Rotate180FlipX);
                             ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters currentImageJpegFormat = new EncoderParameters{ Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L)} }; 
-                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", d1 + c1), jgpEncoder, currentImageJpegFormat);
+                            b.Save(Path.Combine(ProgramFilesx86DB() + "\\IOC Snapshot\\Files\\IOC Snapshot Twain\\TempImages", fileName + extension), jgpEncoder, currentImageJpegFormat);
 
                         }
                         return;

@@ -321,11 +321,11 @@ namespace Saraff.Twain.DS.Screen.Forms
         /// WaitNSeconds(100) waits about 0.1 s. The loop keeps pumping the message queue so the
         /// window stays responsive, and it keeps the CPU busy for the whole wait.
         /// </summary>
-        private void WaitNSeconds(int segundos)
+        private void WaitNSeconds(int milliseconds)
         {
             // A value of zero or less returns at once.
-            if (segundos < 1) return;
-            DateTime _desired = DateTime.Now.AddMilliseconds(segundos);
+            if (milliseconds < 1) return;
+            DateTime _desired = DateTime.Now.AddMilliseconds(milliseconds);
             while (DateTime.Now < _desired)
             {
                 System.Windows.Forms.Application.DoEvents();
@@ -409,7 +409,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     {
                         // In single-image mode the transfer count is 1. Otherwise it is the number
                         // of JPEGs found, counted again across all subfolders.
-                        int SIT = 1;
+                        int xferCount = 1;
                         OnAcquireRequred(new AcquireEventArgs
                         {
                             Args = new Args
@@ -418,7 +418,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                                 Resolution = (float)resolutionBindingSource.Current,
                                 PixelType = (TwPixelType)pixelTypeBindingSource.Current,
                                 FeederEnable = feederCheckBox.Checked,
-                                XferCount = SIT,
+                                XferCount = xferCount,
                                 BitDepth = (ushort)bitDepthBindingSource.Current
 
                             }
@@ -426,7 +426,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     }
                     else
                     {
-                        int SIT = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
+                        int xferCount = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
                         OnAcquireRequred(new AcquireEventArgs
                         {
                             Args = new Args
@@ -435,7 +435,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                                 Resolution = (float)resolutionBindingSource.Current,
                                 PixelType = (TwPixelType)pixelTypeBindingSource.Current,
                                 FeederEnable = feederCheckBox.Checked,
-                                XferCount = SIT,
+                                XferCount = xferCount,
                                 BitDepth = (ushort)bitDepthBindingSource.Current
 
                             }
