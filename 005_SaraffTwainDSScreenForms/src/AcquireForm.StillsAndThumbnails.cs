@@ -318,10 +318,10 @@ namespace Saraff.Twain.DS.Screen.Forms
         }
         /// <summary>
         /// The argument is counted in milliseconds, since it is passed to AddMilliseconds.
-        /// WaitNSeconds(100) waits about 0.1 s. The loop keeps pumping the message queue so the
+        /// WaitMilliseconds(100) waits about 0.1 s. The loop keeps pumping the message queue so the
         /// window stays responsive, and it keeps the CPU busy for the whole wait.
         /// </summary>
-        private void WaitNSeconds(int milliseconds)
+        private void WaitMilliseconds(int milliseconds)
         {
             // A value of zero or less returns at once.
             if (milliseconds < 1) return;
@@ -613,7 +613,7 @@ namespace Saraff.Twain.DS.Screen.Forms
 
                 // This is a 100 ms pause that keeps pumping messages before the capture graph is
                 // built.
-                WaitNSeconds(100);
+                WaitMilliseconds(100);
 
                 PreCapture();
 
