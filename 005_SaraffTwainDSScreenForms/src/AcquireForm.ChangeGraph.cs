@@ -1,11 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using DirectShowLib;
-using System.Threading;
-using System.Media;
-using System.Drawing.Drawing2D;
 using System.Diagnostics;
 
 namespace Saraff.Twain.DS.Screen.Forms {

@@ -1,27 +1,17 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
 using Saraff.Twain.DS;
-using Saraff.Twain.DS.Screen.Forms;
 using Saraff.Twain.DS.Screen.Forms.Properties;
 using EOSDigital.API;
-using System.Diagnostics.Eventing;
-using System.Timers;
-using Fleck;
-using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.CompilerServices;
 
 namespace Saraff.Twain.DS.Screen.Forms
 {

@@ -5,10 +5,7 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using DirectShowLib;
 using System.Runtime.InteropServices;
-using Saraff.Twain.DS.Dat;
 using System.Threading;
-using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using System.IO;
 using System.Diagnostics;
 
