@@ -335,7 +335,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				// throws, and the catch then disposes the form.
 				foreach (string line in Twain.DS.Screen.Forms.Properties.Settings.Default.CameraResolutionList)
 				{
-					string[] parsedTextCamera = line.ToString().Split(',');
+					string[] parsedTextCamera = line.Split(',');
 					string devicename = parsedTextCamera.First();
 					if (devicename == comboBox1.SelectedItem.ToString())
 					{
@@ -554,7 +554,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						foreach (string line in Twain.DS.Screen.Forms.Properties.Settings.Default.CameraResolutionList)
 						{
 							recordcount++;
-							string[] parsedTextCamera = line.ToString().Split(',');
+							string[] parsedTextCamera = line.Split(',');
 							string devicename = parsedTextCamera.First();
 							if (devicename == comboBox1.SelectedItem.ToString())
 							{
