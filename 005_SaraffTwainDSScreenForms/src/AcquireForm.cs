@@ -5,10 +5,7 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using DirectShowLib;
 using System.Runtime.InteropServices;
-using Saraff.Twain.DS.Dat;
 using System.Threading;
-using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using System.IO;
 using System.Diagnostics;
 
@@ -80,10 +77,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						Int32 Min, Max, SteppingDelta, Default;
 						VideoProcAmpFlags Flags;
 						Int32 val = 0;
-						IAMVideoProcAmp m_targetDevice = null;
 						// A direct cast, so a capture filter without IAMVideoProcAmp throws here
 						// rather than yielding null.
-						m_targetDevice = (IAMVideoProcAmp)capFilter;
+						IAMVideoProcAmp m_targetDevice = (IAMVideoProcAmp)capFilter;
 						if (m_targetDevice != null)
 						{
 							m_targetDevice.GetRange(VideoProcAmpProperty.WhiteBalance, out Min, out Max, out SteppingDelta, out Default, out Flags);
@@ -303,8 +299,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		private void PreCapture()
 		{
 			// Get the collection of video devices
-			DsDevice[] videoDevices;
-			videoDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
+			DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 			try
 			{
 				graphBuilder = new FilterGraph() as IGraphBuilder;
@@ -340,7 +335,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				// throws, and the catch then disposes the form.
 				foreach (string line in Twain.DS.Screen.Forms.Properties.Settings.Default.CameraResolutionList)
 				{
-					string[] parsedTextCamera = line.ToString().Split(',');
+					string[] parsedTextCamera = line.Split(',');
 					string devicename = parsedTextCamera.First();
 					if (devicename == comboBox1.SelectedItem.ToString())
 					{
@@ -376,7 +371,6 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			for (int i = 0; i < capCount; i++)
 			{
 				AMMediaType scc_mediaType = null;
-				IntPtr pSCC = IntPtr.Zero;
 				videoStreamConfig.GetStreamCaps(i, out scc_mediaType, TaskMemPointer);
 				VideoInfoHeader v = (VideoInfoHeader)Marshal.PtrToStructure(scc_mediaType.formatPtr, typeof(VideoInfoHeader));
 				// Keeps the widest format. Its height comes from that same format, and ties keep
@@ -560,7 +554,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 						foreach (string line in Twain.DS.Screen.Forms.Properties.Settings.Default.CameraResolutionList)
 						{
 							recordcount++;
-							string[] parsedTextCamera = line.ToString().Split(',');
+							string[] parsedTextCamera = line.Split(',');
 							string devicename = parsedTextCamera.First();
 							if (devicename == comboBox1.SelectedItem.ToString())
 							{
@@ -591,7 +585,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				}
 				else
 				{
-					SetupGraph((int)VIDEOWIDTHCAPTURE, (int)VIDEOHEIGHTCAPTURE, 24, panel1);
+					SetupGraph(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 24, panel1);
 				}
 			}
 		}

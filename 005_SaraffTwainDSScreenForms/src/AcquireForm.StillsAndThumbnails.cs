@@ -1,27 +1,17 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
 using Saraff.Twain.DS;
-using Saraff.Twain.DS.Screen.Forms;
 using Saraff.Twain.DS.Screen.Forms.Properties;
 using EOSDigital.API;
-using System.Diagnostics.Eventing;
-using System.Timers;
-using Fleck;
-using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.CompilerServices;
 
 namespace Saraff.Twain.DS.Screen.Forms
 {
@@ -318,14 +308,14 @@ namespace Saraff.Twain.DS.Screen.Forms
         }
         /// <summary>
         /// The argument is counted in milliseconds, since it is passed to AddMilliseconds.
-        /// WaitNSeconds(100) waits about 0.1 s. The loop keeps pumping the message queue so the
+        /// WaitMilliseconds(100) waits about 0.1 s. The loop keeps pumping the message queue so the
         /// window stays responsive, and it keeps the CPU busy for the whole wait.
         /// </summary>
-        private void WaitNSeconds(int segundos)
+        private void WaitMilliseconds(int milliseconds)
         {
             // A value of zero or less returns at once.
-            if (segundos < 1) return;
-            DateTime _desired = DateTime.Now.AddMilliseconds(segundos);
+            if (milliseconds < 1) return;
+            DateTime _desired = DateTime.Now.AddMilliseconds(milliseconds);
             while (DateTime.Now < _desired)
             {
                 System.Windows.Forms.Application.DoEvents();
@@ -409,7 +399,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     {
                         // In single-image mode the transfer count is 1. Otherwise it is the number
                         // of JPEGs found, counted again across all subfolders.
-                        int SIT = 1;
+                        int xferCount = 1;
                         OnAcquireRequred(new AcquireEventArgs
                         {
                             Args = new Args
@@ -418,7 +408,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                                 Resolution = (float)resolutionBindingSource.Current,
                                 PixelType = (TwPixelType)pixelTypeBindingSource.Current,
                                 FeederEnable = feederCheckBox.Checked,
-                                XferCount = SIT,
+                                XferCount = xferCount,
                                 BitDepth = (ushort)bitDepthBindingSource.Current
 
                             }
@@ -426,7 +416,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     }
                     else
                     {
-                        int SIT = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
+                        int xferCount = System.IO.Directory.GetFiles(ProgramFilesx86DB() + @"\IOC Snapshot\Files\IOC Snapshot Twain\TempImages", "*.*", System.IO.SearchOption.AllDirectories).Count(f => f.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase));
                         OnAcquireRequred(new AcquireEventArgs
                         {
                             Args = new Args
@@ -435,7 +425,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                                 Resolution = (float)resolutionBindingSource.Current,
                                 PixelType = (TwPixelType)pixelTypeBindingSource.Current,
                                 FeederEnable = feederCheckBox.Checked,
-                                XferCount = SIT,
+                                XferCount = xferCount,
                                 BitDepth = (ushort)bitDepthBindingSource.Current
 
                             }
@@ -613,7 +603,7 @@ namespace Saraff.Twain.DS.Screen.Forms
 
                 // This is a 100 ms pause that keeps pumping messages before the capture graph is
                 // built.
-                WaitNSeconds(100);
+                WaitMilliseconds(100);
 
                 PreCapture();
 
@@ -628,7 +618,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                     {
                         if (comboBox1.Items[i].ToString().StartsWith("Virtual"))
                         {
-                            int y = comboBox1.FindString("Virtual");
+                            comboBox1.FindString("Virtual");
                         }
 
                     }
@@ -638,8 +628,7 @@ namespace Saraff.Twain.DS.Screen.Forms
                 // code below then falls back to the first device.
                 if (Settings.Default.CameraSelection != "")
                 {
-                    String CameraSelection = Settings.Default.CameraSelection;
-                    comboBox1.SelectedItem = CameraSelection;
+                    comboBox1.SelectedItem = Settings.Default.CameraSelection;
                 }
                 // The combo box always ends up with a selection, which FormClosing depends on when
                 // it reads SelectedItem.
@@ -729,8 +718,7 @@ namespace Saraff.Twain.DS.Screen.Forms
             }
 
             Settings.Default.Size = Size;
-            string cameraname = comboBox1.SelectedItem?.ToString() ?? Settings.Default.CameraSelection;
-            Settings.Default.CameraSelection = cameraname;
+            Settings.Default.CameraSelection = comboBox1.SelectedItem?.ToString() ?? Settings.Default.CameraSelection;
 
 
 

@@ -1,11 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-using DirectShowLib;
-using System.Threading;
-using System.Media;
-using System.Drawing.Drawing2D;
 using System.Diagnostics;
 
 namespace Saraff.Twain.DS.Screen.Forms {
@@ -38,9 +33,9 @@ namespace Saraff.Twain.DS.Screen.Forms {
 			DirectShowLib.DsError.ThrowExceptionForHR(this.graphBuilder.AddFilter(this.theDevice, cameraName));
 			// The capture pin is preferred. If the device has none, its first output pin is used
 			// instead.
-			pin = DirectShowLib.DsFindPin.ByCategory((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinCategory.Capture, 0);
+			pin = DirectShowLib.DsFindPin.ByCategory(this.theDevice, DirectShowLib.PinCategory.Capture, 0);
 			if (pin == null)
-				pin = DirectShowLib.DsFindPin.ByDirection((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinDirection.Output, 0);
+				pin = DirectShowLib.DsFindPin.ByDirection(this.theDevice, DirectShowLib.PinDirection.Output, 0);
 			// These named devices skip the pin query, so their capture size comes only from the
 			// fixed assignments below. Any other name is sized from the largest frame its capture
 			// pin offers.
@@ -74,11 +69,11 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				this.VIDEOHEIGHTCAPTURE = 1088;
 			}
 			// A still pin is optional. Without one, the still size keeps its previous value.
-			this.m_pinStill = DirectShowLib.DsFindPin.ByCategory((DirectShowLib.IBaseFilter)this.theDevice, DirectShowLib.PinCategory.Still, 0);
+			this.m_pinStill = DirectShowLib.DsFindPin.ByCategory(this.theDevice, DirectShowLib.PinCategory.Still, 0);
 			if (this.m_pinStill != null) {
 				Point maxFrameSize = this.GetMaxFrameSize(this.m_pinStill);
-				this.VIDEOWIDTHSTILL = (int)maxFrameSize.X;
-				this.VIDEOHEIGHTSTILL = (int)maxFrameSize.Y;
+				this.VIDEOWIDTHSTILL = maxFrameSize.X;
+				this.VIDEOHEIGHTSTILL = maxFrameSize.Y;
 			}
 			// For the camera saved last time, the window takes the saved Size and only the minimum
 			// size is derived. Any other camera gets a window size computed from its frame size
@@ -443,12 +438,12 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// </summary>
 		private DirectShowLib.IBaseFilter CreateFilter(System.Guid category, string friendlyname) {
 			object source = null;
-			System.Guid gUID = typeof(DirectShowLib.IBaseFilter).GUID;
+			System.Guid iid = typeof(DirectShowLib.IBaseFilter).GUID;
 			foreach (DirectShowLib.DsDevice dsDevice in DirectShowLib.DsDevice.GetDevicesOfCat(category)) {
 				// Names are compared with CompareTo, which uses the current culture rather than an
 				// ordinal comparison.
 				if (dsDevice.Name.CompareTo(friendlyname) == 0) {
-					dsDevice.Mon.BindToObject((System.Runtime.InteropServices.ComTypes.IBindCtx)null, (System.Runtime.InteropServices.ComTypes.IMoniker)null, ref gUID, out source);
+					dsDevice.Mon.BindToObject(null, null, ref iid, out source);
 					break;
 				}
 			}
@@ -459,8 +454,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// A one-shot 1 second timer. Its handler runs on the UI thread (the form synchronizes
 		/// it), as it recentres the form.
 		/// </summary>
-		public void WindowTimer() {System.Timers.Timer timer;
-			timer = new System.Timers.Timer();
+		public void WindowTimer() {
+			System.Timers.Timer timer = new System.Timers.Timer();
 			timer.SynchronizingObject = this;
 			timer.Elapsed += new System.Timers.ElapsedEventHandler(this.ActiveWindowTimer);
 			timer.AutoReset = false;
@@ -516,8 +511,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// runs on a thread-pool thread.
 		/// </summary>
 		public void CameraTimer() {
-			if (Properties.Settings.Default.EnableStillPin == true) {System.Timers.Timer mytimer;
-				mytimer = new System.Timers.Timer();
+			if (Properties.Settings.Default.EnableStillPin == true) {
+				System.Timers.Timer mytimer = new System.Timers.Timer();
 				mytimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent);
 				mytimer.AutoReset = false;
 				mytimer.Interval = 200;
@@ -529,8 +524,8 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		/// Same as CameraTimer, but with a 2 second delay and OnTimedEvent2 as the handler.
 		/// </summary>
 		public void CameraTimer2() {
-			if (Properties.Settings.Default.EnableStillPin == true) {System.Timers.Timer mytimer;
-				mytimer = new System.Timers.Timer();
+			if (Properties.Settings.Default.EnableStillPin == true) {
+				System.Timers.Timer mytimer = new System.Timers.Timer();
 				mytimer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnTimedEvent2);
 				mytimer.AutoReset = false;
 				mytimer.Interval = 2000;
