@@ -1,4 +1,3 @@
-using Dental.Acquisition.Camera.Properties;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

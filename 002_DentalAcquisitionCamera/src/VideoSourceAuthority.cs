@@ -7,7 +7,6 @@ namespace Dental.Acquisition.Camera
     using System.Management;
     using System.Threading.Tasks;
     using System.Windows.Threading;
-    using Acquisition;
     using Accord.Video.DirectShow;
 
     /// <summary>
