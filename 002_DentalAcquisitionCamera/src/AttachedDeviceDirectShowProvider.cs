@@ -10,12 +10,10 @@ namespace Dental.Acquisition.Camera
         {
             // The DirectShow video input devices are queried on every call, and ToArray fixes the
             // result so it is not queried again.
-            var allCameras = new FilterInfoCollection(FilterCategory.VideoInputDevice)
+            return new FilterInfoCollection(FilterCategory.VideoInputDevice)
                 .OfType<FilterInfo>()
                 .Select(o => new AttachedDevice(o.Name, o.MonikerString))
                 .ToArray();
-
-            return allCameras;
         }
     }
 }

@@ -67,9 +67,7 @@ namespace Dental.Acquisition.Camera
         {
             get
             {
-                var result = _powerStatus;
-
-                return result;
+                return _powerStatus;
             }
             // Any status other than On forces a pause. Going back to On does not clear it, so
             // PreviewContinue must be called afterwards.
@@ -92,9 +90,7 @@ namespace Dental.Acquisition.Camera
         {
             get
             {
-                var result = _isPreviewPaused;
-
-                return result;
+                return _isPreviewPaused;
             }
             protected set
             {

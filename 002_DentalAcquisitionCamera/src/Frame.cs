@@ -52,9 +52,7 @@ namespace Dental.Acquisition.Camera
             {
                 // After CacheToDisk the field is null, so the first read loads the Image from the
                 // temporary file and keeps it until Dispose.
-                var originalBitmap = _orginalBitmap ?? (_orginalBitmap = Image.FromFile(_originalBitmapPath));
-
-                return originalBitmap;
+                return _orginalBitmap ?? (_orginalBitmap = Image.FromFile(_originalBitmapPath));
             }
             set { _orginalBitmap = value; }
         }
@@ -65,9 +63,7 @@ namespace Dental.Acquisition.Camera
             {
                 // With no processed image, the original is returned only once a cache path has
                 // been set; otherwise this is null and Source uses _source.
-                var processedBitmap = _processedBitmap ?? (!string.IsNullOrEmpty(_processedBitmapPath) ? OriginalBitmap : null);
-
-                return processedBitmap;
+                return _processedBitmap ?? (!string.IsNullOrEmpty(_processedBitmapPath) ? OriginalBitmap : null);
             }
             set { _processedBitmap = value; }
         }
@@ -151,8 +147,7 @@ namespace Dental.Acquisition.Camera
 
         protected virtual BitmapSource PostProcess(BitmapSource source)
         {
-            var cartoonedSource = source;
-            return cartoonedSource;
+            return source;
         }
 
         protected virtual void Dispose(bool isDisposing)

@@ -11,8 +11,7 @@ namespace Dental.Acquisition.Camera
         public void Process(ref BitmapSource frame, AcquisitionContext context)
         {
             // A new annotation is built per frame because it holds the frame it draws over.
-            var waterMarker = new WaterMarkAnnotation(frame);
-            frame = waterMarker.DrawWaterMark();
+            frame = new WaterMarkAnnotation(frame).DrawWaterMark();
         }
     }
 

@@ -72,8 +72,7 @@ namespace Dental.Acquisition.Camera
             {
                 // A constant hash makes Except compare every pair with Equals, since that equality
                 // is not based on one key.
-                var hCode = 0;
-                return hCode;
+                return 0;
             }
         }
 
