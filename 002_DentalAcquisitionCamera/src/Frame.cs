@@ -15,7 +15,7 @@ namespace Dental.Acquisition.Camera
     {
         #region Private Fields
 
-        private Image _orginalBitmap;
+        private Image _originalBitmap;
 
         private string _originalBitmapPath;
 
@@ -52,9 +52,9 @@ namespace Dental.Acquisition.Camera
             {
                 // After CacheToDisk the field is null, so the first read loads the Image from the
                 // temporary file and keeps it until Dispose.
-                return _orginalBitmap ?? (_orginalBitmap = Image.FromFile(_originalBitmapPath));
+                return _originalBitmap ?? (_originalBitmap = Image.FromFile(_originalBitmapPath));
             }
-            set { _orginalBitmap = value; }
+            set { _originalBitmap = value; }
         }
 
         protected Image ProcessedBitmap
@@ -155,7 +155,7 @@ namespace Dental.Acquisition.Camera
             if (isDisposing)
             {
                 // The images go first, since one loaded from the temporary file keeps it open.
-                _orginalBitmap?.Dispose();
+                _originalBitmap?.Dispose();
                 _processedBitmap?.Dispose();
 
                 // After CacheToDisk both paths are equal. File.Delete does not throw when the file

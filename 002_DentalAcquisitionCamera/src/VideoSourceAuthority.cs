@@ -103,19 +103,19 @@ namespace Dental.Acquisition.Camera
 
         private void SetupRemoveWatcher()
         {
-            var insertWQuery = new WqlEventQuery
+            var removeWQuery = new WqlEventQuery
             {
                 EventClassName = "__InstanceDeletionEvent",
                 WithinInterval = new TimeSpan(0, 0, 3),
                 Condition = "TargetInstance ISA 'Win32_PnPEntity'"
             };
 
-            var insertScope = new ManagementScope(@"root\CIMV2")
+            var removeScope = new ManagementScope(@"root\CIMV2")
             {
                 Options = {EnablePrivileges = true}
             };
 
-            _removeWatcher = new ManagementEventWatcher(insertScope, insertWQuery);
+            _removeWatcher = new ManagementEventWatcher(removeScope, removeWQuery);
             _removeWatcher.EventArrived += DeviceEvent;
 
             _removeWatcher?.Start();
