@@ -17,7 +17,7 @@ namespace Dental.Acquisition.Camera
     /// </summary>
     public static class BitmapExtensions
     {
-        private static uint _collect                         = 0;
+        private static uint _collect = 0;
 
         [DllImport("gdi32.dll")]
         public static extern bool DeleteObject(IntPtr hObject);
@@ -48,8 +48,8 @@ namespace Dental.Acquisition.Camera
         /// </summary>
         private static void Collect()
         {
-            _collect               = (_collect - 1) & 0xFF;
-            if (_collect == 0) GC.Collect     (0);
+            _collect = (_collect - 1) & 0xFF;
+            if (_collect == 0) GC.Collect(0);
         }
         public static BitmapSource ToBitmapSourceUsingPixelCopy(this Bitmap bitmap)
         {
@@ -85,18 +85,18 @@ namespace Dental.Acquisition.Camera
 
         public static BitmapSource ToBitmapSourceUsingBitmapSave(this Bitmap bitmap, ImageFormat format)
         {
-            using (var memoryStream               = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                bitmap          .Save(memoryStream, format);
-                memoryStream.Position             = 0;
+                bitmap.Save(memoryStream, format);
+                memoryStream.Position = 0;
 
-                var bitmapImage                   = new BitmapImage();
-                bitmapImage                    .BeginInit  ();
-                bitmapImage                   .StreamSource = memoryStream;
+                var bitmapImage = new BitmapImage();
+                bitmapImage.BeginInit();
+                bitmapImage.StreamSource = memoryStream;
                 // OnLoad decodes the whole image during EndInit, which is required because the
                 // stream is disposed when the using block ends.
-                bitmapImage                  .CacheOption   = BitmapCacheOption.OnLoad;
-                bitmapImage                     .EndInit    ();
+                bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+                bitmapImage.EndInit();
 
                 return bitmapImage;
             }
@@ -151,7 +151,7 @@ namespace Dental.Acquisition.Camera
             {
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(image));
-                enc.Save  (outStream);
+                enc.Save(outStream);
                 // A Bitmap read from a stream needs it for its lifetime, so a copy is returned while
                 // the stream is still open.
                 using (var bitmap = new System.Drawing.Bitmap(outStream)) return new System.Drawing.Bitmap(bitmap);

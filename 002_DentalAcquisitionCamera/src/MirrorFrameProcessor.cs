@@ -15,14 +15,14 @@ namespace Dental.Acquisition.Camera
         {
             if (context.ApplyFlipX)
             {
-                var endResult                  = new TransformedBitmap();
-                endResult                   .BeginInit();
-                endResult               .Source = frame.Clone();
+                var endResult = new TransformedBitmap();
+                endResult.BeginInit();
+                endResult.Source = frame.Clone();
                 // Scale -1 on X about the origin; TransformedBitmap normalises the bounds, so the
                 // result keeps the source size and is not offset.
-                endResult             .Transform = new ScaleTransform(-1, 1, 0, 0);
-                endResult                  .EndInit();
-                frame                          = endResult;
+                endResult.Transform = new ScaleTransform(-1, 1, 0, 0);
+                endResult.EndInit();
+                frame = endResult;
             }
         }
     }

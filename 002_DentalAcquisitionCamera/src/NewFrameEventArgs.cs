@@ -13,7 +13,7 @@ namespace Dental.Acquisition.Camera
         public AcquisitionContext Context { get; }
         public List<IFramePostProcessor> PostProcessors { get; }
         public Dictionary<string, object> FrameParameters { get; }
-        public BitmapSource               OriginalFrame { get; }
+        public BitmapSource OriginalFrame { get; }
         public BitmapSource Frame
         {
             get

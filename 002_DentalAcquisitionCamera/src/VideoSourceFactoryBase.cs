@@ -29,8 +29,8 @@ namespace Dental.Acquisition.Camera
         /// </summary>
         protected bool GetEnabled(bool defaultValue)
         {
-            var result                             = Preferences.GetBoolValue(EnabledKey, defaultValue);
-            Preferences                       .SetBoolValue(EnabledKey, result);
+            var result = Preferences.GetBoolValue(EnabledKey, defaultValue);
+            Preferences.SetBoolValue(EnabledKey, result);
             return result;
         }
 
@@ -39,8 +39,8 @@ namespace Dental.Acquisition.Camera
         /// </summary>
         protected int GetPriorityRanking(int defaultValue)
         {
-            var result                             = Preferences.GetIntValue(PriorityRankingKey, defaultValue);
-            Preferences                      .SetIntValue    (PriorityRankingKey, result);
+            var result = Preferences.GetIntValue(PriorityRankingKey, defaultValue);
+            Preferences.SetIntValue(PriorityRankingKey, result);
             return result;
         }
     }
