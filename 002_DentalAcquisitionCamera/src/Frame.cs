@@ -15,7 +15,7 @@ namespace Dental.Acquisition.Camera
     {
         #region Private Fields
 
-        private Image _orginalBitmap;
+        private Image _originalBitmap;
 
         private string _originalBitmapPath;
 
@@ -52,11 +52,9 @@ namespace Dental.Acquisition.Camera
             {
                 // After CacheToDisk the field is null, so the first read loads the Image from the
                 // temporary file and keeps it until Dispose.
-                var originalBitmap = _orginalBitmap ?? (_orginalBitmap = Image.FromFile(_originalBitmapPath));
-
-                return originalBitmap;
+                return _originalBitmap ?? (_originalBitmap = Image.FromFile(_originalBitmapPath));
             }
-            set { _orginalBitmap = value; }
+            set { _originalBitmap = value; }
         }
 
         protected Image ProcessedBitmap
@@ -65,9 +63,7 @@ namespace Dental.Acquisition.Camera
             {
                 // With no processed image, the original is returned only once a cache path has
                 // been set; otherwise this is null and Source uses _source.
-                var processedBitmap = _processedBitmap ?? (!string.IsNullOrEmpty(_processedBitmapPath) ? OriginalBitmap : null);
-
-                return processedBitmap;
+                return _processedBitmap ?? (!string.IsNullOrEmpty(_processedBitmapPath) ? OriginalBitmap : null);
             }
             set { _processedBitmap = value; }
         }
@@ -151,8 +147,7 @@ namespace Dental.Acquisition.Camera
 
         protected virtual BitmapSource PostProcess(BitmapSource source)
         {
-            var cartoonedSource = source;
-            return cartoonedSource;
+            return source;
         }
 
         protected virtual void Dispose(bool isDisposing)
@@ -160,7 +155,7 @@ namespace Dental.Acquisition.Camera
             if (isDisposing)
             {
                 // The images go first, since one loaded from the temporary file keeps it open.
-                _orginalBitmap?.Dispose();
+                _originalBitmap?.Dispose();
                 _processedBitmap?.Dispose();
 
                 // After CacheToDisk both paths are equal. File.Delete does not throw when the file

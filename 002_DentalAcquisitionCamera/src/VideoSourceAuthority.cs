@@ -7,7 +7,6 @@ namespace Dental.Acquisition.Camera
     using System.Management;
     using System.Threading.Tasks;
     using System.Windows.Threading;
-    using Acquisition;
     using Accord.Video.DirectShow;
 
     /// <summary>
@@ -73,8 +72,7 @@ namespace Dental.Acquisition.Camera
             {
                 // A constant hash makes Except compare every pair with Equals, since that equality
                 // is not based on one key.
-                var hCode = 0;
-                return hCode;
+                return 0;
             }
         }
 
@@ -105,19 +103,19 @@ namespace Dental.Acquisition.Camera
 
         private void SetupRemoveWatcher()
         {
-            var insertWQuery = new WqlEventQuery
+            var removeWQuery = new WqlEventQuery
             {
                 EventClassName = "__InstanceDeletionEvent",
                 WithinInterval = new TimeSpan(0, 0, 3),
                 Condition = "TargetInstance ISA 'Win32_PnPEntity'"
             };
 
-            var insertScope = new ManagementScope(@"root\CIMV2")
+            var removeScope = new ManagementScope(@"root\CIMV2")
             {
                 Options = {EnablePrivileges = true}
             };
 
-            _removeWatcher = new ManagementEventWatcher(insertScope, insertWQuery);
+            _removeWatcher = new ManagementEventWatcher(removeScope, removeWQuery);
             _removeWatcher.EventArrived += DeviceEvent;
 
             _removeWatcher?.Start();
