@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using OpenDental;
 using OpenDentBusiness;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
@@ -9,7 +8,6 @@ using System.Threading;
 using System.Timers;
 using DirectShowLib;
 using System.Runtime.InteropServices;
-using Microsoft.Win32;
 using CodeBase;
 using Syncfusion.WinForms.Controls;
 

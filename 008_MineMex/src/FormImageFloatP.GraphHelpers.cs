@@ -1,18 +1,14 @@
-using OpenDental; 
 using OpenDentBusiness; 
 using Syncfusion.WinForms.Controls; 
 using System; 
 using System.Drawing; 
-using System.Resources; 
 using System.Runtime.InteropServices; 
 using System.Windows.Forms; 
 using DirectShowLib; 
 using AMMediaType = DirectShowLib.AMMediaType; 
-using IBaseFilter = DirectShowLib.IBaseFilter; 
 using IMediaControl = DirectShowLib.IMediaControl; 
 using ISampleGrabber = DirectShowLib.ISampleGrabber; 
 using ISampleGrabber2 = DirectShowLib.ISampleGrabber2; 
-using ISampleGrabberCB = DirectShowLib.ISampleGrabberCB; 
 using ISampleGrabber2CB = DirectShowLib.ISampleGrabber2CB; 
 using IMediaSample = DirectShowLib.IMediaSample; 
  

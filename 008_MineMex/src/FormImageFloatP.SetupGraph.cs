@@ -3,17 +3,13 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Windows.Forms;
 using DirectShowLib;
-using System.Text;
 using System.Linq;
 using System.IO;
-using Fleck;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Drawing.Imaging;
-using OpenDental;
 using OpenDentBusiness;
 using System.Globalization;
-using System.IO.MemoryMappedFiles;
 using System.IO.Compression;
 using Microsoft.Win32;
 

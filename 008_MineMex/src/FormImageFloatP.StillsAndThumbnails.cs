@@ -3,21 +3,16 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;				// Needed for Marshal
 using System.Drawing.Imaging;                       // Needed for Bitmap
 using DirectShowLib;
-using System.Threading;
 using System.IO;
 using System.Drawing;
-using System.ComponentModel.Design;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Drawing.Design;
 using System.Linq;
-using Point = System.Drawing.Point;
 using SysCol = System.Drawing.Color;
-using SysSz = System.Drawing.Size;
 using EOSDigital.API;
 using EOSDigital.SDK;
 using System.Drawing.Drawing2D;
-using System.Text.RegularExpressions;
 
 namespace MineMex
 {   public partial class FormImageFloatP : Syncfusion.WinForms.Controls.SfForm, ISampleGrabberCB, ISampleGrabber2CB

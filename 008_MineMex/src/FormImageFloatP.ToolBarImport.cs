@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Windows.Forms;
 using OpenDentBusiness;
 using System.IO;
 using OpenDental;
-using DirectShowLib;
 using Syncfusion.WinForms.Controls;
 
 namespace MineMex

@@ -11,9 +11,7 @@ using System.Diagnostics;
 using MineMex.Properties;
 using Point = System.Drawing.Point;
 using System.IO;
-using Fleck;
 using Image = System.Drawing.Image;
-using MineMex;
 
 namespace MineMex
 {
