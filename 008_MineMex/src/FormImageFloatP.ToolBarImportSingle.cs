@@ -22,13 +22,13 @@ namespace MineMex
 		/// </summary>
 		public static void ToolBarImportSingle_Click_Start(FormImageFloat sender, Patient PatCur)
 		{
-			FormImageFloatP importSingent = new FormImageFloatP();
-			importSingent.PatNum = PatCur.PatNum;
+			FormImageFloatP capture = new FormImageFloatP();
+			capture.PatNum = PatCur.PatNum;
 			// The dialog is modal, so the import below runs only after it closes. It runs whatever
 			// result the dialog returns.
-			importSingent.ShowDialog();
+			capture.ShowDialog();
 			// FormImageFloatP.Dispose() only closes the camera graph; the window is disposed as a form.
-			((Form)importSingent).Dispose();
+			((Form)capture).Dispose();
 
 			StringBuilder returnstringMount = new StringBuilder(256);
 			// When the key or file is missing, the read falls back to "Default". The 256-character

@@ -148,8 +148,8 @@ namespace MineMex
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 // A file is skipped while another process still holds it open, or once its name is
@@ -256,9 +256,9 @@ namespace MineMex
             /*
              * List out all the jpg files in the folder.
              */
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(Application.LocalUserAppDataPath);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
                 string counterString = "iPhoneSnap";

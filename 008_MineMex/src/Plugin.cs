@@ -206,7 +206,7 @@ namespace MineMex
                 {
                     // The slot number is kept as text and turned back into a long when it is
                     // assigned to each document.
-                    string _selectedImageFile = mountItemList[i].MountItemNum.ToString();
+                    string mountItemNum = mountItemList[i].MountItemNum.ToString();
 
                     // The folder is scanned again for every slot, so a file deleted for an earlier
                     // slot is not offered again.
@@ -243,7 +243,7 @@ namespace MineMex
                                 // then saved with a separate update.
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -253,7 +253,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Intraoral Camera";
                                 Documents.Update(document2);
                             }
@@ -302,7 +302,7 @@ namespace MineMex
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
 
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = returnString2.ToString();
                                 document2.ToothNumbers = toothString;
 
@@ -312,7 +312,7 @@ namespace MineMex
                             {
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
                                 document2.Description = "Imported Photo";
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 Documents.Update(document2);
                             }
                         }
@@ -355,7 +355,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -365,7 +365,7 @@ namespace MineMex
                             {
 
                                 Document document3 = ImageStore.Import(files[f], defNum, pat);
-                                document3.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document3.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document3.Description = "Canon Digital Camera";
                                 Documents.Update(document3);
                             }
@@ -410,7 +410,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -420,7 +420,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "iPhone Camera";
                                 Documents.Update(document2);
                             }
@@ -466,7 +466,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -476,7 +476,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Digital Camera";
                                 Documents.Update(document2);
                             }
@@ -522,7 +522,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -532,7 +532,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Digital Camera";
                                 Documents.Update(document2);
                             }
