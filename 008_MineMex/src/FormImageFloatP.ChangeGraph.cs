@@ -295,8 +295,8 @@ namespace MineMex
                         // Convert.ToInt32 rounds to nearest, with ties going to even. For example,
                         // 1280x1024 on a 1024-high screen gives 1066.67 and 853.33, which become
                         // 1067x853, so the window is 1240x1019.
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.2);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.2);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2);
                         Size = new Size(Xnew + 173, Ynew + 166);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);
@@ -326,8 +326,8 @@ namespace MineMex
                     }
                     if (VIDEOHEIGHTCAPTURE == height)
                     {
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.2);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.2);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2);
                         Size = new Size(Xnew + 173, Ynew + 166);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);
@@ -358,8 +358,8 @@ namespace MineMex
                     }
                     if (VIDEOHEIGHTCAPTURE == height)
                     {
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.2);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.2);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2);
                         Size = new Size(Xnew + 173, Ynew + 166);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);
@@ -391,8 +391,8 @@ namespace MineMex
                     }
                     if (VIDEOHEIGHTCAPTURE == height)
                     {
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.2);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.2);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2);
                         Size = new Size(Xnew + 173, Ynew + 166);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);
@@ -426,8 +426,8 @@ namespace MineMex
                     {
                         // The 1080 case divides by 1.25 instead of 1.2. On a 1080-high screen
                         // 1920x1080 becomes 1536x864, so the window is 1709x1030.
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.25);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.25);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.25);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.25);
                         Size = new Size(Xnew + 173, Ynew + 166);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);
@@ -461,8 +461,8 @@ namespace MineMex
                     }
                     if (VIDEOHEIGHTCAPTURE == height)
                     {
-                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / (double)1.2);
-                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / (double)1.2);
+                        int Xnew = Convert.ToInt32(VIDEOWIDTHCAPTURE / 1.2);
+                        int Ynew = Convert.ToInt32(VIDEOHEIGHTCAPTURE / 1.2);
                         Size = new Size(Xnew + 173, Ynew + 146);
                         panel1.Size = new Size(Xnew, Ynew);
                         pictureBox1.Size = new Size(Xnew, Ynew);

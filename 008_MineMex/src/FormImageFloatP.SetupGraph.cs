@@ -34,9 +34,7 @@ namespace MineMex
 				IBaseFilter pRenderMJPEG2 = null;
 
 				object o;
-				ICaptureGraphBuilder2 captureGraphBuilder = null;
-
-				captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+				ICaptureGraphBuilder2 captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
 
 				DsError.ThrowExceptionForHR(captureGraphBuilder.SetFiltergraph(graphBuilder));
 
@@ -497,10 +495,9 @@ namespace MineMex
 
 					if (m_ip2 != IntPtr.Zero)
 					{
-						Bitmap bmp = null;
 						// 24 bpp packed rows: 640 wide gives a stride of 3 × 640 = 1920 bytes.
 						// GDI+ needs the stride to be a multiple of 4.
-						bmp = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * (VIDEOWIDTHCAPTURE + 0), PixelFormat.Format24bppRgb, m_ip2);
+						Bitmap bmp = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * (VIDEOWIDTHCAPTURE + 0), PixelFormat.Format24bppRgb, m_ip2);
 						bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
 
 						EncoderParameters parameters = new EncoderParameters(1);

@@ -116,7 +116,7 @@ namespace MineMex
 								// case so viewers do not rotate it again.
 								if (itm.Id == 0x112)
 								{
-									int orientation = (int)itm.Value[0];
+									int orientation = itm.Value[0];
 									canvas.RemovePropertyItem(0x112);
 
 									if (orientation == 6)
@@ -200,8 +200,7 @@ namespace MineMex
 					if (camname == "USB 28xxx Device" || camname == "UVC Video Device")
 					{       //supported camera is connected
 						VideoProcAmpFlags curFlag;
-						IAMVideoProcAmp pInfo = null;
-						pInfo = (IAMVideoProcAmp)capFilter;
+						IAMVideoProcAmp pInfo = (IAMVideoProcAmp)capFilter;
 						if (pInfo != null)
 						{   //set lamp off if lamp is on, and set lamp on if lamp is off
 							pInfo.GetRange(VideoProcAmpProperty.WhiteBalance, out _, out _, out _, out _, out curFlag);

@@ -194,9 +194,7 @@ namespace MineMex
 
 
 
-                List<MountItem> mountItemList = new List<MountItem>();
-
-                mountItemList = MountItems.GetItemsForMount(mount.MountNum);
+                List<MountItem> mountItemList = MountItems.GetItemsForMount(mount.MountNum);
 
                 // Each mount slot receives at most one photo. The source groups below are tried in
                 // turn, each in the order Directory.GetFiles returns its files, and the first
