@@ -48,7 +48,6 @@ namespace MineMex
 						IntDefNum = CategoryList[k].DefNum;
 					}
 				}
-				Mount InsertMount = new Mount();
 				List<MountDef> MountDefs = OpenDentBusiness.MountDefs.GetDeepCopy(false);
 				// Every mount definition whose description matches MountName gets its own new
 				// mount. Two definitions with the same description give two mounts.
@@ -62,15 +61,14 @@ namespace MineMex
 					{
 						if (MountDefs[i].Description.ToLower() == returnstringMountName.ToString().ToLower())
 						{
-							long IntMountDef = MountDefs[i].MountDefNum;
 							// Creating the mount from its definition also supplies the mount items
 							// used below. Photos attach to those items by key.
-							Mount InsertMount4 = Mounts.CreateMountFromDef(MountDefs[i], PatCur.PatNum, IntDefNum);
+							Mount InsertMount = Mounts.CreateMountFromDef(MountDefs[i], PatCur.PatNum, IntDefNum);
 							// This is the position of the next photo among the mount's items. It
 							// is shared by all six groups, so positions continue from one group to
 							// the next; photos beyond the last item are not filed and stay.
 							long SequenceCount = 0L;
-							List<MountItem> ListMountItems = InsertMount4.ListMountItems;
+							List<MountItem> ListMountItems = InsertMount.ListMountItems;
 							// The folder is scanned again for each mount item. Successful imports
 							// delete their files, so only files that failed to import are still
 							// present for later items.

@@ -173,8 +173,6 @@ namespace MineMex
                         {
                             mountFound = true;
 
-                            long mountDefNum = mountDefList[i].MountDefNum;
-
                             mount = Mounts.CreateMountFromDef(mountDefList[i], pat.PatNum, defNum);
                         }
                     }
