@@ -261,12 +261,12 @@ namespace MineMex
             foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 
