@@ -282,11 +282,11 @@ namespace MineMex {//Namespace must be MineMex or OpenDentalFingerPrint, all oth
 							docCategoryNum = DefC.Long[((int)DefCat.ImageCats)][j].DefNum;
 						}
 					}
-					string ext = Path.GetFileName(fileNameSource[i]);
+					string sourceName = Path.GetFileName(fileNameSource[i]);
 					// Everything after the first dot is dropped, so "a.b.png" becomes "a". A name
 					// with no dot makes IndexOf return -1 and Substring throw, which the catch
 					// reports.
-					string FileName = ext.Substring(0, ext.IndexOf('.'));
+					string FileName = sourceName.Substring(0, sourceName.IndexOf('.'));
 					// Three random characters reduce name clashes, since File.Copy does not
 					// overwrite. The extension is always .jpg, whatever the source format.
 					FileName = FileName + MiscUtils.CreateRandomAlphaNumericString(3) + ".jpg";

@@ -22,8 +22,8 @@ namespace MineMex
 		{
 			// Leftover images that are not locked are deleted before the downloader starts, so old
 			// downloads are not imported again.
-			string[] lockedfiles = Directory.GetFiles(ProgramFilesx86()+@"\LANRAREL Snapshot\Files\airnef\Images", "*.*", SearchOption.TopDirectoryOnly);
-			foreach (string filepath in lockedfiles)
+			string[] leftoverFiles = Directory.GetFiles(ProgramFilesx86()+@"\LANRAREL Snapshot\Files\airnef\Images", "*.*", SearchOption.TopDirectoryOnly);
+			foreach (string filepath in leftoverFiles)
 			{
 				if (IsFileLocked(new FileInfo(filepath)) == false)
 				{
@@ -65,12 +65,12 @@ namespace MineMex
 		private void disableAirnef()
 		{
 			// Every process named airnefcmd is killed, not only the one this form started.
-			Process[] myconverter = System.Diagnostics.Process.GetProcessesByName("airnefcmd");
-			foreach (Process converter in myconverter)
+			Process[] airnefProcesses = System.Diagnostics.Process.GetProcessesByName("airnefcmd");
+			foreach (Process process in airnefProcesses)
 			{
-				converter.Kill();
-				converter.WaitForExit();
-				converter.Dispose();
+				process.Kill();
+				process.WaitForExit();
+				process.Dispose();
 			}
 			if (InvokeRequired)
 			{
