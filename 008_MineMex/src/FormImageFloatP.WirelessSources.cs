@@ -12,8 +12,8 @@ using Fleck;
 
 namespace MineMex
 {
-	// Members that the capture window calls and does not hold, taken from the other versions of
-	// this window (006/007 Form1, 005 AcquireForm) with this plug-in's folder (LANRAREL Snapshot).
+	// The SnowyImageCopy and phone imports, the Windows calls and the small helpers that the
+	// other pieces of the capture window call, with this plug-in's folder (LANRAREL Snapshot).
 	public partial class FormImageFloatP
 	{
 		[DllImport("kernel32", CharSet = CharSet.Unicode)]
