@@ -11,9 +11,7 @@ using System.Diagnostics;
 using MineMex.Properties;
 using Point = System.Drawing.Point;
 using System.IO;
-using Fleck;
 using Image = System.Drawing.Image;
-using MineMex;
 
 namespace MineMex
 {
@@ -24,8 +22,8 @@ namespace MineMex
 		{
 			// Leftover images that are not locked are deleted before the downloader starts, so old
 			// downloads are not imported again.
-			string[] lockedfiles = Directory.GetFiles(ProgramFilesx86()+@"\LANRAREL Snapshot\Files\airnef\Images", "*.*", SearchOption.TopDirectoryOnly);
-			foreach (string filepath in lockedfiles)
+			string[] leftoverFiles = Directory.GetFiles(ProgramFilesx86()+@"\LANRAREL Snapshot\Files\airnef\Images", "*.*", SearchOption.TopDirectoryOnly);
+			foreach (string filepath in leftoverFiles)
 			{
 				if (IsFileLocked(new FileInfo(filepath)) == false)
 				{
@@ -67,12 +65,12 @@ namespace MineMex
 		private void disableAirnef()
 		{
 			// Every process named airnefcmd is killed, not only the one this form started.
-			Process[] myconverter = System.Diagnostics.Process.GetProcessesByName("airnefcmd");
-			foreach (Process converter in myconverter)
+			Process[] airnefProcesses = System.Diagnostics.Process.GetProcessesByName("airnefcmd");
+			foreach (Process process in airnefProcesses)
 			{
-				converter.Kill();
-				converter.WaitForExit();
-				converter.Dispose();
+				process.Kill();
+				process.WaitForExit();
+				process.Dispose();
 			}
 			if (InvokeRequired)
 			{
@@ -118,7 +116,7 @@ namespace MineMex
 								// case so viewers do not rotate it again.
 								if (itm.Id == 0x112)
 								{
-									int orientation = (int)itm.Value[0];
+									int orientation = itm.Value[0];
 									canvas.RemovePropertyItem(0x112);
 
 									if (orientation == 6)
@@ -202,8 +200,7 @@ namespace MineMex
 					if (camname == "USB 28xxx Device" || camname == "UVC Video Device")
 					{       //supported camera is connected
 						VideoProcAmpFlags curFlag;
-						IAMVideoProcAmp pInfo = null;
-						pInfo = (IAMVideoProcAmp)capFilter;
+						IAMVideoProcAmp pInfo = (IAMVideoProcAmp)capFilter;
 						if (pInfo != null)
 						{   //set lamp off if lamp is on, and set lamp on if lamp is off
 							pInfo.GetRange(VideoProcAmpProperty.WhiteBalance, out _, out _, out _, out _, out curFlag);

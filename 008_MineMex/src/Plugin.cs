@@ -173,8 +173,6 @@ namespace MineMex
                         {
                             mountFound = true;
 
-                            long mountDefNum = mountDefList[i].MountDefNum;
-
                             mount = Mounts.CreateMountFromDef(mountDefList[i], pat.PatNum, defNum);
                         }
                     }
@@ -194,9 +192,7 @@ namespace MineMex
 
 
 
-                List<MountItem> mountItemList = new List<MountItem>();
-
-                mountItemList = MountItems.GetItemsForMount(mount.MountNum);
+                List<MountItem> mountItemList = MountItems.GetItemsForMount(mount.MountNum);
 
                 // Each mount slot receives at most one photo. The source groups below are tried in
                 // turn, each in the order Directory.GetFiles returns its files, and the first
@@ -206,7 +202,7 @@ namespace MineMex
                 {
                     // The slot number is kept as text and turned back into a long when it is
                     // assigned to each document.
-                    string _selectedImageFile = mountItemList[i].MountItemNum.ToString();
+                    string mountItemNum = mountItemList[i].MountItemNum.ToString();
 
                     // The folder is scanned again for every slot, so a file deleted for an earlier
                     // slot is not offered again.
@@ -243,7 +239,7 @@ namespace MineMex
                                 // then saved with a separate update.
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -253,7 +249,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Intraoral Camera";
                                 Documents.Update(document2);
                             }
@@ -302,7 +298,7 @@ namespace MineMex
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
 
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = returnString2.ToString();
                                 document2.ToothNumbers = toothString;
 
@@ -312,7 +308,7 @@ namespace MineMex
                             {
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
                                 document2.Description = "Imported Photo";
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 Documents.Update(document2);
                             }
                         }
@@ -355,7 +351,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -365,7 +361,7 @@ namespace MineMex
                             {
 
                                 Document document3 = ImageStore.Import(files[f], defNum, pat);
-                                document3.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document3.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document3.Description = "Canon Digital Camera";
                                 Documents.Update(document3);
                             }
@@ -410,7 +406,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -420,7 +416,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "iPhone Camera";
                                 Documents.Update(document2);
                             }
@@ -466,7 +462,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -476,7 +472,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Digital Camera";
                                 Documents.Update(document2);
                             }
@@ -522,7 +518,7 @@ namespace MineMex
 
                                 Document document4 = ImageStore.Import(files[f], defNum, pat);
 
-                                document4.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document4.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document4.Description = returnString4.ToString();
                                 document4.ToothNumbers = toothString;
 
@@ -532,7 +528,7 @@ namespace MineMex
                             {
 
                                 Document document2 = ImageStore.Import(files[f], defNum, pat);
-                                document2.MountItemNum = Convert.ToInt64(_selectedImageFile);
+                                document2.MountItemNum = Convert.ToInt64(mountItemNum);
                                 document2.Description = "Digital Camera";
                                 Documents.Update(document2);
                             }

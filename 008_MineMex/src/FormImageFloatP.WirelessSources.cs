@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -9,13 +8,12 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using DirectShowLib;
 using Fleck;
 
 namespace MineMex
 {
-	// Members that the capture window calls and does not hold, taken from the other versions of
-	// this window (006/007 Form1, 005 AcquireForm) with this plug-in's folder (LANRAREL Snapshot).
+	// The SnowyImageCopy and phone imports, the Windows calls and the small helpers that the
+	// other pieces of the capture window call, with this plug-in's folder (LANRAREL Snapshot).
 	public partial class FormImageFloatP
 	{
 		[DllImport("kernel32", CharSet = CharSet.Unicode)]
@@ -150,8 +148,8 @@ namespace MineMex
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 // A file is skipped while another process still holds it open, or once its name is
@@ -258,17 +256,17 @@ namespace MineMex
             /*
              * List out all the jpg files in the folder.
              */
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(Application.LocalUserAppDataPath);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 
