@@ -1,25 +1,19 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Drawing.Printing;
 using System.Collections.Generic;
 using System.Threading;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using System.Net.Sockets;
 using System.Text;
 using Fleck;
 using System.Collections;
-using System.Media;
-using System.IO.Compression;
 using DirectShowLib;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
-using SharpDX.DirectInput;
 using System.Drawing.Imaging;
-using Newtonsoft.Json.Schema;
 using Newtonsoft.Json;
 
 namespace PelvaBex

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
@@ -7,9 +6,7 @@ using DirectShowLib;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using System.Timers;
 using System.Threading;
-using Timer = System.Windows.Forms.Timer;
 
 namespace PelvaBex
 {

@@ -2,36 +2,10 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DirectShowLib;
-using System.Threading;
 using System.Runtime.InteropServices;
-using Timer = System.Timers.Timer;
-using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
-using EOSDigital.API;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.IO.Compression;
-using static PelvaBex.Form1;
-using System.Windows;
-using Clipboard = System.Windows.Forms.Clipboard;
 using System.Drawing.Imaging;
-using System.Management;
-using SharpDX.DirectInput;
-using EOSDigital.SDK;
-using PictureBox = System.Windows.Forms.PictureBox;
-using Point = System.Drawing.Point;
-using PelvaBex.Properties;
-using Microsoft.Win32;
-using System.Net.WebSockets;
-using System.Text;
-using System.Collections.Concurrent;
-using Newtonsoft.Json.Linq;
-using System.Runtime.Remoting.Channels;
-using System.Windows.Media.Effects;
-using Fleck;
-using System.Text.RegularExpressions;
-using Newtonsoft.Json;
-using System.Net.NetworkInformation;
 
 namespace PelvaBex
 {

@@ -1,30 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using DirectShowLib;
 using System.Runtime.InteropServices;
-using DirectShowLib.DMO;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net.NetworkInformation;
-using Fleck;
-using Newtonsoft.Json.Linq;
-using System.Linq;
 using System.Diagnostics;
-using System.Threading;
-using Image = System.Drawing.Image;
-using Rectangle = System.Drawing.Rectangle;
-using System.IO.Compression;
 using Settings = PelvaBex.Properties.Settings;
-using SharpDX.DirectInput;
-using System.Runtime.InteropServices.ComTypes;
-using System.Text.RegularExpressions;
-using System.Runtime;
-using System.Net.Sockets;
-using Size = System.Drawing.Size;
-using Point = System.Drawing.Point;
-using System.Runtime.CompilerServices;
 
 namespace PelvaBex
 {

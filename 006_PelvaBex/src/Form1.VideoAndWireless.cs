@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using System.Text;
 using System.Linq;
 using DirectShowLib;
 using DirectShowLib.Utils;

@@ -6,12 +6,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using DirectShowLib;
 using System.Threading;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Drawing.Imaging;
-using Newtonsoft.Json.Serialization;
-using System.Text.RegularExpressions;
-using System.IO.Compression;
 using System.IO;
 using System.Linq;
 
