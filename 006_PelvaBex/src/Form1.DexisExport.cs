@@ -58,7 +58,7 @@ namespace PelvaBex
                 // above the limit. Integer division drops the odd pixel.
                 if ((owidth > 2561) || (oheight > 2561))
                 {
-                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS_Original, new System.Drawing.Size((int)(img_DEXIS_Original.Width / 2), (int)(img_DEXIS_Original.Height / 2)));
+                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS_Original, new System.Drawing.Size(img_DEXIS_Original.Width / 2, img_DEXIS_Original.Height / 2));
                     // Overwrites the source path with BMP data whatever the original extension, so
                     // a .jpg file now holds a BMP.
                     b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file)), System.Drawing.Imaging.ImageFormat.Bmp);
@@ -274,7 +274,7 @@ namespace PelvaBex
 
                 if ((owidth2 > 2561) || (oheight2 > 2561))
                 {
-                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS2_Original2, new System.Drawing.Size((int)(img_DEXIS2_Original2.Width / 2), (int)(img_DEXIS2_Original2.Height / 2)));
+                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS2_Original2, new System.Drawing.Size(img_DEXIS2_Original2.Width / 2, img_DEXIS2_Original2.Height / 2));
                     b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file2)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
@@ -432,7 +432,7 @@ namespace PelvaBex
 
                 if ((owidth3 > 2561) || (oheight3 > 2561))
                 {
-                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS3_Original, new System.Drawing.Size((int)(img_DEXIS3_Original.Width / 2), (int)(img_DEXIS3_Original.Height / 2)));
+                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS3_Original, new System.Drawing.Size(img_DEXIS3_Original.Width / 2, img_DEXIS3_Original.Height / 2));
                     b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file3)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
@@ -587,7 +587,7 @@ namespace PelvaBex
 
                 if ((owidth4 > 2561) || (oheight4 > 2561))
                 {
-                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS4_Original, new System.Drawing.Size((int)(img_DEXIS4_Original.Width / 2), (int)(img_DEXIS4_Original.Height / 2)));
+                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS4_Original, new System.Drawing.Size(img_DEXIS4_Original.Width / 2, img_DEXIS4_Original.Height / 2));
                     b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file4)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else
@@ -745,7 +745,7 @@ namespace PelvaBex
 
                 if ((owidth5 > 2561) || (oheight5 > 2561))
                 {
-                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS5_Original, new System.Drawing.Size((int)(img_DEXIS5_Original.Width / 2), (int)(img_DEXIS5_Original.Height / 2)));
+                    System.Drawing.Bitmap b = new Bitmap(img_DEXIS5_Original, new System.Drawing.Size(img_DEXIS5_Original.Width / 2, img_DEXIS5_Original.Height / 2));
                     b.Save(Path.Combine(Application.LocalUserAppDataPath, Path.GetFileName(file5)), System.Drawing.Imaging.ImageFormat.Bmp);
                 }
                 else

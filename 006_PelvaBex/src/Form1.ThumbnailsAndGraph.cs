@@ -338,8 +338,7 @@ namespace PelvaBex
                 graphBuilder = new FilterGraph() as IGraphBuilder;
 
                 object o;
-                ICaptureGraphBuilder2 icgb2 = null;
-                icgb2 = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 icgb2 = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 DsError.ThrowExceptionForHR(icgb2.SetFiltergraph(graphBuilder));
 
                 m_rot = new DsROTEntry(graphBuilder);
@@ -348,10 +347,7 @@ namespace PelvaBex
                 videoWindow = graphBuilder as IVideoWindow;
 
 
-                object selectedItem = comboBox1.SelectedItem;
-
-
-                String tempSelectedItem = selectedItem.ToString();
+                String tempSelectedItem = comboBox1.SelectedItem.ToString();
                 capFilter = CreateFilter(FilterCategory.VideoInputDevice, tempSelectedItem);
 
                 DsError.ThrowExceptionForHR(graphBuilder.AddFilter(capFilter, tempSelectedItem));

@@ -722,7 +722,7 @@ namespace PelvaBex
                         counter++;
                     }
 
-                    string con = Convert.ToString(fil);
+                    string con = fil;
                     con = con.Replace(HOST, "");
                     digest.DownloadFile(con, Path.Combine(Application.LocalUserAppDataPath, fileName + extension));
                     digest.DeleteFile(con);
@@ -782,7 +782,7 @@ namespace PelvaBex
                         counter++;
                     }
 
-                    string con = Convert.ToString(fil);
+                    string con = fil;
                     con = con.Replace("\"", "");
                     con = con.Replace("/ccapi", "");
                     digest.DownloadFile(con, Path.Combine(Application.LocalUserAppDataPath, fileName + extension));

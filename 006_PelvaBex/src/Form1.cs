@@ -176,8 +176,7 @@ namespace PelvaBex
                     {
                         int min, max, steps, value, defaultvalue;
                         VideoProcAmpFlags flags;
-                        DirectShowLib.IAMVideoProcAmp am = null;
-                        am = capFilter as DirectShowLib.IAMVideoProcAmp;
+                        DirectShowLib.IAMVideoProcAmp am = capFilter as DirectShowLib.IAMVideoProcAmp;
 
                         if (am != null)
                         {
@@ -486,7 +485,7 @@ namespace PelvaBex
                 // rethrows.
                 foreach (string camname in Properties.Settings.Default.CameraResolutionList)
                 {
-                    string[] ExistingCameraResolution = camname.ToString().Split(',');
+                    string[] ExistingCameraResolution = camname.Split(',');
                     string existingcameraname = ExistingCameraResolution.First();
                     if (existingcameraname == comboBox1.SelectedItem.ToString())
                     {
@@ -762,7 +761,7 @@ namespace PelvaBex
                         foreach (String camname in Properties.Settings.Default.CameraResolutionList)
                         {
                             count++;
-                            string[] ExistingCameraResolution = camname.ToString().Split(',');
+                            string[] ExistingCameraResolution = camname.Split(',');
                             string existingcameraname = ExistingCameraResolution.First();
                             if (existingcameraname == comboBox1.SelectedItem.ToString())
                             {
@@ -827,7 +826,7 @@ namespace PelvaBex
             DsError.ThrowExceptionForHR(spec.GetPages(out caGUID));
             // Create and display the OlePropertyFrame
             SetForegroundWindow(GetDesktopWindow());
-            object oDevice = (object)dev;
+            object oDevice = dev;
             // The frame is modal to this form and shows the pages of one filter.
             DsError.ThrowExceptionForHR(OleCreatePropertyFrame(
                 this.Handle,      // You must specify the owning HWND
