@@ -328,7 +328,7 @@ namespace PelvaBex
 
             switch (devType)
             {
-                case 0x00000005:  // Device interface
+                case DBT_DEVTYP_DEVICEINTERFACE:  // Device interface
                     var dvi = (DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
 
                     if (comboBox1.Text != "Intraoral Camera not found!")
