@@ -344,18 +344,18 @@ namespace PelvaBex
 
         public void SetAndGetAllAvailableResolution(IPin VideoOutPin)
         {
-            IAMStreamConfig took = (IAMStreamConfig)VideoOutPin;
+            IAMStreamConfig streamConfig = (IAMStreamConfig)VideoOutPin;
             AMMediaType VideoMediaType = new AMMediaType();
             VideoInfoHeader VideoInfoHeader = new VideoInfoHeader();
 
             int VideoStreamConfigSize = 0, VideoStreamConfigCount = 0;
             IntPtr Video_Struct_Config_Ptr;
 
-            took.GetNumberOfCapabilities(out VideoStreamConfigCount, out VideoStreamConfigSize);
+            streamConfig.GetNumberOfCapabilities(out VideoStreamConfigCount, out VideoStreamConfigSize);
             Video_Struct_Config_Ptr = Marshal.AllocCoTaskMem(VideoStreamConfigSize);
             for (int i = 0; i < VideoStreamConfigCount; i++)
             {
-                took.GetStreamCaps(i, out VideoMediaType, Video_Struct_Config_Ptr);
+                streamConfig.GetStreamCaps(i, out VideoMediaType, Video_Struct_Config_Ptr);
                 Marshal.PtrToStructure(VideoMediaType.formatPtr, VideoInfoHeader);
 
                 MJPEG = "";
@@ -518,17 +518,17 @@ namespace PelvaBex
             /*
              * List out all the jpg files in the folder.
              */
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(Application.LocalUserAppDataPath);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 
@@ -711,14 +711,14 @@ namespace PelvaBex
                 var result = JsonConvert.DeserializeAnonymousType(responseBody, definition);
 
                 int counter = 1;
-                string counterString = "CCAPI_Snap";
+                string namePrefix = "CCAPI_Snap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 foreach (string fil in result.url)
                 {
                     while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                     {
-                        fileName = counterString + counter;
+                        fileName = namePrefix + counter;
                         counter++;
                     }
 
@@ -771,14 +771,14 @@ namespace PelvaBex
             {
                 Root results = JsonConvert.DeserializeObject<Root>(responseBody);
                 int counter = 1;
-                string counterString = "CCAPI_Snap";
+                string namePrefix = "CCAPI_Snap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 foreach (string fil in results.Path)
                 {
                     while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                     {
-                        fileName = counterString + counter;
+                        fileName = namePrefix + counter;
                         counter++;
                     }
 

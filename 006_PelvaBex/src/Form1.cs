@@ -242,7 +242,7 @@ namespace PelvaBex
             // The timer is turned off for the whole scan, so a slow decode or save cannot let the
             // next tick start a second pass over the same folder.
             snowyfolderTimer.Enabled = false;
-            string temp = "Snowy";
+            string namePrefix = "Snowy";
             string format = ".jpg";
             string[] files = System.IO.Directory.GetFiles(ProgramFilesx86() + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages", "*.jpg");
 
@@ -252,7 +252,7 @@ namespace PelvaBex
 
                 if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
                 {
-                    string filename = temp + FileCopyNumber.ToString();
+                    string filename = namePrefix + FileCopyNumber.ToString();
                     Image image = null;
                     // The file is read fully into memory first. GDI+ needs the stream to stay open
                     // for the Image's lifetime, and a MemoryStream keeps that lock off the source
@@ -328,7 +328,7 @@ namespace PelvaBex
             // The timer is turned off for the whole scan, so ticks cannot overlap. It is
             // re-enabled at the end of the method.
             airneffolderTimer.Enabled = false;
-            string temp = "Airnef";
+            string namePrefix = "Airnef";
             string format = ".jpg";
             string[] files = System.IO.Directory.GetFiles(ProgramFilesx86() + @"\IOC Snapshot\Files\airnef\Images", "*.jpg");
 
@@ -340,7 +340,7 @@ namespace PelvaBex
                 // already imported.
                 if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
                 {
-                    string filename = temp + FileCopyNumber.ToString();
+                    string filename = namePrefix + FileCopyNumber.ToString();
                     Image image = null;
                     byte[] bytes = File.ReadAllBytes(fileInfo.FullName);
                     Stream stream = new MemoryStream(bytes);
@@ -556,15 +556,15 @@ namespace PelvaBex
             // after the loop.
             IntPtr capsPtr = Marshal.AllocCoTaskMem(capSize);
             int h = 0;
-            int MaxWidthPosition = 0;
+            int maxWidth = 0;
             for (int i = 0; i < capsCount; i++)
             {
                 AMMediaType currentMediaType = null;
                 videoStreamConfig.GetStreamCaps(i, out currentMediaType, capsPtr);
                 VideoInfoHeader vih = (VideoInfoHeader)Marshal.PtrToStructure(currentMediaType.formatPtr, typeof(VideoInfoHeader));
-                if (vih.BmiHeader.Width > MaxWidthPosition)
+                if (vih.BmiHeader.Width > maxWidth)
                 {
-                    MaxWidthPosition = vih.BmiHeader.Width;
+                    maxWidth = vih.BmiHeader.Width;
                     h = vih.BmiHeader.Height;
                 }
 
@@ -574,7 +574,7 @@ namespace PelvaBex
             }
             Marshal.FreeCoTaskMem(capsPtr);
         
-	        return new Point(MaxWidthPosition, h);
+	        return new Point(maxWidth, h);
         }
 
         public static void FreeAMMediaType(AMMediaType mediaType)
