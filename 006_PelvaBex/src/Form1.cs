@@ -76,7 +76,7 @@ namespace PelvaBex
                 var psi = new ProcessStartInfo();
             psi.FileName = ProgramFilesx86() + @"\IOC Snapshot\Files\airnef\airnefcmd.exe";
             // Quotes are stripped from the INI value so it cannot break out of the quoted
-            // argument. The output folder here must be the same folder that line 54 clears and
+            // argument. The output folder here must be the same folder that is cleared above and
             // that the folder timer polls.
             psi.Arguments = @"--action getfiles --ipaddress """ + ipaddress.ToString().Replace("\"", "") + @""" --realtimedownload only --logginglevel normal --extlist JPG --outputdir """ + programfilesx86 + @"\IOC Snapshot\Files\airnef\Images"" --ifexists uniquename --slot firstfound --transferorder oldestfirst --cameratransferlist ignore";
             psi.UseShellExecute = false;
