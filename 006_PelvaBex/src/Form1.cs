@@ -6,12 +6,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using DirectShowLib;
 using System.Threading;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.Drawing.Imaging;
-using Newtonsoft.Json.Serialization;
-using System.Text.RegularExpressions;
-using System.IO.Compression;
 using System.IO;
 using System.Linq;
 
@@ -81,7 +76,7 @@ namespace PelvaBex
                 var psi = new ProcessStartInfo();
             psi.FileName = ProgramFilesx86() + @"\IOC Snapshot\Files\airnef\airnefcmd.exe";
             // Quotes are stripped from the INI value so it cannot break out of the quoted
-            // argument. The output folder here must be the same folder that line 54 clears and
+            // argument. The output folder here must be the same folder that is cleared above and
             // that the folder timer polls.
             psi.Arguments = @"--action getfiles --ipaddress """ + ipaddress.ToString().Replace("\"", "") + @""" --realtimedownload only --logginglevel normal --extlist JPG --outputdir """ + programfilesx86 + @"\IOC Snapshot\Files\airnef\Images"" --ifexists uniquename --slot firstfound --transferorder oldestfirst --cameratransferlist ignore";
             psi.UseShellExecute = false;
@@ -181,8 +176,7 @@ namespace PelvaBex
                     {
                         int min, max, steps, value, defaultvalue;
                         VideoProcAmpFlags flags;
-                        DirectShowLib.IAMVideoProcAmp am = null;
-                        am = capFilter as DirectShowLib.IAMVideoProcAmp;
+                        DirectShowLib.IAMVideoProcAmp am = capFilter as DirectShowLib.IAMVideoProcAmp;
 
                         if (am != null)
                         {
@@ -248,7 +242,7 @@ namespace PelvaBex
             // The timer is turned off for the whole scan, so a slow decode or save cannot let the
             // next tick start a second pass over the same folder.
             snowyfolderTimer.Enabled = false;
-            string temp = "Snowy";
+            string namePrefix = "Snowy";
             string format = ".jpg";
             string[] files = System.IO.Directory.GetFiles(ProgramFilesx86() + @"\IOC Snapshot\Files\SnowyImageCopy\FlashAirImages", "*.jpg");
 
@@ -258,7 +252,7 @@ namespace PelvaBex
 
                 if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
                 {
-                    string filename = temp + FileCopyNumber.ToString();
+                    string filename = namePrefix + FileCopyNumber.ToString();
                     Image image = null;
                     // The file is read fully into memory first. GDI+ needs the stream to stay open
                     // for the Image's lifetime, and a MemoryStream keeps that lock off the source
@@ -334,7 +328,7 @@ namespace PelvaBex
             // The timer is turned off for the whole scan, so ticks cannot overlap. It is
             // re-enabled at the end of the method.
             airneffolderTimer.Enabled = false;
-            string temp = "Airnef";
+            string namePrefix = "Airnef";
             string format = ".jpg";
             string[] files = System.IO.Directory.GetFiles(ProgramFilesx86() + @"\IOC Snapshot\Files\airnef\Images", "*.jpg");
 
@@ -346,7 +340,7 @@ namespace PelvaBex
                 // already imported.
                 if (!IsFileLocked(fileInfo) && !filenameArray.Contains(fileInfo.Name))
                 {
-                    string filename = temp + FileCopyNumber.ToString();
+                    string filename = namePrefix + FileCopyNumber.ToString();
                     Image image = null;
                     byte[] bytes = File.ReadAllBytes(fileInfo.FullName);
                     Stream stream = new MemoryStream(bytes);
@@ -491,7 +485,7 @@ namespace PelvaBex
                 // rethrows.
                 foreach (string camname in Properties.Settings.Default.CameraResolutionList)
                 {
-                    string[] ExistingCameraResolution = camname.ToString().Split(',');
+                    string[] ExistingCameraResolution = camname.Split(',');
                     string existingcameraname = ExistingCameraResolution.First();
                     if (existingcameraname == comboBox1.SelectedItem.ToString())
                     {
@@ -562,15 +556,15 @@ namespace PelvaBex
             // after the loop.
             IntPtr capsPtr = Marshal.AllocCoTaskMem(capSize);
             int h = 0;
-            int MaxWidthPosition = 0;
+            int maxWidth = 0;
             for (int i = 0; i < capsCount; i++)
             {
                 AMMediaType currentMediaType = null;
                 videoStreamConfig.GetStreamCaps(i, out currentMediaType, capsPtr);
                 VideoInfoHeader vih = (VideoInfoHeader)Marshal.PtrToStructure(currentMediaType.formatPtr, typeof(VideoInfoHeader));
-                if (vih.BmiHeader.Width > MaxWidthPosition)
+                if (vih.BmiHeader.Width > maxWidth)
                 {
-                    MaxWidthPosition = vih.BmiHeader.Width;
+                    maxWidth = vih.BmiHeader.Width;
                     h = vih.BmiHeader.Height;
                 }
 
@@ -580,7 +574,7 @@ namespace PelvaBex
             }
             Marshal.FreeCoTaskMem(capsPtr);
         
-	        return new Point(MaxWidthPosition, h);
+	        return new Point(maxWidth, h);
         }
 
         public static void FreeAMMediaType(AMMediaType mediaType)
@@ -767,7 +761,7 @@ namespace PelvaBex
                         foreach (String camname in Properties.Settings.Default.CameraResolutionList)
                         {
                             count++;
-                            string[] ExistingCameraResolution = camname.ToString().Split(',');
+                            string[] ExistingCameraResolution = camname.Split(',');
                             string existingcameraname = ExistingCameraResolution.First();
                             if (existingcameraname == comboBox1.SelectedItem.ToString())
                             {
@@ -832,7 +826,7 @@ namespace PelvaBex
             DsError.ThrowExceptionForHR(spec.GetPages(out caGUID));
             // Create and display the OlePropertyFrame
             SetForegroundWindow(GetDesktopWindow());
-            object oDevice = (object)dev;
+            object oDevice = dev;
             // The frame is modal to this form and shows the pages of one filter.
             DsError.ThrowExceptionForHR(OleCreatePropertyFrame(
                 this.Handle,      // You must specify the owning HWND

@@ -1,30 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using DirectShowLib;
 using System.Runtime.InteropServices;
-using DirectShowLib.DMO;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net.NetworkInformation;
-using Fleck;
-using Newtonsoft.Json.Linq;
-using System.Linq;
 using System.Diagnostics;
-using System.Threading;
-using Image = System.Drawing.Image;
-using Rectangle = System.Drawing.Rectangle;
-using System.IO.Compression;
 using Settings = PelvaBex.Properties.Settings;
-using SharpDX.DirectInput;
-using System.Runtime.InteropServices.ComTypes;
-using System.Text.RegularExpressions;
-using System.Runtime;
-using System.Net.Sockets;
-using Size = System.Drawing.Size;
-using Point = System.Drawing.Point;
-using System.Runtime.CompilerServices;
 
 namespace PelvaBex
 {
@@ -356,8 +338,7 @@ namespace PelvaBex
                 graphBuilder = new FilterGraph() as IGraphBuilder;
 
                 object o;
-                ICaptureGraphBuilder2 icgb2 = null;
-                icgb2 = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 icgb2 = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 DsError.ThrowExceptionForHR(icgb2.SetFiltergraph(graphBuilder));
 
                 m_rot = new DsROTEntry(graphBuilder);
@@ -366,10 +347,7 @@ namespace PelvaBex
                 videoWindow = graphBuilder as IVideoWindow;
 
 
-                object selectedItem = comboBox1.SelectedItem;
-
-
-                String tempSelectedItem = selectedItem.ToString();
+                String tempSelectedItem = comboBox1.SelectedItem.ToString();
                 capFilter = CreateFilter(FilterCategory.VideoInputDevice, tempSelectedItem);
 
                 DsError.ThrowExceptionForHR(graphBuilder.AddFilter(capFilter, tempSelectedItem));
