@@ -337,17 +337,17 @@ namespace SymeRex
             File.Delete(theFilename);
 
             // List out all the jpg files in the folder.
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(Application.LocalUserAppDataPath);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 

@@ -222,17 +222,17 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] PANORAMIC_NCV300II_x86;
-					PANORAMIC_NCV300II_x86 = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
-					if (PANORAMIC_NCV300II_x86.Length >= 1)
+					string[] Imported_Image;
+					Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+					if (Imported_Image.Length >= 1)
 					{
 						Bitmap b;
-						using (var bitmapTempb = new Bitmap(PANORAMIC_NCV300II_x86.First()))
+						using (var bitmapTempb = new Bitmap(Imported_Image.First()))
 						{
 							b = new Bitmap(bitmapTempb);
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
-						File.Delete(PANORAMIC_NCV300II_x86.First());
+						File.Delete(Imported_Image.First());
 						continue;
 					}
 
@@ -264,31 +264,31 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] iPhone_Image2;
-					iPhone_Image2 = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
-					if (iPhone_Image2.Length >= 1)
+					string[] Snowy_Image;
+					Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+					if (Snowy_Image.Length >= 1)
 					{
 						Bitmap b;
-						using (var bitmapTempb = new Bitmap(iPhone_Image2.First()))
+						using (var bitmapTempb = new Bitmap(Snowy_Image.First()))
 						{
 							b = new Bitmap(bitmapTempb);
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
-						File.Delete(iPhone_Image2.First());
+						File.Delete(Snowy_Image.First());
 						continue;
 					}
 
-					string[] iPhone_Image3;
-					iPhone_Image3 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
-					if (iPhone_Image3.Length >= 1)
+					string[] Airnef_Image;
+					Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+					if (Airnef_Image.Length >= 1)
 					{
 						Bitmap b;
-						using (var bitmapTempb = new Bitmap(iPhone_Image3.First()))
+						using (var bitmapTempb = new Bitmap(Airnef_Image.First()))
 						{
 							b = new Bitmap(bitmapTempb);
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
-						File.Delete(iPhone_Image3.First());
+						File.Delete(Airnef_Image.First());
 					}
 
 					iCounter++;
@@ -305,9 +305,9 @@ namespace SymeRex
 				IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 				int iIOC_Image = IOC_Image.Length;
 
-				string[] PANORAMIC_NCV300II_x86;
-				PANORAMIC_NCV300II_x86 = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
-				int iPANORAMIC_NCV300II_x86 = PANORAMIC_NCV300II_x86.Length;
+				string[] Imported_Image;
+				Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+				int iImported_Image = Imported_Image.Length;
 
 				string[] Nikon_Image;
 				// Windows file matching ignores case, so this pattern also matches lower-case
@@ -319,20 +319,20 @@ namespace SymeRex
 				iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
 				int iiPhone_Image = iPhone_Image.Length;
 
-				string[] iPhone_Image2;
-				iPhone_Image2 = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
-				int iiPhone_Image2 = iPhone_Image2.Length;
+				string[] Snowy_Image;
+				Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+				int iSnowy_Image = Snowy_Image.Length;
 
-				string[] iPhone_Image3;
-				iPhone_Image3 = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
-				int iiPhone_Image3 = iPhone_Image3.Length;
+				string[] Airnef_Image;
+				Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+				int iAirnef_Image = Airnef_Image.Length;
 
 				bool BwasThere = true;
 				for (int i = 0; i < iIOC_Image; i++)
 				{
 					// Set again for every file, so that one failed file does not keep the files after it.
 					BwasThere = true;
-					long count = 0;
+					long docCategory = 0;
 					// The last matching category wins. An empty Category value falls back to
 					// "photos", compared case-insensitively. A missing key yields "Default", which
 					// is looked up by that name.
@@ -344,21 +344,21 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
 					// Zero means no category matched. A new one is added at the end of the order,
 					// and the cache is refreshed so the next file's lookup finds it instead of
 					// inserting a duplicate.
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -374,7 +374,7 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
@@ -393,7 +393,7 @@ namespace SymeRex
 							// The import happens after the dialog closes, so the description and
 							// tooth number can be written onto the new document and saved with
 							// Update.
-							var doc = ImageStore.Import(IOC_Image[i], count, PatCur);
+							var doc = ImageStore.Import(IOC_Image[i], docCategory, PatCur);
 							doc.Description = strb23.ToString();
 							doc.ToothNumbers = ToothNumber;
 							Documents.Update(doc);
@@ -401,7 +401,7 @@ namespace SymeRex
 						}
 						else
 						{
-							var doc = ImageStore.Import(IOC_Image[i], count, PatCur);
+							var doc = ImageStore.Import(IOC_Image[i], docCategory, PatCur);
 							doc.Description = "Intraoral Camera";
 							Documents.Update(doc);
 						}
@@ -421,13 +421,13 @@ namespace SymeRex
 					}
 				}
 
-				//PANORAMIC_NCV300II_x86
-				for (int i = 0; i < iPANORAMIC_NCV300II_x86; i++)
+				//Imported_Image
+				for (int i = 0; i < iImported_Image; i++)
 				{
 					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
-					long count = 0;
+					long docCategory = 0;
 					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
 					{
 						StringBuilder strb2 = new StringBuilder(256);
@@ -436,18 +436,18 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -463,19 +463,19 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
 					{
 						if (Properties.Settings.Default.CustomDescriptions)
 						{
-							var form3 = new CustomDescription(PANORAMIC_NCV300II_x86[i]);
+							var form3 = new CustomDescription(Imported_Image[i]);
 							form3.ShowDialog();
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc2 = ImageStore.Import(PANORAMIC_NCV300II_x86[i], count, PatCur);
+							var doc2 = ImageStore.Import(Imported_Image[i], docCategory, PatCur);
 							doc2.Description = strb23.ToString();
 							doc2.ToothNumbers = ToothNumber;
 							Documents.Update(doc2);
@@ -483,19 +483,19 @@ namespace SymeRex
 						}
 						else
 						{
-							var doc2 = ImageStore.Import(PANORAMIC_NCV300II_x86[i], count, PatCur);
+							var doc2 = ImageStore.Import(Imported_Image[i], docCategory, PatCur);
 							doc2.Description = "Imported Photo";
 							Documents.Update(doc2);
 						}
 					}
 					catch (Exception ek)
 					{
-						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + PANORAMIC_NCV300II_x86[i]);
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Imported_Image[i]);
 						BwasThere = false;
 					}
 					if (BwasThere)
 					{
-						File.Delete(PANORAMIC_NCV300II_x86[i]);
+						File.Delete(Imported_Image[i]);
 					}
 				}
 
@@ -506,7 +506,7 @@ namespace SymeRex
 					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
-					long count = 0;
+					long docCategory = 0;
 					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
 					{
 						StringBuilder strb2 = new StringBuilder(256);
@@ -515,18 +515,18 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -542,7 +542,7 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
@@ -554,14 +554,14 @@ namespace SymeRex
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc3 = ImageStore.Import(Nikon_Image[i], count, PatCur);
+							var doc3 = ImageStore.Import(Nikon_Image[i], docCategory, PatCur);
 							doc3.Description = strb23.ToString();
 							doc3.ToothNumbers = ToothNumber;
 							Documents.Update(doc3);
 						}
 						else
 						{
-							var doc3 = ImageStore.Import(Nikon_Image[i], count, PatCur);
+							var doc3 = ImageStore.Import(Nikon_Image[i], docCategory, PatCur);
 							doc3.Description = "Canon Digital Camera";
 							Documents.Update(doc3);
 						}
@@ -583,7 +583,7 @@ namespace SymeRex
 					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
-					long count = 0;
+					long docCategory = 0;
 					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
 					{
 						StringBuilder strb2 = new StringBuilder(256);
@@ -592,18 +592,18 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -619,7 +619,7 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
@@ -631,14 +631,14 @@ namespace SymeRex
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc4 = ImageStore.Import(iPhone_Image[i], count, PatCur);
+							var doc4 = ImageStore.Import(iPhone_Image[i], docCategory, PatCur);
 							doc4.Description = strb23.ToString();
 							doc4.ToothNumbers = ToothNumber;
 							Documents.Update(doc4);
 						}
 						else
 						{
-							var doc4 = ImageStore.Import(iPhone_Image[i], count, PatCur);
+							var doc4 = ImageStore.Import(iPhone_Image[i], docCategory, PatCur);
 							doc4.Description = "iPhone Camera";
 							Documents.Update(doc4);
 						}
@@ -654,13 +654,13 @@ namespace SymeRex
 					}
 				}
 
-				//iPhone_Image2
-				for (int i = 0; i < iiPhone_Image2; i++)
+				//Snowy_Image
+				for (int i = 0; i < iSnowy_Image; i++)
 				{
 					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
-					long count = 0;
+					long docCategory = 0;
 					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
 					{
 						StringBuilder strb2 = new StringBuilder(256);
@@ -669,18 +669,18 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -696,48 +696,48 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
 					{
 						if (Properties.Settings.Default.CustomDescriptions)
 						{
-							var form6 = new CustomDescription(iPhone_Image2[i]);
+							var form6 = new CustomDescription(Snowy_Image[i]);
 							form6.ShowDialog();
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc6 = ImageStore.Import(iPhone_Image2[i], count, PatCur);
+							var doc6 = ImageStore.Import(Snowy_Image[i], docCategory, PatCur);
 							doc6.Description = strb23.ToString();
 							doc6.ToothNumbers = ToothNumber;
 							Documents.Update(doc6);
 						}
 						else
 						{
-							var doc6 = ImageStore.Import(iPhone_Image2[i], count, PatCur);
+							var doc6 = ImageStore.Import(Snowy_Image[i], docCategory, PatCur);
 							doc6.Description = "Digital Camera";
 							Documents.Update(doc6);
 						}
 					}
 					catch (Exception ek)
 					{
-						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image2[i]);
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Snowy_Image[i]);
 						BwasThere = false;
 					}
 					if (BwasThere)
 					{
-						File.Delete(iPhone_Image2[i]);
+						File.Delete(Snowy_Image[i]);
 					}
 				}
 
-				//iPhone_Image3
-				for (int i = 0; i < iiPhone_Image3; i++)
+				//Airnef_Image
+				for (int i = 0; i < iAirnef_Image; i++)
 				{
 					BwasThere = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
-					long count = 0;
+					long docCategory = 0;
 					for (int k = 0; k < DefC.Long[(int)(DefCat.ImageCats)].Length; k++)
 					{
 						StringBuilder strb2 = new StringBuilder(256);
@@ -746,18 +746,18 @@ namespace SymeRex
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == strb2.ToString().ToLower())
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 						else
 						{
 							if (DefC.Long[(int)(DefCat.ImageCats)][k].ItemName.ToLower() == "photos")
 							{
-								count = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
+								docCategory = DefC.Long[(int)(DefCat.ImageCats)][k].DefNum;
 							}
 						}
 					}
-					if (count == 0)
+					if (docCategory == 0)
 					{
 						Def d2 = new Def();
 						StringBuilder strb22 = new StringBuilder(256);
@@ -773,38 +773,38 @@ namespace SymeRex
 						d2.Category = DefCat.ImageCats;
 						d2.ItemValue = "XE";
 						d2.ItemOrder = DefC.Long[(int)DefCat.ImageCats].Length;
-						count = Defs.Insert(d2);
+						docCategory = Defs.Insert(d2);
 						Cache.Refresh(InvalidType.Defs);
 					}
 					try
 					{
 						if (Properties.Settings.Default.CustomDescriptions)
 						{
-							var form7 = new CustomDescription(iPhone_Image3[i]);
+							var form7 = new CustomDescription(Airnef_Image[i]);
 							form7.ShowDialog();
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc7 = ImageStore.Import(iPhone_Image3[i], count, PatCur);
+							var doc7 = ImageStore.Import(Airnef_Image[i], docCategory, PatCur);
 							doc7.Description = strb23.ToString();
 							doc7.ToothNumbers = ToothNumber;
 							Documents.Update(doc7);
 						}
 						else
 						{
-							var doc7 = ImageStore.Import(iPhone_Image3[i], count, PatCur);
+							var doc7 = ImageStore.Import(Airnef_Image[i], docCategory, PatCur);
 							doc7.Description = "Digital Camera";
 							Documents.Update(doc7);
 						}
 					}
 					catch (Exception ek)
 					{
-						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image3[i]);
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Airnef_Image[i]);
 						BwasThere = false;
 					}
 					if (BwasThere)
 					{
-						File.Delete(iPhone_Image3[i]);
+						File.Delete(Airnef_Image[i]);
 					}
 				}
 			}

@@ -17,7 +17,7 @@ namespace SymeRex
         {
             try
             {
-                object obj2;
+                object crossbar;
                 graphBuilder = (IGraphBuilder)new FilterGraph();
                 ICaptureGraphBuilder2 captureGraphBuilder = null;
                 captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
@@ -59,7 +59,7 @@ namespace SymeRex
                     this.pRaw = null;
                     this.pSmart = null;
                     this.m_VidControl = null;
-                    captureGraphBuilder.FindInterface(PinCategory.Capture, MediaType.Video, capFilter, typeof(IAMCrossbar).GUID, out obj2);
+                    captureGraphBuilder.FindInterface(PinCategory.Capture, MediaType.Video, capFilter, typeof(IAMCrossbar).GUID, out crossbar);
                     IAMAnalogVideoDecoder decoder = capFilter as IAMAnalogVideoDecoder;
                     if (decoder != null)
                     {
@@ -67,7 +67,7 @@ namespace SymeRex
                         // expose IAMAnalogVideoDecoder and skip it.
                         decoder.put_TVFormat(AnalogVideoStandard.NTSC_M);
                     }
-                    IBaseFilter filter4 = (IBaseFilter)new SmartTee();
+                    IBaseFilter smartTee = (IBaseFilter)new SmartTee();
                     try
                     {
                         this.pRaw = DsFindPin.ByCategory(capFilter, PinCategory.Capture, 0);
@@ -79,27 +79,27 @@ namespace SymeRex
                         {
                             this.SetConfigParms(this.pRaw, iWidth, iHeight, iBPP);
                         }
-                        DsError.ThrowExceptionForHR(graphBuilder.AddFilter(filter4, "SmartTee"));
-                        this.pSmart = DsFindPin.ByDirection(filter4, PinDirection.Input, 0);
+                        DsError.ThrowExceptionForHR(graphBuilder.AddFilter(smartTee, "SmartTee"));
+                        this.pSmart = DsFindPin.ByDirection(smartTee, PinDirection.Input, 0);
                         // A null media type lets each ConnectDirect negotiate any format both pins
                         // accept.
                         this.pmt = null;
-                        IBaseFilter filter5 = null;
+                        IBaseFilter yuvTransform = null;
                         sampGrabberFake = new SampleGrabber() as ISampleGrabber;
-                        IBaseFilter filter6 = (IBaseFilter)sampGrabberFake;
+                        IBaseFilter grabberFake = (IBaseFilter)sampGrabberFake;
                         // For this sensor the raw stream passes through a YUV Transform and a
                         // pass-through sample grabber before the SmartTee.
                         if (name == "DEXIS CariVu")
                         {
 
-                            graphBuilder.AddFilter(filter6, "Ds.NET Grabber Fake");
-                            this.pSample2In = DsFindPin.ByDirection(filter6, PinDirection.Input, 0);
-                            this.pSample2Out = DsFindPin.ByDirection(filter6, PinDirection.Output, 0);
+                            graphBuilder.AddFilter(grabberFake, "Ds.NET Grabber Fake");
+                            this.pSample2In = DsFindPin.ByDirection(grabberFake, PinDirection.Input, 0);
+                            this.pSample2Out = DsFindPin.ByDirection(grabberFake, PinDirection.Output, 0);
                             //create the YUV Transform Filter
-                            filter5 = (IBaseFilter)Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_YUVTransform));
-                            graphBuilder.AddFilter(filter5, "YUV Transform");
-                            this.pYUVTransformIn = DsFindPin.ByDirection(filter5, PinDirection.Input, 0);
-                            this.pYUVTransformOut = DsFindPin.ByDirection(filter5, PinDirection.Output, 0);
+                            yuvTransform = (IBaseFilter)Activator.CreateInstance(Type.GetTypeFromCLSID(CLSID_YUVTransform));
+                            graphBuilder.AddFilter(yuvTransform, "YUV Transform");
+                            this.pYUVTransformIn = DsFindPin.ByDirection(yuvTransform, PinDirection.Input, 0);
+                            this.pYUVTransformOut = DsFindPin.ByDirection(yuvTransform, PinDirection.Output, 0);
 
                             graphBuilder.ConnectDirect(this.pRaw, pYUVTransformIn, this.pmt);
                             graphBuilder.ConnectDirect(this.pYUVTransformOut, pSample2In, this.pmt);
@@ -123,8 +123,8 @@ namespace SymeRex
                             graphBuilder.Connect(this.pRaw, this.pSmart);
                         }
                         // These SmartTee outputs exist only after its input is connected.
-                        pin = DsFindPin.ByName(filter4, "Capture");
-                        this.pCaptureOut = DsFindPin.ByName(filter4, "Preview");
+                        pin = DsFindPin.ByName(smartTee, "Capture");
+                        this.pCaptureOut = DsFindPin.ByName(smartTee, "Preview");
                     }
                     finally
                     {
@@ -136,9 +136,9 @@ namespace SymeRex
                         {
                             Marshal.ReleaseComObject(this.pSmart);
                         }
-                        if (this.pRaw != filter4)
+                        if (this.pRaw != smartTee)
                         {
-                            Marshal.ReleaseComObject(filter4);
+                            Marshal.ReleaseComObject(smartTee);
                         }
                     }
                 }
@@ -277,10 +277,10 @@ namespace SymeRex
                     // The device has a real still pin, so a SmartTee is placed on the capture pin
                     // and only its Preview output drives the display chain.
                     AMMediaType type = null;
-                    IBaseFilter filter8 = (IBaseFilter)new SmartTee();
-                    graphBuilder.AddFilter(filter8, "SmartTee");
-                    this.pSmart = DsFindPin.ByDirection(filter8, PinDirection.Input, 0);
-                    this.pSmartOut = DsFindPin.ByName(filter8, "Preview");
+                    IBaseFilter smartTee = (IBaseFilter)new SmartTee();
+                    graphBuilder.AddFilter(smartTee, "SmartTee");
+                    this.pSmart = DsFindPin.ByDirection(smartTee, PinDirection.Input, 0);
+                    this.pSmartOut = DsFindPin.ByName(smartTee, "Preview");
                     graphBuilder.ConnectDirect(this.pCaptureOut, this.pSmart, type);
                     graphBuilder.ConnectDirect(this.pSmartOut, pRenderMJPEGIn, type);
                     graphBuilder.ConnectDirect(this.pSmartOut, pRenderAVIIn, type);

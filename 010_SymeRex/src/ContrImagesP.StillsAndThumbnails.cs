@@ -567,9 +567,9 @@ namespace SymeRex
                 m_ActiveImageViewer.IsActive = true;
                 if (MessageBox.Show("Do you really want to delete the image?", "Confirm Image Deletion", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    var fixesd = sender as ImageViewer;
-                    if (fixesd != null)
-                        flowLayoutPanelMain.Controls.Remove(fixesd);
+                    var viewer = sender as ImageViewer;
+                    if (viewer != null)
+                        flowLayoutPanelMain.Controls.Remove(viewer);
                     // The path is copied before the viewer is deactivated and the file deleted.
                     // The thumbnail has already left the panel by then.
                     var location = string.Copy(m_ActiveImageViewer.ImageLocation);

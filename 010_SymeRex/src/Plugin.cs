@@ -83,14 +83,14 @@ namespace SymeRex {
 				mount = UDImages.GetByNum(patNum, count);
 				mount.MountNum = Mounts.Insert(mount);
 				long docCategory = 0;
-				List<MountItem> mintem1 = UDImages.GetItemsForMount(count);
+				List<MountItem> mountItems = UDImages.GetItemsForMount(count);
 				int x3 = 0;
 				// Each mount item takes one file, the first found in the fixed order of the name
 				// patterns IOC, Imported, IMG, iPhone, Snowy, Airnef. The folder is listed again on
 				// every pass because the file used on the previous pass has already been deleted.
 				// For example, with two IOC files and one Imported file, items 1 and 2 each get an
 				// IOC image and item 3 the Imported one.
-				foreach (MountItem mountItem in mintem1) {
+				foreach (MountItem mountItem in mountItems) {
 					// docCategory is always 0 on this path, so the item always gets the new
 					// mount's key.
 					mountItem.MountNum = mount.MountNum + docCategory;
