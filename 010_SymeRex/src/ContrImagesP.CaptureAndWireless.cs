@@ -39,8 +39,7 @@ namespace SymeRex
         private void Capture(int iDeviceNum, int iWidth, int iHeight, short iBPP, Control hControl)
         {
             // Get the collection of video devices
-            DsDevice[] capDevices;
-            capDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
+            DsDevice[] capDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
             if (iDeviceNum + 1 > capDevices.Length)
             {
                 MessageBox.Show("No video capture devices found!");

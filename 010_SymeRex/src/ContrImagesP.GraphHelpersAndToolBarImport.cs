@@ -190,24 +190,21 @@ namespace SymeRex
 
 				// Every .jpg in the folder counts toward the mount size, whatever its prefix.
 				int count = Directory.GetFiles(Application.LocalUserAppDataPath, "*.jpg").Count();
-				Mount M = new Mount();
-				M = UDImages.GetByNum(PatCur.PatNum, count);
+				Mount M = UDImages.GetByNum(PatCur.PatNum, count);
 				M.MountNum = Mounts.Insert(M);
 
 				long J = 0;
 				List<MountItem> LMI = UDImages.GetItemsForMount(count);
-				int iCounter = 0;
 				foreach (MountItem mi in LMI)
 				{
 					// J stays 0, so every item is attached to the mount just inserted.
 					mi.MountNum = M.MountNum + J;
 					mi.MountItemNum = MountItems.Insert(mi);
 
-					string[] IOC_Image;
 					// Each mount item takes the first file of the first pattern that has one, then
 					// deletes it, so the next item picks up the next file. One item receives one
 					// image.
-					IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
+					string[] IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 					if (IOC_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -222,8 +219,7 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] Imported_Image;
-					Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+					string[] Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
 					if (Imported_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -236,8 +232,7 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] Nikon_Image;
-					Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+					string[] Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
 					if (Nikon_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -250,8 +245,7 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] iPhone_Image;
-					iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
+					string[] iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
 					if (iPhone_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -264,8 +258,7 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] Snowy_Image;
-					Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+					string[] Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
 					if (Snowy_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -278,8 +271,7 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] Airnef_Image;
-					Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+					string[] Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
 					if (Airnef_Image.Length >= 1)
 					{
 						Bitmap b;
@@ -290,8 +282,6 @@ namespace SymeRex
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
 						File.Delete(Airnef_Image.First());
 					}
-
-					iCounter++;
 				}
 				// Returning here skips the per-category import below.
 				return;
@@ -299,32 +289,26 @@ namespace SymeRex
 			else
 			{
 				//Other images
-				string[] IOC_Image;
 				// Each file list is captured once, before any dialog is shown. Files that arrive
 				// later are left for the next run.
-				IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
+				string[] IOC_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IOC_Image*.jpg");
 				int iIOC_Image = IOC_Image.Length;
 
-				string[] Imported_Image;
-				Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
+				string[] Imported_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "ImportedImage*.jpg");
 				int iImported_Image = Imported_Image.Length;
 
-				string[] Nikon_Image;
 				// Windows file matching ignores case, so this pattern also matches lower-case
 				// names.
-				Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+				string[] Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
 				int iNikon_Image = Nikon_Image.Length;
 
-				string[] iPhone_Image;
-				iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
+				string[] iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
 				int iiPhone_Image = iPhone_Image.Length;
 
-				string[] Snowy_Image;
-				Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
+				string[] Snowy_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Snowy*.jpg");
 				int iSnowy_Image = Snowy_Image.Length;
 
-				string[] Airnef_Image;
-				Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
+				string[] Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
 				int iAirnef_Image = Airnef_Image.Length;
 
 				bool BwasThere = true;

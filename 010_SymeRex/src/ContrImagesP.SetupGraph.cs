@@ -19,8 +19,7 @@ namespace SymeRex
             {
                 object crossbar;
                 graphBuilder = (IGraphBuilder)new FilterGraph();
-                ICaptureGraphBuilder2 captureGraphBuilder = null;
-                captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 captureGraphBuilder = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 DsError.ThrowExceptionForHR(captureGraphBuilder.SetFiltergraph(graphBuilder));
                 string name = comboBox1.SelectedItem.ToString();
                 capFilter = this.CreateFilter(FilterCategory.VideoInputDevice, name);

@@ -386,8 +386,7 @@ namespace SymeRex
 
             if (comboBox1.SelectedIndex != -1)
             {
-                string thestring = (string)comboBox1.SelectedItem.ToString();
-                SymeRex.Properties.Settings.Default.CameraSelection = thestring;
+                SymeRex.Properties.Settings.Default.CameraSelection = comboBox1.SelectedItem.ToString();
                 SymeRex.Properties.Settings.Default.Save();
             }
 

@@ -79,12 +79,10 @@ namespace SymeRex {
 				// The count covers every .jpg in the folder, whatever its prefix. That same count
 				// is passed both when building the mount and when getting its items.
 				int count = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "*.jpg").Count();
-				Mount mount = new Mount();
-				mount = UDImages.GetByNum(patNum, count);
+				Mount mount = UDImages.GetByNum(patNum, count);
 				mount.MountNum = Mounts.Insert(mount);
 				long docCategory = 0;
 				List<MountItem> mountItems = UDImages.GetItemsForMount(count);
-				int x3 = 0;
 				// Each mount item takes one file, the first found in the fixed order of the name
 				// patterns IOC, Imported, IMG, iPhone, Snowy, Airnef. The folder is listed again on
 				// every pass because the file used on the previous pass has already been deleted.
@@ -167,7 +165,6 @@ namespace SymeRex {
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesAIRNEF[0]);
 					}
-					x3++;
 				}
 			}
 			else {
