@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -9,9 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using DirectShowLib;
 using OpenDentBusiness;
-using static DirectShowLib.VideoControlFlags;
 using OpenDental;
-using System.Timers;
 using System.Drawing.Imaging;
 
 namespace SymeRex

@@ -6,9 +6,7 @@ namespace SymeRex
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
-    using System.IO.Compression;
     using System.Runtime.InteropServices;
-    using System.Threading;
     using System.Windows.Forms;
 
     public partial class ContrImagesP : Form, ISampleGrabberCB

@@ -1,28 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.IO;
-using DirectShowLib.Utils;
 using DirectShowLib;
-using Fleck;
-using System.Threading;
-using OpenDental;
 using System.Timers;
-using System.Windows;
-using System.Windows.Forms.VisualStyles;
-using OpenDentBusiness;
-using System.Net.Sockets;
-using System.IO.Ports;
-using System.Text.RegularExpressions;
-using EOSDigital.API;
-using EOSDigital.SDK;
-using System.ComponentModel;
 using Image = System.Drawing.Image;
-using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 using Pen = System.Drawing.Pen;
 

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using OpenDentBusiness;
-using OpenDental;
 using System.Linq;
 using System.Drawing;
 
