@@ -13,8 +13,8 @@ using Fleck;
 
 namespace SymeRex
 {
-    // The members that ContrImagesP calls and that other versions of this window hold, taken from
-    // the nearest one with this plug-in's folder (IOC Snapshot), INI section (PRIRINIX) and names.
+    // Starting the capture graph, the window's own controls and property pages, and the wireless
+    // sources (iPhone, SnowyImageCopy, airnef) under this plug-in's folder (IOC Snapshot).
     public partial class ContrImagesP : Form, ISampleGrabberCB
     {
         #region PreviewHelpers
