@@ -229,16 +229,16 @@ namespace SymeRex
 						continue;
 					}
 
-					string[] Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
-					if (Nikon_Image.Length >= 1)
+					string[] Canon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+					if (Canon_Image.Length >= 1)
 					{
 						Bitmap b;
-						using (var bitmapTempb = new Bitmap(Nikon_Image.First()))
+						using (var bitmapTempb = new Bitmap(Canon_Image.First()))
 						{
 							b = new Bitmap(bitmapTempb);
 						}
 						UDImages.SaveImage(PatCur.PatNum, b, true, ImageType.Photo, mi.MountItemNum);
-						File.Delete(Nikon_Image.First());
+						File.Delete(Canon_Image.First());
 						continue;
 					}
 
@@ -296,8 +296,8 @@ namespace SymeRex
 
 				// Windows file matching ignores case, so this pattern also matches lower-case
 				// names.
-				string[] Nikon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
-				int iNikon_Image = Nikon_Image.Length;
+				string[] Canon_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "IMG_*.JPG");
+				int iCanon_Image = Canon_Image.Length;
 
 				string[] iPhone_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "iPhoneSnap*.jpg");
 				int iiPhone_Image = iPhone_Image.Length;
@@ -308,11 +308,11 @@ namespace SymeRex
 				string[] Airnef_Image = Directory.GetFiles(Application.LocalUserAppDataPath, "Airnef*.jpg");
 				int iAirnef_Image = Airnef_Image.Length;
 
-				bool BwasThere = true;
+				bool success = true;
 				for (int i = 0; i < iIOC_Image; i++)
 				{
 					// Set again for every file, so that one failed file does not keep the files after it.
-					BwasThere = true;
+					success = true;
 					long docCategory = 0;
 					// The last matching category wins. An empty Category value falls back to
 					// "photos", compared case-insensitively. A missing key yields "Default", which
@@ -392,9 +392,9 @@ namespace SymeRex
 						// This catches failures from Import and from Update alike. The file is
 						// kept and the loop moves on to the next one.
 						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + IOC_Image[i]);
-						BwasThere = false;
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
 						// The source is deleted only after a successful import, so the same file
 						// is not imported twice.
@@ -405,7 +405,7 @@ namespace SymeRex
 				//Imported_Image
 				for (int i = 0; i < iImported_Image; i++)
 				{
-					BwasThere = true;
+					success = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long docCategory = 0;
@@ -472,19 +472,19 @@ namespace SymeRex
 					catch (Exception ek)
 					{
 						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Imported_Image[i]);
-						BwasThere = false;
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
 						File.Delete(Imported_Image[i]);
 					}
 				}
 
 
-				//Nikon_Image
-				for (int i = 0; i < iNikon_Image; i++)
+				//Canon_Image
+				for (int i = 0; i < iCanon_Image; i++)
 				{
-					BwasThere = true;
+					success = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long docCategory = 0;
@@ -530,38 +530,38 @@ namespace SymeRex
 					{
 						if (Properties.Settings.Default.CustomDescriptions)
 						{
-							var form4 = new CustomDescription(Nikon_Image[i]);
+							var form4 = new CustomDescription(Canon_Image[i]);
 							form4.ShowDialog();
 							StringBuilder strb23 = new StringBuilder(256);
 							GetPrivateProfileString("PRIRINIX", "ImageDescription", "Default", strb23, 256, ProgramFilesx86() + "\\IOC Snapshot\\Settings.ini");
 							var ToothNumber = strb23.ToString().Trim(new Char[] { 'T', 'o', 'o', 't', 'h', ':', ' ' });
-							var doc3 = ImageStore.Import(Nikon_Image[i], docCategory, PatCur);
+							var doc3 = ImageStore.Import(Canon_Image[i], docCategory, PatCur);
 							doc3.Description = strb23.ToString();
 							doc3.ToothNumbers = ToothNumber;
 							Documents.Update(doc3);
 						}
 						else
 						{
-							var doc3 = ImageStore.Import(Nikon_Image[i], docCategory, PatCur);
+							var doc3 = ImageStore.Import(Canon_Image[i], docCategory, PatCur);
 							doc3.Description = "Canon Digital Camera";
 							Documents.Update(doc3);
 						}
 					}
 					catch (Exception ek)
 					{
-						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Nikon_Image[i]);
-						BwasThere = false;
+						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Canon_Image[i]);
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
-						File.Delete(Nikon_Image[i]);
+						File.Delete(Canon_Image[i]);
 					}
 				}
 
 				//iPhone_Image
 				for (int i = 0; i < iiPhone_Image; i++)
 				{
-					BwasThere = true;
+					success = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long docCategory = 0;
@@ -627,9 +627,9 @@ namespace SymeRex
 					catch (Exception ek)
 					{
 						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + iPhone_Image[i]);
-						BwasThere = false;
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
 						File.Delete(iPhone_Image[i]);
 					}
@@ -638,7 +638,7 @@ namespace SymeRex
 				//Snowy_Image
 				for (int i = 0; i < iSnowy_Image; i++)
 				{
-					BwasThere = true;
+					success = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long docCategory = 0;
@@ -704,9 +704,9 @@ namespace SymeRex
 					catch (Exception ek)
 					{
 						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Snowy_Image[i]);
-						BwasThere = false;
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
 						File.Delete(Snowy_Image[i]);
 					}
@@ -715,7 +715,7 @@ namespace SymeRex
 				//Airnef_Image
 				for (int i = 0; i < iAirnef_Image; i++)
 				{
-					BwasThere = true;
+					success = true;
 					// These are the same steps as the intraoral loop; only the file list and the
 					// default description differ.
 					long docCategory = 0;
@@ -781,9 +781,9 @@ namespace SymeRex
 					catch (Exception ek)
 					{
 						MessageBox.Show("Unable to copy file, May be in use: " + ek.Message + ": " + Airnef_Image[i]);
-						BwasThere = false;
+						success = false;
 					}
-					if (BwasThere)
+					if (success)
 					{
 						File.Delete(Airnef_Image[i]);
 					}
