@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 using OpenDentBusiness;
-using OpenDental;
 using System.Linq;
 using System.Drawing;
 
@@ -79,18 +78,16 @@ namespace SymeRex {
 				// The count covers every .jpg in the folder, whatever its prefix. That same count
 				// is passed both when building the mount and when getting its items.
 				int count = Directory.GetFiles(System.Windows.Forms.Application.LocalUserAppDataPath, "*.jpg").Count();
-				Mount mount = new Mount();
-				mount = UDImages.GetByNum(patNum, count);
+				Mount mount = UDImages.GetByNum(patNum, count);
 				mount.MountNum = Mounts.Insert(mount);
 				long docCategory = 0;
-				List<MountItem> mintem1 = UDImages.GetItemsForMount(count);
-				int x3 = 0;
+				List<MountItem> mountItems = UDImages.GetItemsForMount(count);
 				// Each mount item takes one file, the first found in the fixed order of the name
 				// patterns IOC, Imported, IMG, iPhone, Snowy, Airnef. The folder is listed again on
 				// every pass because the file used on the previous pass has already been deleted.
 				// For example, with two IOC files and one Imported file, items 1 and 2 each get an
 				// IOC image and item 3 the Imported one.
-				foreach (MountItem mountItem in mintem1) {
+				foreach (MountItem mountItem in mountItems) {
 					// docCategory is always 0 on this path, so the item always gets the new
 					// mount's key.
 					mountItem.MountNum = mount.MountNum + docCategory;
@@ -167,7 +164,6 @@ namespace SymeRex {
 						UDImages.SaveImage(patNum, image, true, ImageType.Photo, mountItem.MountItemNum);
 						File.Delete(sourceFilesAIRNEF[0]);
 					}
-					x3++;
 				}
 			}
 			else {

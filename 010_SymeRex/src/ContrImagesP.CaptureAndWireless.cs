@@ -13,8 +13,8 @@ using Fleck;
 
 namespace SymeRex
 {
-    // The members that ContrImagesP calls and that other versions of this window hold, taken from
-    // the nearest one with this plug-in's folder (IOC Snapshot), INI section (PRIRINIX) and names.
+    // Starting the capture graph, the window's own controls and property pages, and the wireless
+    // sources (iPhone, SnowyImageCopy, airnef) under this plug-in's folder (IOC Snapshot).
     public partial class ContrImagesP : Form, ISampleGrabberCB
     {
         #region PreviewHelpers
@@ -39,8 +39,7 @@ namespace SymeRex
         private void Capture(int iDeviceNum, int iWidth, int iHeight, short iBPP, Control hControl)
         {
             // Get the collection of video devices
-            DsDevice[] capDevices;
-            capDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
+            DsDevice[] capDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
             if (iDeviceNum + 1 > capDevices.Length)
             {
                 MessageBox.Show("No video capture devices found!");
@@ -337,17 +336,17 @@ namespace SymeRex
             File.Delete(theFilename);
 
             // List out all the jpg files in the folder.
-            Files.Helpers.NaturalStringComparer columnReverserAsc = new Files.Helpers.NaturalStringComparer();
+            Files.Helpers.NaturalStringComparer naturalComparer = new Files.Helpers.NaturalStringComparer();
             DirectoryInfo d = new DirectoryInfo(Application.LocalUserAppDataPath);
-            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, columnReverserAsc))
+            foreach (FileInfo file in d.GetFiles("Transfer*.jpg").OrderBy(fi => fi.FullName, naturalComparer))
             {
                 int counter = 1;
-                string counterString = "iPhoneSnap";
+                string namePrefix = "iPhoneSnap";
                 string extension = ".jpg";
-                string fileName = counterString;
+                string fileName = namePrefix;
                 while (File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
                 {
-                    fileName = counterString + counter;
+                    fileName = namePrefix + counter;
                     counter++;
                 }
 

@@ -1,28 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.IO;
-using DirectShowLib.Utils;
 using DirectShowLib;
-using Fleck;
-using System.Threading;
-using OpenDental;
 using System.Timers;
-using System.Windows;
-using System.Windows.Forms.VisualStyles;
-using OpenDentBusiness;
-using System.Net.Sockets;
-using System.IO.Ports;
-using System.Text.RegularExpressions;
-using EOSDigital.API;
-using EOSDigital.SDK;
-using System.ComponentModel;
 using Image = System.Drawing.Image;
-using Point = System.Drawing.Point;
 using Color = System.Drawing.Color;
 using Pen = System.Drawing.Pen;
 
@@ -386,8 +371,7 @@ namespace SymeRex
 
             if (comboBox1.SelectedIndex != -1)
             {
-                string thestring = (string)comboBox1.SelectedItem.ToString();
-                SymeRex.Properties.Settings.Default.CameraSelection = thestring;
+                SymeRex.Properties.Settings.Default.CameraSelection = comboBox1.SelectedItem.ToString();
                 SymeRex.Properties.Settings.Default.Save();
             }
 
@@ -567,9 +551,9 @@ namespace SymeRex
                 m_ActiveImageViewer.IsActive = true;
                 if (MessageBox.Show("Do you really want to delete the image?", "Confirm Image Deletion", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    var fixesd = sender as ImageViewer;
-                    if (fixesd != null)
-                        flowLayoutPanelMain.Controls.Remove(fixesd);
+                    var viewer = sender as ImageViewer;
+                    if (viewer != null)
+                        flowLayoutPanelMain.Controls.Remove(viewer);
                     // The path is copied before the viewer is deactivated and the file deleted.
                     // The thumbnail has already left the panel by then.
                     var location = string.Copy(m_ActiveImageViewer.ImageLocation);
