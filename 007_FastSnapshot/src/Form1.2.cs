@@ -1,15 +1,9 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using System.Threading;
 using System.Timers;
 using System.Diagnostics;
-using System.Linq;
 using DirectShowLib;
-using System.Runtime.InteropServices;
-using SharpDX.DirectInput;
-using Fleck;
-using Newtonsoft.Json;
 
 namespace FastSnapshot
 {

@@ -4,18 +4,9 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
-using System.Net.Sockets;
-using Microsoft.Win32;
-using SharpDX.DirectInput;
-using Newtonsoft.Json;
-using System.Text.RegularExpressions;
-using System.IO.Ports;
-using System.ComponentModel.Design;
-using System.Diagnostics.Tracing;
 
 namespace FastSnapshot
 {
