@@ -30,9 +30,8 @@ namespace FastSnapshot
                 object o;
                 // The capture graph builder is only used for SetFiltergraph and the crossbar
                 // FindInterface; every connection after that is made by hand on graphBuilder.
-                ICaptureGraphBuilder2 capGraph = null;
                 // Get the CaptureGraphBuilder2
-                capGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 capGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 // The capture graph builder must be bound to this graph before FindInterface can
                 // search it.
                 DsError.ThrowExceptionForHR(capGraph.SetFiltergraph(graphBuilder));
@@ -666,12 +665,11 @@ namespace FastSnapshot
                     if (m_ip2 != IntPtr.Zero)
                     {
                         // Encode the captured image as a jpeg, saved filename cannot currently be set via a caller
-                        Bitmap b = null;
                         // The stride assumes a 24-bit frame with no row padding, at 3 bytes per
                         // pixel. For example, 640 wide gives 1920 bytes per row, which is already
                         // a multiple of 4. A width whose byte stride is not a multiple of 4 is
                         // rejected by the Bitmap constructor.
-                        b = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * VIDEOWIDTHCAPTURE, PixelFormat.Format24bppRgb, m_ip2);
+                        Bitmap b = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * VIDEOWIDTHCAPTURE, PixelFormat.Format24bppRgb, m_ip2);
 
                         //RotateNoneFlipX, Default depends on the camera, if upside down from what you see in the preview then use one above
 

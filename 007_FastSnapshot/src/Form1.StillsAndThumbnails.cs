@@ -243,7 +243,7 @@ namespace FastSnapshot
                 // On failure the buffer is freed and zero is returned, so callers must test for
                 // IntPtr.Zero.
                 Marshal.FreeCoTaskMem(m_ipBuffer);
-                m_ipBuffer = (IntPtr)0;
+                m_ipBuffer = IntPtr.Zero;
                 return m_ipBuffer;
             }
 
@@ -281,7 +281,7 @@ namespace FastSnapshot
             catch
             {
                 Marshal.FreeCoTaskMem(m_ipBuffer2);
-                m_ipBuffer2 = (IntPtr)0;
+                m_ipBuffer2 = IntPtr.Zero;
                 throw;
             }
 

@@ -53,7 +53,7 @@ namespace FastSnapshot
             }
             else
             {
-                ProgramFiles = "C:\\Program Files"; ;
+                ProgramFiles = "C:\\Program Files";
             }
 
             // start the thread for airnef
@@ -160,10 +160,9 @@ namespace FastSnapshot
                         int Delta;
                         int Default;
                         int Value;
-                        IAMVideoProcAmp VideoProcAmp = null;
                         // The cast throws if capFilter does not support IAMVideoProcAmp, so the
                         // null check below never sees a failed cast.
-                        VideoProcAmp = (IAMVideoProcAmp)capFilter;
+                        IAMVideoProcAmp VideoProcAmp = (IAMVideoProcAmp)capFilter;
 
                         if (VideoProcAmp != null)
                         {
@@ -822,7 +821,7 @@ namespace FastSnapshot
             // form.
             SetForegroundWindow(GetDesktopWindow());
             // Create and display the OlePropertyFrame
-            object oDevice = (dev);
+            object oDevice = dev;
             hr = OleCreatePropertyFrame(Handle, 0, 0, filterInfo.achName, 1,
                 ref oDevice, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
             DsError.ThrowExceptionForHR(hr);
