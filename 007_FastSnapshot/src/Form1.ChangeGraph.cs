@@ -367,11 +367,11 @@ namespace FastSnapshot
                     // Convert.ToInt32 rounds to even on .5.
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     // This block is not reachable here, because 720 is below every usual screen
@@ -407,11 +407,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -443,11 +443,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -487,11 +487,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -525,11 +525,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -563,11 +563,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -601,11 +601,11 @@ namespace FastSnapshot
                     else { }
                     if (VIDEOHEIGHTCAPTURE == screenHeight)
                     {
-                        int fifthVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
-                        int fifthVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
-                        Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE + 173, fifthVIDEOHEIGHTCAPTURE + 170);
-                        panel1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
-                        pictureBox1.Size = new System.Drawing.Size(fifthVIDEOWIDTHCAPTURE, fifthVIDEOHEIGHTCAPTURE);
+                        int fiveSixthsVIDEOWIDTHCAPTURE = Convert.ToInt32((VIDEOWIDTHCAPTURE / 1.2));
+                        int fiveSixthsVIDEOHEIGHTCAPTURE = Convert.ToInt32((VIDEOHEIGHTCAPTURE / 1.2));
+                        Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE + 173, fiveSixthsVIDEOHEIGHTCAPTURE + 170);
+                        panel1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
+                        pictureBox1.Size = new System.Drawing.Size(fiveSixthsVIDEOWIDTHCAPTURE, fiveSixthsVIDEOHEIGHTCAPTURE);
                     }
                     else { }
                     if (VIDEOHEIGHTCAPTURE < screenHeight)
@@ -704,11 +704,11 @@ namespace FastSnapshot
             }
             // The same process snapshot is reused, so a process started after GetProcesses is not
             // seen.
-            foreach (Process selfprocess in processes)
+            foreach (Process wdm32Process in processes)
             {
-                if (ProcessIsSelf2(selfprocess))
+                if (ProcessIsWdm32(wdm32Process))
                 {
-                    ActivateSelf(selfprocess.MainWindowHandle);
+                    ActivateSelf(wdm32Process.MainWindowHandle);
                 }
             }
         }
@@ -721,7 +721,7 @@ namespace FastSnapshot
             // The running process has the same name as the current one.
             return proc.ProcessName.Equals("FastSnapshot", StringComparison.InvariantCultureIgnoreCase);
         }
-        public bool ProcessIsSelf2(Process proc2)
+        public bool ProcessIsWdm32(Process proc2)
         {
             return proc2.ProcessName.Equals("wdm32", StringComparison.InvariantCultureIgnoreCase);
         }

@@ -614,13 +614,13 @@ namespace FastSnapshot
             }
             //step 2 - connect to camera digest authentication
             digest = new DigestAuthFixer(wifiCanonOutput);
-            string temp = digest.GrabResponse("/");
+            string responseBody = digest.GrabResponse("/");
 
             //sometimes initial authentication may fail if it's the first time. Nothing to worry if it fails. Will it often fail once
-            if (temp == "UnAuthorized!")
+            if (responseBody == "UnAuthorized!")
             {
-                temp = digest.GrabResponse("/");
-                if (temp == "UnAuthorized!")
+                responseBody = digest.GrabResponse("/");
+                if (responseBody == "UnAuthorized!")
                 {
                     MessageBox.Show("Canon Camera has the wrong username or password. Check the credentials or power cycle the camera.");
                     return;
@@ -630,26 +630,26 @@ namespace FastSnapshot
             string url = "path";
 
             //step 3 - get version of API
-            temp = digest.GrabResponse("/ver100/contents");
-            if (temp == "Directory Not Found (404)")
+            responseBody = digest.GrabResponse("/ver100/contents");
+            if (responseBody == "Directory Not Found (404)")
             {
-                temp = digest.GrabResponse("/ver110/contents");
+                responseBody = digest.GrabResponse("/ver110/contents");
             }
             else
             {
                 url = "url";
             }
-            if (temp == "Directory Not Found (404)")
+            if (responseBody == "Directory Not Found (404)")
             {
-                temp = digest.GrabResponse("/ver120/contents");
+                responseBody = digest.GrabResponse("/ver120/contents");
             }
-            if (temp == "Directory Not Found (404)")
+            if (responseBody == "Directory Not Found (404)")
             {
                 return;
             }
 
             //step 4 - get the storage and folder listings
-            string json = JObject.Parse(temp)[url][0].ToString();
+            string json = JObject.Parse(responseBody)[url][0].ToString();
             // Unescapes slashes, then strips the camera address or the "/ccapi" prefix so the rest
             // is a path the digest client can request.
             json = json.Replace("\\/", "/");
@@ -663,9 +663,9 @@ namespace FastSnapshot
                 json = json.Replace("/ccapi", "");
             }
 
-            temp = digest.GrabResponse(json);
+            responseBody = digest.GrabResponse(json);
             
-            json = JObject.Parse(temp)[url][0].ToString();
+            json = JObject.Parse(responseBody)[url][0].ToString();
             json = json.Replace("\\/", "/");
             if (url == "url")
             {
@@ -678,9 +678,9 @@ namespace FastSnapshot
 
             //step 5 - get the latest photo saved on camera
             string lastPhoto = json + "?type=jpeg";
-            temp = digest.GrabResponse(lastPhoto);
+            responseBody = digest.GrabResponse(lastPhoto);
             // An empty list in either key form means no photo, so nothing is downloaded.
-            if (temp == "{\"path\":[]}" || temp == "{\"url\":[]}")//if there is no photo, it will return error
+            if (responseBody == "{\"path\":[]}" || responseBody == "{\"url\":[]}")//if there is no photo, it will return error
             {
                 return;
             }
@@ -700,7 +700,7 @@ namespace FastSnapshot
                     url = new List<string>()
                 };
 
-                var Root = JsonConvert.DeserializeAnonymousType(temp, esDefinitions);
+                var results = JsonConvert.DeserializeAnonymousType(responseBody, esDefinitions);
                 //deserialize returned json and download the photo file
                 int i = 1;
                 string filename = "CCAPI_Snap";
@@ -708,7 +708,7 @@ namespace FastSnapshot
                 // The counter is not reset between files, so a second download continues from the
                 // last name used, e.g. CCAPI_Snap1 then CCAPI_Snap2.
                 string tempFilename = filename;
-                foreach (string x in Root.url)
+                foreach (string x in results.url)
                 {
                     //get filenames and search for duplicates. If duplicates, add +1 at the end of the filename.
                     while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)))
@@ -771,14 +771,14 @@ namespace FastSnapshot
                 //the below method is for the path value
                 //example - 100CANON/XTX11876.JPG
                 //Deserialize the string
-                var foo = JsonConvert.DeserializeObject<Root>(temp);
+                var results = JsonConvert.DeserializeObject<Root>(responseBody);
 
                 //get filenames and search for duplicates. If duplicates, add +1 at the end of the filename.
                 int i = 1;
                 string filename = "CCAPI_Snap";
                 string ext = ".jpg";
                 string tempFilename = filename;
-                foreach (string x in foo.Path)
+                foreach (string x in results.Path)
                 {
                     while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext)))
                     {

@@ -579,14 +579,14 @@ namespace FastSnapshot
         {
             // Check For Existing Files
             int i = 1;
-            string t = "FastSnapshot";
-            string e = ".jpg";
-            string f = t;
+            string prefix = "FastSnapshot";
+            string extension = ".jpg";
+            string fileName = prefix;
             // Names go FastSnapshot.jpg, then FastSnapshot1.jpg, FastSnapshot2.jpg and so on. Each
             // snapshot checks again from the start, so a gap left by a deleted file gets reused.
-            while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, f + e)))
+            while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
             {
-                f = t + i;
+                fileName = prefix + i;
                 i++;
             }
             // IVMRWindowlessControl interface - GetCurrentImage
@@ -625,7 +625,7 @@ namespace FastSnapshot
                             // The Bitmap points straight into the COM buffer, so it must be saved
                             // and disposed before that buffer is freed in the finally.
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), codec, parameters);
                         }
                     }
 
@@ -679,7 +679,7 @@ namespace FastSnapshot
                         // around it.
                         ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                         EncoderParameters myEncoderParameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                        b.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), jgpEncoder, myEncoderParameters);
+                        b.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), jgpEncoder, myEncoderParameters);
                     }
                     Cursor.Current = Cursors.Default;
                 }
@@ -714,7 +714,7 @@ namespace FastSnapshot
                             // Encode and save the screenshot
                             ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), codec, parameters);
                         }
                     }
 

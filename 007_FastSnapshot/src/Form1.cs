@@ -229,8 +229,8 @@ namespace FastSnapshot
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 // A file is skipped while another process still holds it open, or once its name is
@@ -314,8 +314,8 @@ namespace FastSnapshot
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files" + "\\airnef\\Images", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files" + "\\airnef\\Images", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 if (IsFileLocked(f) || filenameArray.Contains(f.Name))
@@ -549,23 +549,23 @@ namespace FastSnapshot
             // comes from GetNumberOfCapabilities.
             var TaskMemPointer = Marshal.AllocCoTaskMem(size);
             var iMaxHeight = 0;
-            var iMaxHeightWidth = 0;
+            var iMaxWidth = 0;
             for (var i = 0; i < count; i++)
             {
                 AMMediaType sc = null;
                 
                 videoStreamConfig.GetStreamCaps(i, out sc, TaskMemPointer);
                 v = (VideoInfoHeader)Marshal.PtrToStructure(sc.formatPtr, typeof(VideoInfoHeader));
-                if (v.BmiHeader.Width > iMaxHeightWidth)
+                if (v.BmiHeader.Width > iMaxWidth)
                 {
-                    iMaxHeightWidth = v.BmiHeader.Width;
+                    iMaxWidth = v.BmiHeader.Width;
                     iMaxHeight = v.BmiHeader.Height;
                 }
                 DsUtils.FreeAMMediaType(sc);
             }
             Marshal.FreeCoTaskMem(TaskMemPointer);
 
-            return new Point(iMaxHeightWidth, iMaxHeight);
+            return new Point(iMaxWidth, iMaxHeight);
         }
 
         /// <summary>
