@@ -718,7 +718,7 @@ namespace FastSnapshot
                     }
 
                     //download the file
-                    string res = System.Convert.ToString(x);
+                    string res = x;
                     res = res.Replace(wifiCanonOutput, "");
                     digest.DownloadFile(res, Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));
                     // Each picture is removed from the camera once downloaded, so a later run does
@@ -787,7 +787,7 @@ namespace FastSnapshot
                     }
 
                     //download the file
-                    string res = System.Convert.ToString(x);
+                    string res = x;
                     res = res.Replace("\"", "");
                     res = res.Replace("/ccapi", "");
                     digest.DownloadFile(res, Path.Combine(Application.LocalUserAppDataPath, tempFilename + ext));

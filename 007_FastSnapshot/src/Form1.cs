@@ -462,7 +462,7 @@ namespace FastSnapshot
                 // entries match, the last one wins.
                 foreach (var item in Properties.Settings.Default.CameraResolutionList)
                 {
-                    var split = item.ToString().Split(',');
+                    var split = item.Split(',');
                     if (split.First() == comboBox1.SelectedItem.ToString())
                     {
                         var tempWidth = int.Parse(split[1]);
@@ -754,7 +754,7 @@ namespace FastSnapshot
                     foreach (var item in Properties.Settings.Default.CameraResolutionList)
                     {
                         printorder += 1;
-                        var split = item.ToString().Split(',');
+                        var split = item.Split(',');
                         if (split.First() == comboBox1.SelectedItem.ToString())
                         {
                             // order is the position of the matching entry, counted from 1. A value
