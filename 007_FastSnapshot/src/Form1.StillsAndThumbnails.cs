@@ -16,10 +16,8 @@ using PelvaBex;
 namespace FastSnapshot
 {
     /// <summary>
-    /// The members this version calls and does not hold, taken from the nearest versions of the
-    /// class (PelvaBex's Form1 and the TWAIN screen's AcquireForm): the still-pin timers and
-    /// grabs, the thumbnail strip's handlers, the Snowy tool, the camera list and the Windows
-    /// declarations.
+    /// The still-pin timers and grabs, the thumbnail strip's handlers, the Snowy tool, the camera
+    /// list and the Windows declarations.
     /// </summary>
     public partial class Form1
     {
