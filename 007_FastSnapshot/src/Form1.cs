@@ -53,7 +53,7 @@ namespace FastSnapshot
             }
             else
             {
-                ProgramFiles = "C:\\Program Files"; ;
+                ProgramFiles = "C:\\Program Files";
             }
 
             // start the thread for airnef
@@ -160,10 +160,9 @@ namespace FastSnapshot
                         int Delta;
                         int Default;
                         int Value;
-                        IAMVideoProcAmp VideoProcAmp = null;
                         // The cast throws if capFilter does not support IAMVideoProcAmp, so the
                         // null check below never sees a failed cast.
-                        VideoProcAmp = (IAMVideoProcAmp)capFilter;
+                        IAMVideoProcAmp VideoProcAmp = (IAMVideoProcAmp)capFilter;
 
                         if (VideoProcAmp != null)
                         {
@@ -230,8 +229,8 @@ namespace FastSnapshot
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files"+ "\\SnowyImageCopy\\FlashAirImages", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 // A file is skipped while another process still holds it open, or once its name is
@@ -315,8 +314,8 @@ namespace FastSnapshot
             const string fileExtension = ".jpg";
             var fileName = pre + FileCopyNumber;
 
-            var example = ProgramFilesx86();
-            foreach (var file in Directory.GetFiles(example + "\\LANRAREL Snapshot\\Files" + "\\airnef\\Images", "*.jpg"))
+            var progDir = ProgramFilesx86();
+            foreach (var file in Directory.GetFiles(progDir + "\\LANRAREL Snapshot\\Files" + "\\airnef\\Images", "*.jpg"))
             {
                 var f = new FileInfo(file);
                 if (IsFileLocked(f) || filenameArray.Contains(f.Name))
@@ -463,7 +462,7 @@ namespace FastSnapshot
                 // entries match, the last one wins.
                 foreach (var item in Properties.Settings.Default.CameraResolutionList)
                 {
-                    var split = item.ToString().Split(',');
+                    var split = item.Split(',');
                     if (split.First() == comboBox1.SelectedItem.ToString())
                     {
                         var tempWidth = int.Parse(split[1]);
@@ -550,23 +549,23 @@ namespace FastSnapshot
             // comes from GetNumberOfCapabilities.
             var TaskMemPointer = Marshal.AllocCoTaskMem(size);
             var iMaxHeight = 0;
-            var iMaxHeightWidth = 0;
+            var iMaxWidth = 0;
             for (var i = 0; i < count; i++)
             {
                 AMMediaType sc = null;
                 
                 videoStreamConfig.GetStreamCaps(i, out sc, TaskMemPointer);
                 v = (VideoInfoHeader)Marshal.PtrToStructure(sc.formatPtr, typeof(VideoInfoHeader));
-                if (v.BmiHeader.Width > iMaxHeightWidth)
+                if (v.BmiHeader.Width > iMaxWidth)
                 {
-                    iMaxHeightWidth = v.BmiHeader.Width;
+                    iMaxWidth = v.BmiHeader.Width;
                     iMaxHeight = v.BmiHeader.Height;
                 }
                 DsUtils.FreeAMMediaType(sc);
             }
             Marshal.FreeCoTaskMem(TaskMemPointer);
 
-            return new Point(iMaxHeightWidth, iMaxHeight);
+            return new Point(iMaxWidth, iMaxHeight);
         }
 
         /// <summary>
@@ -755,7 +754,7 @@ namespace FastSnapshot
                     foreach (var item in Properties.Settings.Default.CameraResolutionList)
                     {
                         printorder += 1;
-                        var split = item.ToString().Split(',');
+                        var split = item.Split(',');
                         if (split.First() == comboBox1.SelectedItem.ToString())
                         {
                             // order is the position of the matching entry, counted from 1. A value
@@ -822,7 +821,7 @@ namespace FastSnapshot
             // form.
             SetForegroundWindow(GetDesktopWindow());
             // Create and display the OlePropertyFrame
-            object oDevice = (dev);
+            object oDevice = dev;
             hr = OleCreatePropertyFrame(Handle, 0, 0, filterInfo.achName, 1,
                 ref oDevice, caGUID.cElems, caGUID.pElems, 0, 0, IntPtr.Zero);
             DsError.ThrowExceptionForHR(hr);

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
 using Newtonsoft.Json;
@@ -17,10 +16,8 @@ using PelvaBex;
 namespace FastSnapshot
 {
     /// <summary>
-    /// The members this version calls and does not hold, taken from the nearest versions of the
-    /// class (PelvaBex's Form1 and the TWAIN screen's AcquireForm): the still-pin timers and
-    /// grabs, the thumbnail strip's handlers, the Snowy tool, the camera list and the Windows
-    /// declarations.
+    /// The still-pin timers and grabs, the thumbnail strip's handlers, the Snowy tool, the camera
+    /// list and the Windows declarations.
     /// </summary>
     public partial class Form1
     {
@@ -244,7 +241,7 @@ namespace FastSnapshot
                 // On failure the buffer is freed and zero is returned, so callers must test for
                 // IntPtr.Zero.
                 Marshal.FreeCoTaskMem(m_ipBuffer);
-                m_ipBuffer = (IntPtr)0;
+                m_ipBuffer = IntPtr.Zero;
                 return m_ipBuffer;
             }
 
@@ -282,7 +279,7 @@ namespace FastSnapshot
             catch
             {
                 Marshal.FreeCoTaskMem(m_ipBuffer2);
-                m_ipBuffer2 = (IntPtr)0;
+                m_ipBuffer2 = IntPtr.Zero;
                 throw;
             }
 

@@ -4,18 +4,9 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DirectShowLib;
-using System.Net.Sockets;
-using Microsoft.Win32;
-using SharpDX.DirectInput;
-using Newtonsoft.Json;
-using System.Text.RegularExpressions;
-using System.IO.Ports;
-using System.ComponentModel.Design;
-using System.Diagnostics.Tracing;
 
 namespace FastSnapshot
 {
@@ -39,9 +30,8 @@ namespace FastSnapshot
                 object o;
                 // The capture graph builder is only used for SetFiltergraph and the crossbar
                 // FindInterface; every connection after that is made by hand on graphBuilder.
-                ICaptureGraphBuilder2 capGraph = null;
                 // Get the CaptureGraphBuilder2
-                capGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
+                ICaptureGraphBuilder2 capGraph = (ICaptureGraphBuilder2)new CaptureGraphBuilder2();
                 // The capture graph builder must be bound to this graph before FindInterface can
                 // search it.
                 DsError.ThrowExceptionForHR(capGraph.SetFiltergraph(graphBuilder));
@@ -589,14 +579,14 @@ namespace FastSnapshot
         {
             // Check For Existing Files
             int i = 1;
-            string t = "FastSnapshot";
-            string e = ".jpg";
-            string f = t;
+            string prefix = "FastSnapshot";
+            string extension = ".jpg";
+            string fileName = prefix;
             // Names go FastSnapshot.jpg, then FastSnapshot1.jpg, FastSnapshot2.jpg and so on. Each
             // snapshot checks again from the start, so a gap left by a deleted file gets reused.
-            while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, f + e)))
+            while (System.IO.File.Exists(Path.Combine(Application.LocalUserAppDataPath, fileName + extension)))
             {
-                f = t + i;
+                fileName = prefix + i;
                 i++;
             }
             // IVMRWindowlessControl interface - GetCurrentImage
@@ -635,7 +625,7 @@ namespace FastSnapshot
                             // The Bitmap points straight into the COM buffer, so it must be saved
                             // and disposed before that buffer is freed in the finally.
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), codec, parameters);
                         }
                     }
 
@@ -675,12 +665,11 @@ namespace FastSnapshot
                     if (m_ip2 != IntPtr.Zero)
                     {
                         // Encode the captured image as a jpeg, saved filename cannot currently be set via a caller
-                        Bitmap b = null;
                         // The stride assumes a 24-bit frame with no row padding, at 3 bytes per
                         // pixel. For example, 640 wide gives 1920 bytes per row, which is already
                         // a multiple of 4. A width whose byte stride is not a multiple of 4 is
                         // rejected by the Bitmap constructor.
-                        b = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * VIDEOWIDTHCAPTURE, PixelFormat.Format24bppRgb, m_ip2);
+                        Bitmap b = new Bitmap(VIDEOWIDTHCAPTURE, VIDEOHEIGHTCAPTURE, 3 * VIDEOWIDTHCAPTURE, PixelFormat.Format24bppRgb, m_ip2);
 
                         //RotateNoneFlipX, Default depends on the camera, if upside down from what you see in the preview then use one above
 
@@ -690,7 +679,7 @@ namespace FastSnapshot
                         // around it.
                         ImageCodecInfo jgpEncoder = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                         EncoderParameters myEncoderParameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                        b.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), jgpEncoder, myEncoderParameters);
+                        b.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), jgpEncoder, myEncoderParameters);
                     }
                     Cursor.Current = Cursors.Default;
                 }
@@ -725,7 +714,7 @@ namespace FastSnapshot
                             // Encode and save the screenshot
                             ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
                             EncoderParameters parameters = new EncoderParameters { Param = new[] { new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L) } };
-                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, f + e), codec, parameters);
+                            filteredImage.Save(Path.Combine(Application.LocalUserAppDataPath, fileName + extension), codec, parameters);
                         }
                     }
 
