@@ -475,7 +475,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 				}
 			}
 			foreach (var proc2 in processes) {
-				if (ProcessIsSelf2(proc2)) {
+				if (ProcessIsWdm32(proc2)) {
 					ActivateSelf(proc2.MainWindowHandle);
 				}
 			}
@@ -487,7 +487,7 @@ namespace Saraff.Twain.DS.Screen.Forms {
 		public bool ProcessIsSelf(Process proc) {
 			return proc.ProcessName.Equals("VixWinSnapShot", StringComparison.InvariantCultureIgnoreCase);
 		}
-		public bool ProcessIsSelf2(Process proc2) {
+		public bool ProcessIsWdm32(Process proc2) {
 			return proc2.ProcessName.Equals("wdm32", StringComparison.InvariantCultureIgnoreCase);
 		}
 		/// <summary>
