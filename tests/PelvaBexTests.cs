@@ -56,7 +56,7 @@ namespace Tests
             Settings.Default.EnableStillPin = true;
             Open();
             PressCameraButton();
-            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
+            Assert.True(Ui.WaitFor(() => Field<PictureBox>("pictureBox1").Image != null && !Field<Control>("panel1").Visible && Field<TextBox>("textBox1").Text == "1"), "the still is not shown");
             Assert.True(Pictures.Near(Ui.Run(() => ((Bitmap)Field<PictureBox>("pictureBox1").Image).GetPixel(160, 120)), Color.Red));
             PressCameraButton();
             Assert.True(Ui.WaitFor(() => File.Exists(Data("DEXIS.BMP")) && Thumbnails().Length == 1), "the second press saved nothing");
